@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class gravity_modifyer : MonoBehaviour {
+
+	public Vector3 grav;
+
+	// Use this for initialization
+	void Start () {
+		Physics.gravity = grav;
+	}
+}

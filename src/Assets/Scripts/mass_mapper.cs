@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class mass_mapper : MonoBehaviour {
+
+	public float my_mass = 10;
+
+}

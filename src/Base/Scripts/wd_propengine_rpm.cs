@@ -1,0 +1,18 @@
+using UnityEngine;
+
+public class wd_propengine_rpm : MonoBehaviour {
+
+	public UILabel label;
+	private hb_propellor_engine engine;
+
+	public void SetWidgetTarget (Transform targ) {
+		engine = targ.GetComponentInChildren<hb_propellor_engine>();
+	}
+
+	public void Update () {
+		if (engine != null) {
+			label.text = Mathf.Floor(Mathf.Max(0, engine.cur_rpm)).ToString();
+		}
+	}
+
+}

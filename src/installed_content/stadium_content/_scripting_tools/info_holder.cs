@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class info_holder : MonoBehaviour {
+	public TextAsset info;
+}

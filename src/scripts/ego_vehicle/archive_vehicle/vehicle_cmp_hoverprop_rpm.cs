@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class wd_hoverprop_rpm : MonoBehaviour
+{
+    public UILabel label;
+    hb_hovercraft_propellor_engine engine;
+
+    public void SetWidgetTarget(Transform targ)
+    {
+        engine = targ.GetComponentInChildren<hb_hovercraft_propellor_engine>();
+    }
+
+    public void Update()
+    {
+        if (engine != null)
+        {
+            label.text = Mathf.Floor(Mathf.Max(0, engine.cur_rpm)).ToString();
+        }
+    }
+}

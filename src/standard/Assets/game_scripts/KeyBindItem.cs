@@ -1,0 +1,7 @@
+using UnityEngine;
+
+internal class KeyBindItem {
+	public eInputButton button;
+	public Transform keybind_item;
+	public bool adv;
+}
