@@ -1089,9 +1089,11 @@ public class workshop_component : MonoBehaviour {
 						}
 						break;
 					case "afterburner_input":
+						{
 						hb_jetengine[] je_scrs = GetComponentsInChildren<hb_jetengine>();
 						foreach(hb_jetengine je in je_scrs){
 							je.SetInputFor(vals[i],"afterburner_input");
+						}
 						}
 						break;
 					case "throttle_axis_input":
@@ -1193,9 +1195,11 @@ public class workshop_component : MonoBehaviour {
 						break;
 					case "horizontal_input":
 						//HBname == AutoCanon
+						{
 						hb_autocanon[] ac_scrs = GetComponentsInChildren<hb_autocanon>();
 						foreach(hb_autocanon ac in ac_scrs){
 							ac.SetInputFor(vals[i],"horizontal_input");
+						}
 						}
 						break;
 					case "vertical_input":

@@ -381,6 +381,10 @@ public class player_controler : MonoBehaviour
 			menu_camera.Find("LeftTopGUI/Panel/Label").GetComponent<UILabel>().text = (pers.GetComponent<persistant>().orb_c_count + pers.GetComponent<persistant>().orb_c_new).ToString();
 		}
 	}
+	public void PickupEasytoobtainium(int amount)
+	{
+		earned_eaytoobtainium += amount;
+	}
 	public void AddOrbs(int amount, int index)
 	{
 		if(index == 0)

@@ -23,6 +23,14 @@ public class eInput : MonoBehaviour {
 	
 	private string root_url;
 	
+	// indices of the buttons in LoadDefaultButtons that the player scripts read
+	public int MOUSE_X = 1;
+	public int MOVE_FORWARD = 3;
+	public int MOVE_RIGHT = 4;
+	public int RUN = 8;
+	public int JUMP = 9;
+	public enum CAM_LOOK_ALL_IS { MOUSEX = 1, MOUSEY = 2, MOUSEW = 5 }
+	
 	void Awake() {
 		root_url = Application.persistentDataPath + "/";
 		key_strings_list = key_strings.text.Split('/');

@@ -1,0 +1,72 @@
+using UnityEngine;
+using System.Collections;
+
+// fast sheep: flies straight at its target and blows up there like tria_sheep_ai, only faster
+public class tria_fastsheep_ai : MonoBehaviour 
+{
+	public Transform die_prefab;
+	public Transform blow_effect;
+	public Transform charge_effect;
+	
+	public Transform target;
+	
+	public float speed = 60;
+	
+	private bool is_dead;
+	
+	bool blowing_up;
+	
+	void Update () 
+	{
+		if (blowing_up)
+			return;
+		if (!target)
+		{
+			OnKineticDie(Vector3.zero);
+			return;
+		}
+		
+		Vector3 s1 = target.position;
+		Vector3 s2 = transform.position;
+		s1.y = 0;
+		s2.y = 0;
+		if (Vector3.Distance(s1, s2) < 100)
+		{
+			StartCoroutine(BlowUp());
+			blowing_up = true;
+			return;
+		}
+		transform.rotation = Quaternion.LookRotation(target.position - transform.position);
+		transform.Translate(Vector3.forward * speed * Time.deltaTime);
+	}
+	
+	IEnumerator BlowUp()
+	{
+		if (charge_effect)
+			Instantiate(charge_effect, transform.position, transform.rotation);
+		yield return new WaitForSeconds(1);
+		
+		if (target)
+		{
+			target.SendMessage("Damage");
+			if (blow_effect)
+				Instantiate(blow_effect, transform.position, Quaternion.LookRotation((target.position - transform.position).normalized + Vector3.up * -2));
+		}
+		Die();
+	}
+	
+	public void OnKineticDie(Vector3 hit_point)
+	{
+		if (is_dead)
+			return;
+		is_dead = true;
+		Die();
+	}
+	
+	void Die()
+	{
+		if (die_prefab)
+			Instantiate(die_prefab, transform.position, transform.rotation);
+		Destroy(gameObject);
+	}
+}

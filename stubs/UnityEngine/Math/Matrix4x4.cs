@@ -1,0 +1,284 @@
+// Stand-in for UnityEngine.Matrix4x4: a column-vector 4x4 transform matrix (TRS, point/vector transforms, inverse).
+using System;
+using System.Globalization;
+
+namespace UnityEngine {
+	public struct Matrix4x4 {
+		// mRC: row R, column C.
+		public float m00, m10, m20, m30;
+		public float m01, m11, m21, m31;
+		public float m02, m12, m22, m32;
+		public float m03, m13, m23, m33;
+
+		public float this[int row, int column] {
+			get { return this[row + column * 4]; }
+			set { this[row + column * 4] = value; }
+		}
+
+		// Column-major index: row + column * 4.
+		public float this[int index] {
+			get {
+				switch (index) {
+					case 0: return m00;
+					case 1: return m10;
+					case 2: return m20;
+					case 3: return m30;
+					case 4: return m01;
+					case 5: return m11;
+					case 6: return m21;
+					case 7: return m31;
+					case 8: return m02;
+					case 9: return m12;
+					case 10: return m22;
+					case 11: return m32;
+					case 12: return m03;
+					case 13: return m13;
+					case 14: return m23;
+					case 15: return m33;
+					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+			set {
+				switch (index) {
+					case 0: m00 = value; break;
+					case 1: m10 = value; break;
+					case 2: m20 = value; break;
+					case 3: m30 = value; break;
+					case 4: m01 = value; break;
+					case 5: m11 = value; break;
+					case 6: m21 = value; break;
+					case 7: m31 = value; break;
+					case 8: m02 = value; break;
+					case 9: m12 = value; break;
+					case 10: m22 = value; break;
+					case 11: m32 = value; break;
+					case 12: m03 = value; break;
+					case 13: m13 = value; break;
+					case 14: m23 = value; break;
+					case 15: m33 = value; break;
+					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+		}
+
+		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
+
+		public static Matrix4x4 identity {
+			get {
+				Matrix4x4 m = new Matrix4x4();
+				m.m00 = 1f;
+				m.m11 = 1f;
+				m.m22 = 1f;
+				m.m33 = 1f;
+				return m;
+			}
+		}
+
+		public bool isIdentity { get { return this == identity; } }
+
+		public Vector4 GetColumn(int i) {
+			return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
+		}
+
+		public Vector4 GetRow(int i) {
+			return new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]);
+		}
+
+		public void SetColumn(int i, Vector4 v) {
+			this[0, i] = v.x;
+			this[1, i] = v.y;
+			this[2, i] = v.z;
+			this[3, i] = v.w;
+		}
+
+		public void SetRow(int i, Vector4 v) {
+			this[i, 0] = v.x;
+			this[i, 1] = v.y;
+			this[i, 2] = v.z;
+			this[i, 3] = v.w;
+		}
+
+		// Translation * rotation * scale: scales first, then rotates, then moves.
+		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) {
+			float x2 = q.x * 2f, y2 = q.y * 2f, z2 = q.z * 2f;
+			float xx = q.x * x2, yy = q.y * y2, zz = q.z * z2;
+			float xy = q.x * y2, xz = q.x * z2, yz = q.y * z2;
+			float wx = q.w * x2, wy = q.w * y2, wz = q.w * z2;
+			Matrix4x4 m = new Matrix4x4();
+			m.m00 = (1f - (yy + zz)) * s.x;
+			m.m10 = (xy + wz) * s.x;
+			m.m20 = (xz - wy) * s.x;
+			m.m01 = (xy - wz) * s.y;
+			m.m11 = (1f - (xx + zz)) * s.y;
+			m.m21 = (yz + wx) * s.y;
+			m.m02 = (xz + wy) * s.z;
+			m.m12 = (yz - wx) * s.z;
+			m.m22 = (1f - (xx + yy)) * s.z;
+			m.m03 = pos.x;
+			m.m13 = pos.y;
+			m.m23 = pos.z;
+			m.m33 = 1f;
+			return m;
+		}
+
+		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) {
+			this = TRS(pos, q, s);
+		}
+
+		public static Matrix4x4 Scale(Vector3 v) {
+			Matrix4x4 m = new Matrix4x4();
+			m.m00 = v.x;
+			m.m11 = v.y;
+			m.m22 = v.z;
+			m.m33 = 1f;
+			return m;
+		}
+
+		public Matrix4x4 transpose { get { return Transpose(this); } }
+		public Matrix4x4 inverse { get { return Inverse(this); } }
+
+		public static Matrix4x4 Transpose(Matrix4x4 m) {
+			Matrix4x4 r = new Matrix4x4();
+			for (int row = 0; row < 4; row++) {
+				for (int col = 0; col < 4; col++) r[row, col] = m[col, row];
+			}
+			return r;
+		}
+
+		// The zero matrix when m cannot be inverted.
+		public static Matrix4x4 Inverse(Matrix4x4 m) {
+			double[] a = new double[16];
+			for (int i = 0; i < 16; i++) a[i] = m[i];
+			double[] inv = new double[16];
+			inv[0] = a[5] * a[10] * a[15] - a[5] * a[11] * a[14] - a[9] * a[6] * a[15] + a[9] * a[7] * a[14] + a[13] * a[6] * a[11] - a[13] * a[7] * a[10];
+			inv[4] = -a[4] * a[10] * a[15] + a[4] * a[11] * a[14] + a[8] * a[6] * a[15] - a[8] * a[7] * a[14] - a[12] * a[6] * a[11] + a[12] * a[7] * a[10];
+			inv[8] = a[4] * a[9] * a[15] - a[4] * a[11] * a[13] - a[8] * a[5] * a[15] + a[8] * a[7] * a[13] + a[12] * a[5] * a[11] - a[12] * a[7] * a[9];
+			inv[12] = -a[4] * a[9] * a[14] + a[4] * a[10] * a[13] + a[8] * a[5] * a[14] - a[8] * a[6] * a[13] - a[12] * a[5] * a[10] + a[12] * a[6] * a[9];
+			inv[1] = -a[1] * a[10] * a[15] + a[1] * a[11] * a[14] + a[9] * a[2] * a[15] - a[9] * a[3] * a[14] - a[13] * a[2] * a[11] + a[13] * a[3] * a[10];
+			inv[5] = a[0] * a[10] * a[15] - a[0] * a[11] * a[14] - a[8] * a[2] * a[15] + a[8] * a[3] * a[14] + a[12] * a[2] * a[11] - a[12] * a[3] * a[10];
+			inv[9] = -a[0] * a[9] * a[15] + a[0] * a[11] * a[13] + a[8] * a[1] * a[15] - a[8] * a[3] * a[13] - a[12] * a[1] * a[11] + a[12] * a[3] * a[9];
+			inv[13] = a[0] * a[9] * a[14] - a[0] * a[10] * a[13] - a[8] * a[1] * a[14] + a[8] * a[2] * a[13] + a[12] * a[1] * a[10] - a[12] * a[2] * a[9];
+			inv[2] = a[1] * a[6] * a[15] - a[1] * a[7] * a[14] - a[5] * a[2] * a[15] + a[5] * a[3] * a[14] + a[13] * a[2] * a[7] - a[13] * a[3] * a[6];
+			inv[6] = -a[0] * a[6] * a[15] + a[0] * a[7] * a[14] + a[4] * a[2] * a[15] - a[4] * a[3] * a[14] - a[12] * a[2] * a[7] + a[12] * a[3] * a[6];
+			inv[10] = a[0] * a[5] * a[15] - a[0] * a[7] * a[13] - a[4] * a[1] * a[15] + a[4] * a[3] * a[13] + a[12] * a[1] * a[7] - a[12] * a[3] * a[5];
+			inv[14] = -a[0] * a[5] * a[14] + a[0] * a[6] * a[13] + a[4] * a[1] * a[14] - a[4] * a[2] * a[13] - a[12] * a[1] * a[6] + a[12] * a[2] * a[5];
+			inv[3] = -a[1] * a[6] * a[11] + a[1] * a[7] * a[10] + a[5] * a[2] * a[11] - a[5] * a[3] * a[10] - a[9] * a[2] * a[7] + a[9] * a[3] * a[6];
+			inv[7] = a[0] * a[6] * a[11] - a[0] * a[7] * a[10] - a[4] * a[2] * a[11] + a[4] * a[3] * a[10] + a[8] * a[2] * a[7] - a[8] * a[3] * a[6];
+			inv[11] = -a[0] * a[5] * a[11] + a[0] * a[7] * a[9] + a[4] * a[1] * a[11] - a[4] * a[3] * a[9] - a[8] * a[1] * a[7] + a[8] * a[3] * a[5];
+			inv[15] = a[0] * a[5] * a[10] - a[0] * a[6] * a[9] - a[4] * a[1] * a[10] + a[4] * a[2] * a[9] + a[8] * a[1] * a[6] - a[8] * a[2] * a[5];
+			double det = a[0] * inv[0] + a[1] * inv[4] + a[2] * inv[8] + a[3] * inv[12];
+			if (Math.Abs(det) < 1e-30) return zero;
+			Matrix4x4 r = new Matrix4x4();
+			for (int i = 0; i < 16; i++) r[i] = (float)(inv[i] / det);
+			return r;
+		}
+
+		public float determinant {
+			get {
+				Matrix4x4 m = this;
+				double d = 0.0;
+				for (int col = 0; col < 4; col++) {
+					double minor = Det3(m, 0, col);
+					d += ((col % 2 == 0) ? 1.0 : -1.0) * m[0, col] * minor;
+				}
+				return (float)d;
+			}
+		}
+
+		static double Det3(Matrix4x4 m, int skip_row, int skip_col) {
+			double[] e = new double[9];
+			int k = 0;
+			for (int row = 0; row < 4; row++) {
+				if (row == skip_row) continue;
+				for (int col = 0; col < 4; col++) {
+					if (col == skip_col) continue;
+					e[k++] = m[row, col];
+				}
+			}
+			return e[0] * (e[4] * e[8] - e[5] * e[7]) - e[1] * (e[3] * e[8] - e[5] * e[6]) + e[2] * (e[3] * e[7] - e[4] * e[6]);
+		}
+
+		// Full projective transform of a point (divides by w).
+		public Vector3 MultiplyPoint(Vector3 v) {
+			float px = m00 * v.x + m01 * v.y + m02 * v.z + m03;
+			float py = m10 * v.x + m11 * v.y + m12 * v.z + m13;
+			float pz = m20 * v.x + m21 * v.y + m22 * v.z + m23;
+			float pw = m30 * v.x + m31 * v.y + m32 * v.z + m33;
+			pw = 1f / pw;
+			return new Vector3(px * pw, py * pw, pz * pw);
+		}
+
+		// Affine transform of a point (ignores the bottom row).
+		public Vector3 MultiplyPoint3x4(Vector3 v) {
+			return new Vector3(
+				m00 * v.x + m01 * v.y + m02 * v.z + m03,
+				m10 * v.x + m11 * v.y + m12 * v.z + m13,
+				m20 * v.x + m21 * v.y + m22 * v.z + m23);
+		}
+
+		// Transforms a direction (no translation).
+		public Vector3 MultiplyVector(Vector3 v) {
+			return new Vector3(
+				m00 * v.x + m01 * v.y + m02 * v.z,
+				m10 * v.x + m11 * v.y + m12 * v.z,
+				m20 * v.x + m21 * v.y + m22 * v.z);
+		}
+
+		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b) {
+			Matrix4x4 r = new Matrix4x4();
+			for (int row = 0; row < 4; row++) {
+				for (int col = 0; col < 4; col++) {
+					r[row, col] = a[row, 0] * b[0, col] + a[row, 1] * b[1, col] + a[row, 2] * b[2, col] + a[row, 3] * b[3, col];
+				}
+			}
+			return r;
+		}
+
+		public static Vector4 operator *(Matrix4x4 m, Vector4 v) {
+			return new Vector4(
+				m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
+				m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
+				m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
+				m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
+		}
+
+		public static bool operator ==(Matrix4x4 a, Matrix4x4 b) {
+			for (int i = 0; i < 16; i++) {
+				if (a[i] != b[i]) return false;
+			}
+			return true;
+		}
+
+		public static bool operator !=(Matrix4x4 a, Matrix4x4 b) {
+			return !(a == b);
+		}
+
+		public override bool Equals(object other) {
+			if (!(other is Matrix4x4)) return false;
+			Matrix4x4 m = (Matrix4x4)other;
+			for (int i = 0; i < 16; i++) {
+				if (!this[i].Equals(m[i])) return false;
+			}
+			return true;
+		}
+
+		public override int GetHashCode() {
+			int h = 0;
+			for (int i = 0; i < 16; i++) h = h * 31 + this[i].GetHashCode();
+			return h;
+		}
+
+		public override string ToString() {
+			return ToString("F5");
+		}
+
+		public string ToString(string format) {
+			string s = "";
+			for (int row = 0; row < 4; row++) {
+				s += string.Format(CultureInfo.CurrentCulture, "{0}\t{1}\t{2}\t{3}\n",
+					this[row, 0].ToString(format), this[row, 1].ToString(format), this[row, 2].ToString(format), this[row, 3].ToString(format));
+			}
+			return s;
+		}
+	}
+}

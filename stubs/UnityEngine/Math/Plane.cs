@@ -1,0 +1,68 @@
+// Stand-in for UnityEngine.Plane: the points p with Dot(normal, p) + distance == 0.
+using System;
+using System.Globalization;
+
+namespace UnityEngine {
+	public struct Plane {
+		Vector3 m_normal;
+		float m_distance;
+
+		public Plane(Vector3 inNormal, Vector3 inPoint) {
+			m_normal = inNormal.normalized;
+			m_distance = -Vector3.Dot(m_normal, inPoint);
+		}
+
+		public Plane(Vector3 inNormal, float d) {
+			m_normal = inNormal.normalized;
+			m_distance = d;
+		}
+
+		public Plane(Vector3 a, Vector3 b, Vector3 c) {
+			m_normal = Vector3.Cross(b - a, c - a).normalized;
+			m_distance = -Vector3.Dot(m_normal, a);
+		}
+
+		public Vector3 normal { get { return m_normal; } set { m_normal = value; } }
+		public float distance { get { return m_distance; } set { m_distance = value; } }
+
+		public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) {
+			this = new Plane(inNormal, inPoint);
+		}
+
+		public void Set3Points(Vector3 a, Vector3 b, Vector3 c) {
+			this = new Plane(a, b, c);
+		}
+
+		// Signed: positive on the side the normal points to.
+		public float GetDistanceToPoint(Vector3 inPt) {
+			return Vector3.Dot(m_normal, inPt) + m_distance;
+		}
+
+		public bool GetSide(Vector3 inPt) {
+			return GetDistanceToPoint(inPt) > 0f;
+		}
+
+		public bool SameSide(Vector3 inPt0, Vector3 inPt1) {
+			float d0 = GetDistanceToPoint(inPt0);
+			float d1 = GetDistanceToPoint(inPt1);
+			return (d0 > 0f && d1 > 0f) || (d0 <= 0f && d1 <= 0f);
+		}
+
+		// True when the ray meets the plane ahead of its origin; enter is the distance along the ray
+		// (negative when the plane is behind, 0 when the ray runs parallel).
+		public bool Raycast(Ray ray, out float enter) {
+			float along = Vector3.Dot(ray.direction, m_normal);
+			float to_plane = -Vector3.Dot(ray.origin, m_normal) - m_distance;
+			if (Mathf.Approximately(along, 0f)) {
+				enter = 0f;
+				return false;
+			}
+			enter = to_plane / along;
+			return enter > 0f;
+		}
+
+		public override string ToString() {
+			return string.Format(CultureInfo.CurrentCulture, "(normal:{0}, distance:{1:F1})", m_normal, m_distance);
+		}
+	}
+}
