@@ -4,7 +4,6 @@ namespace UnityEngine {
 		public int width;
 		public int height;
 		public int refreshRate;
-		public override string ToString () { return width + " x " + height + " @ " + refreshRate + "Hz"; }
 	}
 
 	public static class Screen {
@@ -12,20 +11,17 @@ namespace UnityEngine {
 		public static bool fullScreen;
 		public static bool lockCursor;
 		public static bool showCursor;
-		public static int sleepTimeout;
 
 		static Screen () { Defaults(); Engine.Resetting += Defaults; }
 		static void Defaults () {
 			screen_width = 1280; screen_height = 720;
-			fullScreen = false; lockCursor = false; showCursor = true; sleepTimeout = -1;
+			fullScreen = false; lockCursor = false; showCursor = true;
 		}
 
 		public static int width { get { return screen_width; } }
 		public static int height { get { return screen_height; } }
-		public static float dpi { get { return 96f; } }
 		// The host sets the window size through SetResolution, as a player would.
-		public static void SetResolution (int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
-		public static void SetResolution (int width, int height, bool fullscreen, int preferredRefreshRate) {
+		public static void SetResolution (int width, int height, bool fullscreen, int preferredRefreshRate = 0) {
 			if (width <= 0 || height <= 0) return;
 			screen_width = width; screen_height = height; fullScreen = fullscreen;
 		}

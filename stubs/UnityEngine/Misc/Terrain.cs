@@ -1,34 +1,26 @@
 // Stand-in for UnityEngine.Terrain, TerrainData and SplatPrototype: a heightmap (flat until set) and splat maps held as data; nothing drawn.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine {
 	public sealed class SplatPrototype {
 		public Texture2D texture;
-		public Texture2D normalMap;
-		public Vector2 tileSize = new Vector2(15f, 15f);
-		public Vector2 tileOffset;
 	}
 
 	public sealed class TerrainData : Object {
 		int height_res = 33;
 		float[,] heights = new float[33, 33];	// [y, x], 0..1 of size.y
-		Vector3 terrain_size = new Vector3(2000f, 600f, 2000f);
 		int alpha_res = 512;
 		float[,,] alphamaps = new float[512, 512, 0];	// [y, x, layer]
 		SplatPrototype[] splats = new SplatPrototype[0];
+		public Vector3 size = new Vector3(2000f, 600f, 2000f);
 
 		public TerrainData () { name = "New Terrain"; }
 
-		public Vector3 size { get { return terrain_size; } set { terrain_size = value; } }
+		// Setting the resolution starts a new, flat heightmap.
 		public int heightmapResolution {
 			get { return height_res; }
 			set { height_res = Math.Max(2, value); heights = new float[height_res, height_res]; }
 		}
-		public int heightmapWidth { get { return height_res; } }
-		public int heightmapHeight { get { return height_res; } }
-		public Vector3 heightmapScale { get { return new Vector3(terrain_size.x / (height_res - 1), terrain_size.y, terrain_size.z / (height_res - 1)); } }
-
 		public float[,] GetHeights (int xBase, int yBase, int width, int height) {
 			float[,] r = new float[height, width];
 			for (int y = 0; y < height; y++) for (int x = 0; x < width; x++) r[y, x] = heights[yBase + y, xBase + x];
@@ -38,11 +30,6 @@ namespace UnityEngine {
 			for (int y = 0; y < values.GetLength(0); y++)
 				for (int x = 0; x < values.GetLength(1); x++) heights[yBase + y, xBase + x] = Mathf.Clamp01(values[y, x]);
 		}
-		// World-unit height at a heightmap sample.
-		public float GetHeight (int x, int y) {
-			x = Math.Min(Math.Max(x, 0), height_res - 1); y = Math.Min(Math.Max(y, 0), height_res - 1);
-			return heights[y, x] * terrain_size.y;
-		}
 		// World-unit height at normalized coordinates (0..1 across the terrain), bilinear between samples.
 		public float GetInterpolatedHeight (float x, float y) {
 			float fx = Mathf.Clamp01(x) * (height_res - 1), fy = Mathf.Clamp01(y) * (height_res - 1);
@@ -51,10 +38,10 @@ namespace UnityEngine {
 			float tx = fx - x0, ty = fy - y0;
 			float a = Mathf.Lerp(heights[y0, x0], heights[y0, x1], tx);
 			float b = Mathf.Lerp(heights[y1, x0], heights[y1, x1], tx);
-			return Mathf.Lerp(a, b, ty) * terrain_size.y;
+			return Mathf.Lerp(a, b, ty) * size.y;
 		}
 
-		// Setting the prototypes gives the splat maps one layer each; the first layer starts full.
+		// Setting the prototypes gives the splat maps one layer each, the first layer full.
 		public SplatPrototype[] splatPrototypes {
 			get { return (SplatPrototype[])splats.Clone(); }
 			set { splats = value == null ? new SplatPrototype[0] : (SplatPrototype[])value.Clone(); NewAlphamaps(); }
@@ -67,6 +54,7 @@ namespace UnityEngine {
 			alphamaps = new float[alpha_res, alpha_res, splats.Length];
 			if (splats.Length > 0) for (int y = 0; y < alpha_res; y++) for (int x = 0; x < alpha_res; x++) alphamaps[y, x, 0] = 1f;
 		}
+		// [y, x, layer]; samples outside the map read the nearest edge.
 		public float[,,] GetAlphamaps (int x, int y, int width, int height) {
 			float[,,] r = new float[height, width, splats.Length];
 			for (int j = 0; j < height; j++)
@@ -85,30 +73,16 @@ namespace UnityEngine {
 	public sealed class Terrain : Behaviour {
 		public TerrainData terrainData;
 		public float treeDistance = 5000f;
-		public float treeBillboardDistance = 50f;
-		public float detailObjectDistance = 80f;
 		public float detailObjectDensity = 1f;
-		public float heightmapPixelError = 5f;
-		public float basemapDistance = 1000f;
-		public bool castShadows = true;
-		public Material materialTemplate;
 
 		// The first enabled terrain on a live object.
 		public static Terrain activeTerrain {
 			get {
-				Terrain[] all = activeTerrains;
-				return all.Length > 0 ? all[0] : null;
-			}
-		}
-		public static Terrain[] activeTerrains {
-			get {
-				List<Terrain> found = new List<Terrain>();
-				foreach (Object o in FindObjectsOfType(typeof(Terrain))) if (((Terrain)o).enabled) found.Add((Terrain)o);
-				return found.ToArray();
+				foreach (Object o in FindObjectsOfType(typeof(Terrain))) if (((Terrain)o).enabled) return (Terrain)o;
+				return null;
 			}
 		}
 
-		public Vector3 GetPosition () { return transform.position; }
 		// Height of the ground under a world point, measured from the terrain's own y; 0 without data.
 		public float SampleHeight (Vector3 worldPosition) {
 			if (terrainData == null) return 0f;
@@ -116,6 +90,5 @@ namespace UnityEngine {
 			Vector3 s = terrainData.size;
 			return terrainData.GetInterpolatedHeight(s.x > 0f ? local.x / s.x : 0f, s.z > 0f ? local.z / s.z : 0f);
 		}
-		public void Flush () {}
 	}
 }

@@ -50,7 +50,7 @@ namespace UnityEngine {
 		}
 		public float time {
 			get { Refresh(); return Raw; }
-			set { base_time = value; base_at = Time.time; }
+			set { Refresh(); base_time = value; base_at = Time.time; }
 		}
 		public float normalizedTime {
 			get { return length > 0f ? time / length : 0f; }
