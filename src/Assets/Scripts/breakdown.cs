@@ -13,9 +13,9 @@ public class breakdown : MonoBehaviour {
 		Instantiate(kinetic_die_effect, hit_point, transform.rotation);
 	}
 
-	public void OnVaporizeDie(Vector3 hit_point){
+	public void OnVaporizeDie(){
 		audio.PlayOneShot(vaporize_die_sound);
-		Instantiate(vaporize_die_effect, hit_point, transform.rotation);
+		Instantiate(vaporize_die_effect, transform.position, transform.rotation);
 	}
 
 }

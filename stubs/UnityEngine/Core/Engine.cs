@@ -109,7 +109,7 @@ namespace UnityEngine {
 		static readonly List<MonoBehaviour> pending_start = new List<MonoBehaviour>();
 		internal static void MakeLive (Component c) {
 			if (c.destroyed) return;
-			if (!c.awoken) { c.awoken = true; Call(c, "Awake"); }
+			if (!c.awoken) { c.awoken = true; FillSerialized(c); Call(c, "Awake"); }
 			Behaviour b = c as Behaviour;
 			if (b != null && b.is_enabled && !b.enable_sent && !c.destroyed && c.game_object.live) {
 				b.enable_sent = true;
@@ -436,6 +436,21 @@ namespace UnityEngine {
 					f.SetValue(to, CopyValue(f.GetValue(from), map, engine_type, 0));
 				}
 			}
+		}
+		// A scene's script comes out of Unity's serializer: its serialized strings, arrays, lists and
+		// [Serializable] class fields are never null.
+		static void FillSerialized (Component c) {
+			for (Type t = c.GetType(); t != null && t.Assembly != typeof(Engine).Assembly; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+					if (f.IsNotSerialized || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+					Type ft = f.FieldType;
+					if (f.GetValue(c) != null || !Serializable(ft) || typeof(Object).IsAssignableFrom(ft)) continue;
+					if (ft == typeof(string)) f.SetValue(c, "");
+					else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (!ft.IsAbstract && !ft.IsValueType) {
+						try { f.SetValue(c, Activator.CreateInstance(ft, true)); } catch (MissingMethodException) {}
+					}
+				}
 		}
 		static bool Serializable (Type t) {
 			if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
