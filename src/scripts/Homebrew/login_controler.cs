@@ -248,7 +248,7 @@ public class login_controler : MonoBehaviour {
 					return;
 				}
 				if(redeam_pass_input.GetComponent<UIInput>().selected==true){
-					redeam_key1_input.GetComponent<UIInput>().selected=false;
+					redeam_pass_input.GetComponent<UIInput>().selected=false;
 					redeam_key1_input.GetComponent<UIInput>().selected=true;
 					return;
 				}
