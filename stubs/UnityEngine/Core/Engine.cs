@@ -267,7 +267,7 @@ namespace UnityEngine {
 					case SECONDS: ready = phase == 0 && Time.frameCount >= co.resume_frame && Time.time >= co.resume_time - 1e-5f; break;
 					case FIXED: ready = phase == 2; break;
 					case END_OF_FRAME: ready = phase == 3 && Time.frameCount >= co.resume_frame; break;
-					default: ready = phase == 0 && (co.wait_for != null ? co.wait_for.done : co.wait_www == null || co.wait_www.isDone); break;
+					default: ready = phase == 0 && (co.wait_for != null ? co.wait_for.done : co.wait_www == null || co.wait_www.isDone && Time.frameCount >= co.resume_frame); break;
 				}
 				if (ready) Advance(co);
 			}
