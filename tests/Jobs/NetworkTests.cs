@@ -50,7 +50,9 @@ public class NetworkTests : NetworkScene {
 	[Fact]
 	public void JoiningATypedAddressFailsWithTheErrorShownAndOfflineGamesNeverConnect () {
 		LoadWorld();
-		menu.transform.Find("NetworkPanel/DirectIPConnect/Input").GetComponent<UIInput>().text = "192.168.1.20";
+		menu.transform.Find("NetworkPanel/DirectIPConnect/Input").GetComponent<UIInput>().selected = true;
+		Engine.TypeText("192.168.1.20");
+		Engine.Step();
 
 		pers.play_online = "nowp";
 		menu.SendMessage("StartServer");
