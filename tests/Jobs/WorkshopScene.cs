@@ -71,10 +71,11 @@ public static class WorkshopScene {
 		"CenterAnchor/ProgressBarPanel/Label", "CenterAnchor/ProgressBarPanel/Progress Bar", "CenterAnchor/SavePanel", "CenterAnchor/LoadPanel" };
 
 	// Registers the workshop level and loads it for vehicle; the level is woken in scene order, camera first.
+	public static Workshop current;   // the workshop last loaded
 	public static Workshop Load (string vehicle = "t") {
 		string root = Path.Combine(Application.persistentDataPath, vehicle);
 		foreach (string d in new[] { "Parts", "Bodies", "BodiesEditable/temp", "Vehicles", "VehiclesEditable/temp" }) Directory.CreateDirectory(Path.Combine(root, d));
-		Workshop w = new Workshop { vehicle = vehicle };
+		Workshop w = current = new Workshop { vehicle = vehicle };
 		Engine.RegisterLevel("login", () => {});
 		Engine.RegisterLevel("orkshop_hangar", () => Build(w));
 		Application.LoadLevel("orkshop_hangar");

@@ -149,7 +149,7 @@ public class vehicle_creator_controler : MonoBehaviour {
 
 						//if nothing is selected
 						if(selected_connector==null){ selected_connector = cur_hover;
-							selected_connector.renderer.material.SetColor("_Tintcolor",new Color(0.5f,0.5f,0.5f,1.0f));
+							selected_connector.renderer.material.SetColor("_TintColor",new Color(0.5f,0.5f,0.5f,1.0f));
 							workshop_scr.PlayLocalSound(side_select_sound);
 
 							if(!selected_connector.parent.parent.rigidbody.isKinematic){ //temporary switch in Kinematic rigidbody native so that the check parts on fixed and unfixed parts.
@@ -173,7 +173,7 @@ public class vehicle_creator_controler : MonoBehaviour {
 
 							//cur_hover becoms selected.
 							selected_connector = cur_hover;
-							selected_connector.renderer.material.SetColor("_Tintcolor",new Color(0.5f,0.5f,0.5f,1.0f));
+							selected_connector.renderer.material.SetColor("_TintColor",new Color(0.5f,0.5f,0.5f,1.0f));
 							workshop_scr.PlayLocalSound(side_select_sound);
 
 							if(!selected_connector.parent.parent.rigidbody.isKinematic){
