@@ -34,4 +34,42 @@ public class WorkshopTests : GameTest {
 		WorkshopScene.Click(side.position);
 		Assert.Equal(1f, side.renderer.material.GetColor("_TintColor").a);
 	}
+
+	[Fact]
+	public void ShellSwitchesCreatorsOpensTheMenuAndTakesThePicture () {
+		Workshop w = WorkshopScene.Load("X");
+		Assert.Equal("X", w.ws.vehiclename_label.GetComponent<UILabel>().text);
+		Assert.Equal(new Vector3(0f, -20f, 0f), Physics.gravity);
+		Assert.True(w.main.activeSelf);
+		Assert.False(w.part_creator.activeSelf || w.chassis_creator.activeSelf || w.vehicle_creator.activeSelf);
+		Assert.Equal(w.main.transform.Find("cam_point").position, w.cam.transform.position);
+
+		w.ws.SwitchToPartCreator();
+		Assert.True(w.part_creator.activeSelf);
+		Assert.False(w.main.activeSelf);
+		Assert.Equal(w.part_creator.transform.Find("cam_point").position, w.cam.transform.position);
+		w.ws.SwitchToChassisCreator();
+		Assert.True(w.chassis_creator.activeSelf && !w.part_creator.activeSelf);
+		Assert.Equal(w.chassis_creator.transform.Find("cam_point").position, w.cam.transform.position);
+
+		// Back opens the menu (its tween plays back to the shown place) and stops the free camera; Back again closes it
+		TweenPosition menu = w.Find<TweenPosition>("CenterAnchor/MenuPanel");
+		menu.to = new Vector3(0f, 1000f, 0f);
+		Hold("escape", 0.05f);
+		Engine.Run(1.5f);
+		Assert.Equal(Vector3.zero, menu.transform.localPosition);
+		Engine.SetKey("w", true);
+		Engine.Run(0.2f);
+		Assert.Equal(w.chassis_creator.transform.Find("cam_point").position, w.cam.transform.position);
+		Engine.SetKey("w", false);
+		Hold("escape", 0.05f);
+		Engine.Run(1.5f);
+		Assert.Equal(menu.to, menu.transform.localPosition);
+
+		w.ws.TakeVehiclePicture();
+		Texture2D shot = new Texture2D(2, 2);
+		Assert.True(shot.LoadImage(File.ReadAllBytes(Path.Combine(pdp, "X", "Vehicles", "X_img.png"))));
+		Assert.Equal(256, shot.width);
+		Assert.Equal(256, shot.height);
+	}
 }
