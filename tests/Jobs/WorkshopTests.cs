@@ -72,4 +72,46 @@ public class WorkshopTests : GameTest {
 		Assert.Equal(256, shot.width);
 		Assert.Equal(256, shot.height);
 	}
+
+	[Fact]
+	public void BrowserListsPartsAndTheLoadPopupLoadsTheNewestEditableVehicle () {
+		WorkshopScene.CpartPrefab("seat");
+		WorkshopScene.WriteVehicle("t", "seat");
+		Workshop w = WorkshopScene.current;
+		string parts = Path.Combine(pdp, "t", "Parts");
+		foreach (string f in new[] { "a", "a_nodepositions", "a," }) File.WriteAllText(Path.Combine(parts, f + ".txt"), "");
+
+		w.browser.SendMessage("OpenPartsTabButton");
+		Transform[] items = System.Array.FindAll(w.browser.grid.GetComponentsInChildren<Transform>(), t => t.name == "part_item(Clone)");
+		Assert.Single(items);
+		Assert.Equal("a", items[0].Find("NameLabel").GetComponent<UILabel>().text);
+		items[0].Find("Button").SendMessage("OnClick");
+		Assert.Equal("Parts/a", w.browser.selection);
+		Assert.Equal(0, w.browser.selection_count);
+		w.browser.search_input.GetComponent<UIInput>().text = "x";
+		w.browser.SendMessage("OnSubmit");
+		Engine.Step();
+		Assert.DoesNotContain(w.browser.grid.GetComponentsInChildren<Transform>(), t => t.name == "part_item(Clone)");
+
+		// saved twice under one name: the popup lists it once and loads the newest version
+		GameObject panel = w.menu.transform.Find("CenterAnchor/LoadPanel").gameObject;
+		load_popup popup = panel.AddComponent<load_popup>();
+		popup.items = new System.Collections.Generic.List<Transform>();
+		WorkshopScene.At(panel, "DraggablePanel/Grid", typeof(UIGrid));
+		GameObject item = Engine.Prefab("load_item");
+		WorkshopScene.At(item, "Image Button", typeof(item_button));
+		WorkshopScene.At(item, "Image Button/Label", typeof(UILabel));
+		popup.empty_item = item.transform;
+		string editable = Path.Combine(pdp, "t", "VehiclesEditable");
+		w.vcc.SaveIt("e1");
+		File.Copy(Path.Combine(editable, "e1.txt"), Path.Combine(editable, "e1,.txt"));
+		File.WriteAllText(Path.Combine(editable, "e1.txt"), "");   // only the newest version, e1, reads
+		w.vcc.LoadVehicle();
+		Engine.Step();
+		Assert.Single(popup.items);
+		popup.items[0].Find("Image Button").SendMessage("OnClick");
+		Engine.RunFrames(8);
+		Assert.Equal(2, w.vcc.vehicle_container.childCount);
+		Assert.Single(w.fixed_node.GetComponents<FixedJoint>());
+	}
 }
