@@ -52,15 +52,22 @@ public class WorkshopTests : GameTest {
 		Assert.True(w.chassis_creator.activeSelf && !w.part_creator.activeSelf);
 		Assert.Equal(w.chassis_creator.transform.Find("cam_point").position, w.cam.transform.position);
 
+		// the free camera flies forward on the move key (J24)
+		Hold("w", 0.3f);
+		Vector3 flown = w.cam.transform.position;
+		Assert.True(flown.z > w.chassis_creator.transform.Find("cam_point").position.z + 0.01f);
+
 		// Back opens the menu (its tween plays back to the shown place) and stops the free camera; Back again closes it
 		TweenPosition menu = w.Find<TweenPosition>("CenterAnchor/MenuPanel");
 		menu.to = new Vector3(0f, 1000f, 0f);
 		Hold("escape", 0.05f);
 		Engine.Run(1.5f);
 		Assert.Equal(Vector3.zero, menu.transform.localPosition);
+		w.cam.rigidbody.velocity = Vector3.zero;
+		flown = w.cam.transform.position;
 		Engine.SetKey("w", true);
 		Engine.Run(0.2f);
-		Assert.Equal(w.chassis_creator.transform.Find("cam_point").position, w.cam.transform.position);
+		Assert.Equal(flown, w.cam.transform.position);
 		Engine.SetKey("w", false);
 		Hold("escape", 0.05f);
 		Engine.Run(1.5f);
