@@ -284,6 +284,7 @@ public class main_controler : MonoBehaviour {
             {
                 string cur_name = comp.GetComponent<workshop_component>().GetValue("HBname");
                 bool identical = false;
+                workshop_component_selection matched = null;
                 foreach (workshop_component_selection sel in component_selections)
                 {
                     if (cur_name == sel.components[0].GetComponent<workshop_component>().GetValue("HBname"))
@@ -311,11 +312,12 @@ public class main_controler : MonoBehaviour {
                                 }
                             }
                         }
+                        if (identical) { matched = sel; break; }
                     }
                 }
                 if (identical)
                 {
-                    component_selections[component_selections.Count-1].components.Add(comp);
+                    matched.components.Add(comp);
                 }
                 else
                 {
