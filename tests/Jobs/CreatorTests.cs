@@ -5,16 +5,16 @@ using UnityEngine;
 using Xunit;
 
 public class CreatorTests : GameTest {
-	// Cparts wheel, tank, wheel, engine (and their Dparts) joined and baked by the vehicle assembler; the main creator added.
-	static main_controler BakedVehicle (out Workshop w) {
+	// The Cparts (and their Dparts) joined in this order and baked by the vehicle assembler into Vehicles/t.txt.
+	static Workshop Vehicle (params string[] cparts) {
 		WorkshopScene.CpartPrefab("wheel", "string HBname Wheel", "string filename wheel_dp", "float brake_force 500", "string ID");
 		WorkshopScene.CpartPrefab("tank", "string HBname FuelTank", "string filename tank_dp", "link consumers-engine-jetengine-thruster", "string ID");
 		WorkshopScene.CpartPrefab("engine", "string HBname Engine", "string filename engine_dp", "string ID");
-		CreatorScene.Dpart("wheel_dp"); CreatorScene.Dpart("tank_dp"); CreatorScene.Dpart("engine_dp", "engine");
-		WorkshopScene.WriteVehicle("t", "wheel", "tank", "wheel", "engine");
-		w = WorkshopScene.current;
+		WorkshopScene.CpartPrefab("seat", "string HBname Player", "string filename seat_dp", "string ID");
+		CreatorScene.Dpart("wheel_dp"); CreatorScene.Dpart("tank_dp"); CreatorScene.Dpart("engine_dp", "engine"); CreatorScene.Dpart("seat_dp", "seat_cam");
+		WorkshopScene.WriteVehicle("t", cparts);
 		Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "t", "Loadouts"));
-		return CreatorScene.MainCreator(w);
+		return WorkshopScene.current;
 	}
 	static bool Holds (string file, params string[] triple) {
 		MemoryStream m = new MemoryStream();
@@ -24,7 +24,8 @@ public class CreatorTests : GameTest {
 
 	[Fact]
 	public void MainCreatorLoadsSelectsEditsLinksTestsPhysicsAndBakes () {
-		main_controler mc = BakedVehicle(out Workshop w);
+		Workshop w = Vehicle("wheel", "tank", "wheel", "engine");
+		main_controler mc = CreatorScene.MainCreator(w);
 		w.ws.SwitchToMainCreator();
 		Engine.RunFrames(20);
 		Rigidbody body = mc.main_container.GetComponentInChildren<Rigidbody>();
@@ -80,5 +81,88 @@ public class CreatorTests : GameTest {
 		Assert.False(mc.forgot_to_bake);
 		Assert.True(Holds(file, "float", "brake_force", "700"));
 		Assert.True(Holds(file, "link", "consumers-engine-jetengine-thruster", tank.GetValue("consumers-engine-jetengine-thruster")));
+	}
+
+	// J25: the world, with the player's quantum cube and the camera's game_controler.
+	static quantum_cube_controler World (out game_controler gc) {
+		game_controler g = null; quantum_cube_controler q = null;
+		Engine.RegisterLevel("world", () => {
+			GameObject cam = Build("Main Camera", go => {
+				go.tag = "MainCamera"; go.AddComponent<Camera>();
+				g = go.AddComponent<game_controler>();
+				g.fixed_node_prefab = Engine.Prefab("fixed_node").transform;
+				GameObject bodie = Engine.Prefab("empty_bodie");
+				bodie.AddComponent<MeshFilter>(); bodie.AddComponent<MeshRenderer>(); bodie.AddComponent<Rigidbody>();
+				g.empty_bodie = bodie.transform;
+				g.empty_wscomponent = Engine.Prefab("empty_wscomponent").transform;
+				g.creation_effect = Engine.Prefab("creation_effect").transform;
+			});
+			GameObject player = new GameObject("Player"); player.SetActive(false);
+			player_controler pc = player.AddComponent<player_controler>();
+			pc.current_vehicle_name = "t";
+			GameObject cube = Engine.Prefab("throwable_quantum_cube");
+			cube.tag = "quantum_cube";
+			cube.AddComponent<Rigidbody>(); cube.AddComponent<BoxCollider>().size = Vector3.one * 0.3f;
+			quantum_cube qc = cube.AddComponent<quantum_cube>();
+			qc.fail_effect = Engine.Prefab("fail_effect").transform;
+			qc.check_layer = 1 << LayerMask.NameToLayer("ground");
+			q = Build("quantum_cube", go => {
+				quantum_cube_controler c = go.AddComponent<quantum_cube_controler>();
+				c.player_code = pc; c.throwable_quantum_cube = cube.transform; c.throw_force = 500f;
+				c.throw_pivot = Child(go, "throw_pivot").transform;
+			}).GetComponent<quantum_cube_controler>();
+			q.transform.position = new Vector3(0f, 2f, 0f);
+		});
+		Application.LoadLevel("world");
+		Engine.RunFrames(2);
+		gc = g;
+		return q;
+	}
+
+	[Fact]
+	public void QuantumCubeThrowSpawnsTheBakedVehicleWhereItLands () {
+		Vehicle("seat", "wheel", "tank", "engine");
+		quantum_cube_controler q = World(out game_controler gc);
+		q.EnableUse();
+		q.Fire();
+		Transform cube = q.cur_cube;
+		Vector3 landed = Vector3.zero;
+		for (int i = 0; i < 300 && !cube.rigidbody.isKinematic; i++) { landed = cube.position; Engine.Step(); }
+		for (int i = 0; i < 600 && cube != null; i++) Engine.Step();
+		Assert.True(cube == null);
+		GameObject body = GameObject.Find("t_0");
+		Assert.True(Vector3.Distance(landed, body.transform.position) < 3f);
+		Assert.False(body.rigidbody.isKinematic);
+		Assert.Equal(4, body.GetComponentsInChildren<workshop_component>().Length);
+		Assert.NotNull(body.transform.GetComponentInChildren<BoxCollider>());
+		Assert.Equal(LayerMask.NameToLayer("vehicle_phy"), body.GetComponentInChildren<BoxCollider>().gameObject.layer);
+		Assert.Single(GameObject.FindGameObjectWithTag("persistant").GetComponent<persistant>().vehicle_list);
+
+		// no such vehicle: the cube is told FailedSpawn, shows its fail effect and goes
+		GameObject other = (Object.Instantiate(q.throwable_quantum_cube) as Transform).gameObject;
+		gc.SpawnVehicle("nothing", other.transform);
+		Engine.Step();
+		Assert.True(other == null);
+		Assert.NotNull(GameObject.Find("fail_effect(Clone)"));
+	}
+
+	[Fact]
+	public void TestDriveLoadsTheCurrentVehicle () {
+		Vehicle("seat", "wheel", "tank", "engine");
+		Engine.RegisterLevel("test_drive", () => Build("spawner", go => {
+			temp_vehicle_spawner s = go.AddComponent<temp_vehicle_spawner>();
+			s.cam = Make("cam", typeof(Camera), typeof(Rigidbody)).transform;
+			s.fixed_node = Child(go, "fixed_node").transform;
+			GameObject chassis = Engine.Prefab("empty_chassis");
+			chassis.AddComponent<MeshFilter>(); chassis.AddComponent<MeshCollider>(); chassis.AddComponent<Rigidbody>();
+			s.empty_chassis = chassis.transform;
+			s.empty_gameObject = Engine.Prefab("empty_gameObject").transform;
+		}));
+		Application.LoadLevel("test_drive");
+		Engine.Run(1.5f);
+		temp_vehicle_spawner sp = Object.FindObjectOfType<temp_vehicle_spawner>();
+		Assert.Equal(4, sp.GetComponentsInChildren<workshop_component>().Length);
+		Assert.Equal(GameObject.FindGameObjectWithTag("seat_cam").transform, sp.cam.parent);
+		Assert.Equal(new Vector3(0f, -20f, 0f), Physics.gravity);
 	}
 }

@@ -59,6 +59,16 @@ public class temp_vehicle_spawner : MonoBehaviour {
 		ReadVector3Array16bit(bodie_offsets, buf);
 		float[] bodie_masses = new float[bodie_count];
 		ReadFloatArray16bit(bodie_masses, buf);
+		Vector3[] bodie_center_of_mass = new Vector3[bodie_count];
+		ReadVector3Array16bit(bodie_center_of_mass, buf);
+		int bodie_collider_count = buf.ReadUInt16();
+		for(int i = 0; i < bodie_collider_count; i++){
+			buf.ReadUInt16();
+		}
+		Vector3[] bodie_collider_localpos = new Vector3[bodie_collider_count];
+		ReadVector3Array16bit(bodie_collider_localpos, buf);
+		Vector3[] bodie_collider_size = new Vector3[bodie_collider_count];
+		ReadVector3Array16bit(bodie_collider_size, buf);
 		
 		//Create Bodies
 		List<Transform> bodie_list = new List<Transform>();
@@ -78,7 +88,7 @@ public class temp_vehicle_spawner : MonoBehaviour {
 		
 		//Load Workshop Stuff
 		List<Transform> all_comps = new List<Transform>();
-		for(int loadout = 0; loadout < 5; loadout++){
+		for(int loadout = 0; loadout < 1; loadout++){
 			
 			//Read Combine Data
 			int no_combine_obj_count = buf.ReadUInt16();
@@ -141,6 +151,7 @@ public class temp_vehicle_spawner : MonoBehaviour {
 		for(int i = 0; i < hinge_joint_count; i++){
 			hinge_from_index[i] = buf.ReadUInt16();
 			hinge_to_index[i] = buf.ReadUInt16();
+			buf.ReadUInt16();
 		}
 		ReadVector3Array16bit(hinge_anchors, buf);
 		ReadVector3Array16bit(hinge_axiss, buf);
@@ -175,6 +186,7 @@ public class temp_vehicle_spawner : MonoBehaviour {
 		for(int i = 0; i < spring_joint_count; i++){
 			spring_from_index[i] = buf.ReadUInt16();
 			spring_to_index[i] = buf.ReadUInt16();
+			buf.ReadUInt16();
 		}
 		ReadVector3Array16bit(spring_anchors, buf);
 		ReadFloatArray16bit(spring_springs, buf);
@@ -204,6 +216,7 @@ public class temp_vehicle_spawner : MonoBehaviour {
 		for(int i = 0; i < char_joint_count; i++){
 			char_from_index[i] = buf.ReadUInt16();
 			char_to_index[i] = buf.ReadUInt16();
+			buf.ReadUInt16();
 		}
 		ReadVector3Array16bit(char_anchors, buf);
 		ReadVector3Array16bit(char_axiss, buf);
@@ -255,6 +268,7 @@ public class temp_vehicle_spawner : MonoBehaviour {
 		for(int i = 0; i < config_joint_count; i++){
 			config_from_index[i] = buf.ReadUInt16();
 			config_to_index[i] = buf.ReadUInt16();
+			buf.ReadUInt16();
 		}
 		ReadVector3Array16bit(config_anchors, buf);
 		ReadVector3Array16bit(config_axiss, buf);
