@@ -165,4 +165,55 @@ public class CreatorTests : GameTest {
 		Assert.Equal(GameObject.FindGameObjectWithTag("seat_cam").transform, sp.cam.parent);
 		Assert.Equal(new Vector3(0f, -20f, 0f), Physics.gravity);
 	}
+
+	// J22: a part object on a body, as the spawners make it: values set, given an ID, its Dpart loaded under it.
+	static workshop_component Part (GameObject body, params string[] values) {
+		workshop_component wc = Child(body, "part", typeof(workshop_component)).GetComponent<workshop_component>();
+		wc.values = values;
+		wc.InitializeWithID();
+		wc.LoadFromFilename();
+		wc.SetBodies(new[] { new Bodie { bodie = body.transform } });
+		return wc;
+	}
+
+	[Fact]
+	public void ComponentValuesBytesDpartsAndWiring () {
+		Build("persistant", go => { go.tag = "persistant"; AddInput(go); });
+		Build("Main Camera", go => {
+			go.tag = "MainCamera"; go.AddComponent<Camera>();
+			workshop_controler ws = go.AddComponent<workshop_controler>(); ws.enabled = false; ws.menu_camera = go.transform;
+		});
+		GameObject body = Build("body", go => go.AddComponent<Rigidbody>().isKinematic = true);
+		GameObject wheel_dp = CreatorScene.Dpart("wheel_dp", "wheel", typeof(WheelCollider), typeof(hb_wheel));
+		wheel_dp.GetComponent<hb_wheel>().wheel = wheel_dp.GetComponent<WheelCollider>();
+		CreatorScene.Dpart("engine_dp", "engine", typeof(hb_engine)).GetComponent<hb_engine>().gear_ratio = new[] { 3f, 2f };
+		CreatorScene.Dpart("tank_dp", "Untagged", typeof(hb_fuel_tank)).GetComponent<hb_fuel_tank>().fuel = 50f;
+
+		string[] wheel_values = { "string HBname Wheel", "string filename wheel_dp", "float brake_force 20000", "string ID" };
+		workshop_component defaults = Make("defaults", typeof(workshop_component)).GetComponent<workshop_component>();
+		defaults.values = wheel_values;
+		defaults.Initialize();
+		Assert.Equal(new[] { "Wheel", "wheel_dp", "20000", "-" }, defaults.vals);
+
+		workshop_component wheel = Part(body, wheel_values);
+		workshop_component engine = Part(body, "string HBname CombustionEngine", "string filename engine_dp", "link wheels-wheel " + wheel.GetValue("ID"), "string ID");
+		workshop_component tank = Part(body, "string HBname FuelTank", "string filename tank_dp", "link consumers-engine-jetengine-thruster " + engine.GetValue("ID"), "string ID");
+		Assert.NotEqual("-", wheel.GetValue("ID"));
+		Assert.NotEqual(wheel.GetValue("ID"), engine.GetValue("ID"));
+		Assert.NotNull(wheel.transform.Find("wheel_dp(Clone)").GetComponent<hb_wheel>());
+
+		// bytes round-trip: each value's type and id, and its current value
+		defaults.ReadComponentFromBytes(tank.WriteComponentToBytes());
+		Assert.Equal("link consumers-engine-jetengine-thruster", defaults.values[2]);
+		Assert.Equal(tank.vals, defaults.vals);
+
+		// applied: the brake force clamped into the wheel, the wheel given to the engine, the tank feeding the engine
+		foreach (workshop_component c in new[] { wheel, engine, tank }) c.SendMessage("ApplyComponent");
+		Engine.RunFrames(3);
+		Assert.Equal("10000", wheel.GetValue("brake_force"));
+		Assert.Equal(10000f, wheel.GetComponentInChildren<hb_wheel>().brake_torque);
+		hb_engine motor = engine.GetComponentInChildren<hb_engine>();
+		Assert.Equal(new[] { wheel.GetComponentInChildren<WheelCollider>() }, motor.wheels);
+		Assert.Equal(new[] { tank.GetComponentInChildren<hb_fuel_tank>() }, motor.fueltanks);
+	}
 }
