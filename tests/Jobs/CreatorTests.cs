@@ -9,8 +9,9 @@ public class CreatorTests : GameTest {
 	static Workshop Vehicle (params string[] cparts) {
 		WorkshopScene.CpartPrefab("wheel", "string HBname Wheel", "string filename wheel_dp", "float brake_force 500", "string ID");
 		WorkshopScene.CpartPrefab("tank", "string HBname FuelTank", "string filename tank_dp", "link consumers-engine-jetengine-thruster", "string ID");
-		WorkshopScene.CpartPrefab("engine", "string HBname Engine", "string filename engine_dp", "string ID");
-		WorkshopScene.CpartPrefab("seat", "string HBname Player", "string filename seat_dp", "string ID");
+		WorkshopScene.CpartPrefab("engine", "string HBname Engine", "string filename engine_dp", "string ID",
+			"drawlink gear-seat_cam", "drawdata gear wd_engine_gear*Center*10*20*1*1");
+		WorkshopScene.CpartPrefab("seat", "string HBname Player", "string filename seat_dp", "drawscreen screen", "string ID");
 		CreatorScene.Dpart("wheel_dp"); CreatorScene.Dpart("tank_dp"); CreatorScene.Dpart("engine_dp", "engine"); CreatorScene.Dpart("seat_dp", "seat_cam");
 		WorkshopScene.WriteVehicle("t", cparts);
 		Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "t", "Loadouts"));
@@ -215,5 +216,47 @@ public class CreatorTests : GameTest {
 		hb_engine motor = engine.GetComponentInChildren<hb_engine>();
 		Assert.Equal(new[] { wheel.GetComponentInChildren<WheelCollider>() }, motor.wheels);
 		Assert.Equal(new[] { tank.GetComponentInChildren<hb_fuel_tank>() }, motor.fueltanks);
+	}
+
+	[Fact]
+	public void CockpitLayoutPlacesDragsAndSavesAGauge () {
+		Workshop w = Vehicle("seat", "wheel", "tank", "engine");
+		CreatorScene.Widget<wd_engine_gear>("wd_engine_gear");
+		main_controler mc = CreatorScene.MainCreator(w);
+		w.ws.SwitchToMainCreator();
+		Engine.RunFrames(20);
+		Transform seat = CreatorScene.Selector(mc, "Player"), engine = CreatorScene.Selector(mc, "Engine");
+		workshop_component engine_c = engine.parent.GetComponent<workshop_component>();
+
+		// the engine's gear gauge is drawn on the seat's screen
+		WorkshopScene.Click(engine.position);
+		Engine.Step();
+		CreatorScene.Setting(mc, "gear").SendMessage("OnLink");
+		WorkshopScene.Click(seat.parent.position);
+		Assert.Equal(seat.parent.GetComponent<workshop_component>().GetValue("ID"), engine_c.GetValueWithType("gear-seat_cam", "drawlink"));
+
+		// editing the seat's screen places the gauge where its drawdata says
+		WorkshopScene.Click(seat.position);
+		Engine.Step();
+		CreatorScene.Setting(mc, "screen").SendMessage("OnDrawEdit");
+		Engine.RunFrames(2);
+		widget_controler wc = mc.widget_panel.GetComponent<widget_controler>();
+		Transform gauge = Assert.Single(wc.widgets);
+		Assert.Equal(wc.widget_container.Find("Center/Panel"), gauge.parent);
+		Assert.Equal(new Vector3(10f, 20f, 0f), gauge.localPosition);
+		Assert.Equal(engine.parent, gauge.GetComponent<ind_widget>().GetWidgetTarget());
+
+		// pressed and dragged over the panel it moves; applying the layout writes its drawdata
+		UICamera.hoveredObject = gauge.gameObject;
+		Engine.SetMousePosition(new Vector3(100f, 100f, 0f));
+		gauge.Find("widget_work_face").SendMessage("OnClick");
+		Engine.SetKey("mouse 0", true);
+		Engine.SetMousePosition(new Vector3(130f, 140f, 0f));
+		Engine.Step();
+		Engine.SetKey("mouse 0", false);
+		Engine.Step();
+		Assert.Equal(new Vector3(40f, 60f, 0f), gauge.localPosition);
+		mc.ApplyLayoutSettings();
+		Assert.Equal("wd_engine_gear*Center*40*60*1*1", engine_c.GetValueWithType("gear", "drawdata"));
 	}
 }
