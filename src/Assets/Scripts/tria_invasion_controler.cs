@@ -77,8 +77,8 @@ public class tria_invasion_controler : MonoBehaviour
 		{
 			Vector3 spawn_position=sheep.position;
 			string sheep_name=sheep.gameObject.name;
-			string target_path=sheep.GetComponent<tria_bigsheep_ai>().target.gameObject.name;
-			networkView.RPC("SpawnBigSheepNet", npl,spawn_position,sheep_name,target_path);
+			Vector3 target_position=sheep.GetComponent<tria_bigsheep_ai>().target_position;
+			networkView.RPC("SpawnBigSheepNet", npl,spawn_position,sheep_name,target_position);
 		}
 		foreach(Transform sheep in fastsheeps)
 		{
@@ -91,7 +91,7 @@ public class tria_invasion_controler : MonoBehaviour
 		{
 			Vector3 spawn_position=sheep.position;
 			string sheep_name=sheep.gameObject.name;
-			networkView.RPC("SpawnFighterNet", npl,spawn_position,sheep_name);
+			networkView.RPC("SpawnFighterNet", npl,spawn_position,sheep_name,sheep.networkView.viewID);
 		}
 		foreach(Transform sheep in mothers)
 		{
@@ -604,7 +604,7 @@ public class tria_invasion_controler : MonoBehaviour
 		{
 			Transform sheep = Instantiate(bigsheep_prefab,spawn_position,Quaternion.identity) as Transform;
 			sheep.parent=transform;
-			sheeps.Add(sheep);
+			bigsheeps.Add(sheep);
 			sheep.gameObject.name=sheep_name;
 			
 			tria_bigsheep_ai ai = sheep.GetComponent<tria_bigsheep_ai>();
@@ -754,7 +754,7 @@ public class tria_invasion_controler : MonoBehaviour
 		{
 			Transform deployer = Instantiate(mothership_prefab,spawn_position,Quaternion.identity) as Transform;
 			deployer.parent=transform;
-			sheeps.Add(deployer);
+			mothers.Add(deployer);
 			deployer.gameObject.name=deployer_name;
 			
 			tria_mothership_ai ai = deployer.GetComponent<tria_mothership_ai>();
@@ -768,7 +768,7 @@ public class tria_invasion_controler : MonoBehaviour
 	{
 		Transform deployer = Instantiate(mothership_prefab,spawn_position,Quaternion.identity) as Transform;
 		deployer.parent=transform;
-		sheeps.Add(deployer);
+		mothers.Add(deployer);
 		deployer.gameObject.name=sheep_name;
 		
 		tria_mothership_ai ai = deployer.GetComponent<tria_mothership_ai>();

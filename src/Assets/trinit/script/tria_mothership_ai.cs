@@ -57,7 +57,7 @@ public class tria_mothership_ai : MonoBehaviour
 	{
 		if (!blowing_up)
 		{
-			transform.Translate(transform.forward * speed * Time.deltaTime);
+			transform.Translate(transform.forward * speed * Time.deltaTime, Space.World);
 			
 			if (target)
 			{

@@ -24,7 +24,7 @@ public class tria_sheep_ai : MonoBehaviour
 	{
 		if (!blowing_up)
 		{
-			transform.Translate(transform.forward * speed * Time.deltaTime);
+			transform.Translate(transform.forward * speed * Time.deltaTime, Space.World);
 			
 			if (target)
 			{
