@@ -134,6 +134,21 @@ public class EnemyTests : GameTest {
 		Assert.True(inv == null);
 	}
 
+	[Fact]
+	public void ALateJoinerIsToldOfEveryAlienInTheFormItsHandlersTake () {
+		Network.InitializeServer(4, 25000, false);
+		Player(new Vector3(5000f, 0f, 0f));
+		Transform inv = ((tria_invasion_controler)Object.Instantiate(Invasion(17))).transform;
+		Engine.Run(6.5f);
+		NetworkPlayer late = NetworkHost.ConnectPlayer();
+		List<NetworkHost.SentRPC> told = new List<NetworkHost.SentRPC>();
+		foreach (NetworkHost.SentRPC r in NetworkHost.sent) if (r.target.Equals(late)) told.Add(r);
+		Assert.Equal(5, told.FindAll(r => r.name == "SpawnBigSheepNet").Count);
+		Assert.Single(told.FindAll(r => r.name == "SpawnMotherNet"));
+		foreach (NetworkHost.SentRPC r in told) NetworkHost.SendRPC(r.view, late, r.name, r.args);
+		Assert.DoesNotContain(Engine.log, l => l.StartsWith("Error"));
+	}
+
 	// A target blimp prefab: the blimp with its controller and the wreck it leaves.
 	static Transform Blimp (string name) {
 		target_blimp_controler b = Engine.Prefab(name).AddComponent<target_blimp_controler>();
@@ -201,6 +216,7 @@ public class EnemyTests : GameTest {
 			bs.blimp_spawner_container_v0 = containers[0]; bs.blimp_spawner_container_v1 = containers[1];
 			bs.blimp_spawner_container_v1pack = containers[2]; bs.blimp_spawner_container_v2 = containers[3];
 		}).GetComponent<blimp_system_controler>();
+		Time.fixedDeltaTime = 0.5f; // nothing here uses physics: long waves, few fixed steps
 		Engine.Run(1f);
 		sys.StartBlimpSkirmish();
 		Assert.True(sys.wave_audio.isPlaying);
