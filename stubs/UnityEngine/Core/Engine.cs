@@ -433,7 +433,11 @@ namespace UnityEngine {
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					if (f.IsNotSerialized || f.IsInitOnly) continue;
 					if (!engine_type && !((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && Serializable(f.FieldType))) continue;
-					f.SetValue(to, CopyValue(f.GetValue(from), map, engine_type, 0));
+					object v = f.GetValue(from);
+					// a serialized asset never holds a null list or array: Unity gives the clone an empty one
+					if (v == null && !engine_type && f.FieldType.IsArray) v = Array.CreateInstance(f.FieldType.GetElementType(), 0);
+					else if (v == null && !engine_type && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(f.FieldType);
+					f.SetValue(to, CopyValue(v, map, engine_type, 0));
 				}
 			}
 		}
