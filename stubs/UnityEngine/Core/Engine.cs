@@ -468,7 +468,7 @@ namespace UnityEngine {
 			if (engine_type || !t.IsDefined(typeof(SerializableAttribute), false)) return value;
 			object copy = Activator.CreateInstance(t, true);
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-				if (!f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+				if (!f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false) || t.Assembly == typeof(Engine).Assembly))
 					f.SetValue(copy, CopyValue(f.GetValue(value), map, false, depth + 1));
 			return copy;
 		}
