@@ -1,0 +1,70 @@
+// Scene pieces for the key-binding, tutorial, music, story, sky and NGUI helper jobs (J9-J15).
+using System;
+using UnityEngine;
+
+public static class ToolsScene {
+	// The "persistant" object as the login scene leaves it (its Awake found the GameController menu anchor under a UIRoot).
+	public static persistant Persistant () {
+		Engine.RegisterLevel("login", () => {});
+		GameObject root = GameTest.Make("UI Root", typeof(UIRoot));
+		GameTest.Child(root, "GameController").tag = "GameController";
+		return GameTest.Build("persistant", go => { go.tag = "persistant"; go.AddComponent<persistant>(); GameTest.AddInput(go); }).GetComponent<persistant>();
+	}
+
+	// A paging grid as the menus hold it: UIGrid, grid_page_maker and its two page buttons.
+	public static Transform Grid (GameObject parent, string name) {
+		GameObject g = GameTest.Child(parent, name, typeof(UIGrid));
+		grid_page_maker p = g.AddComponent<grid_page_maker>();
+		p.dec_button = GameTest.Child(parent, name + "Dec").transform;
+		p.inc_button = GameTest.Child(parent, name + "Inc").transform;
+		return g.transform;
+	}
+
+	// The key-binding row prefab: name, type icon, a button per binding (Label, Background tween), switches and locks.
+	public static Transform KeyBindItem () {
+		GameObject item = Engine.Prefab("keybind_item");
+		GameTest.Child(item, "NameLabel", typeof(UILabel));
+		GameTest.Child(item, "type", typeof(UISlicedSprite));
+		foreach (string b in new[] { "KeyboardKey", "JoystickKey", "KeyboardAxis", "JoystickAxis", "KeyboardAxisLeftKey", "KeyboardAxisRightKey", "JoystickAxisLeftKey", "JoystickAxisRightKey" }) {
+			GameObject button = GameTest.Child(item, b);
+			button.AddComponent<UIButtonMessage>().functionName = "Change" + b;
+			GameTest.Child(button, "Label", typeof(UILabel));
+			GameTest.Child(button, "Background", typeof(TweenPosition));
+		}
+		foreach (string s in new[] { "KeyboardType", "JoystickType", "KeyboardInvert", "JoystickInvert" })
+			GameTest.Child(GameTest.Child(item, s), "type", typeof(UISlicedSprite));
+		GameObject adv = GameTest.Child(item, "AdvancedContainer");
+		foreach (string c in new[] { "C", "D", "E", "F" }) { GameTest.Child(adv, "AdvInfoLabel" + c); GameTest.Child(adv, "AdvPointer" + c); }
+		GameTest.Child(item, "lockKeyboard");
+		GameTest.Child(item, "lockJoystick");
+		return item.transform;
+	}
+
+	// The world menu on the player's menu camera, with the grids and row prefabs its Start fills.
+	public static worldmenu_controler WorldMenu () {
+		GameObject player = GameTest.Make("player");
+		player.tag = "Player";
+		return GameTest.Build("menu_camera", go => {
+			worldmenu_controler wm = go.AddComponent<worldmenu_controler>();
+			GameTest.Child(GameTest.Child(GameTest.Child(go, "CenterGUI"), "Faders"), "Black", typeof(TweenPosition));
+			wm.action_grid = Grid(go, "ActionGrid");
+			wm.vehicle_grid = Grid(go, "VehicleGrid");
+			wm.loadgame_grid = Grid(go, "LoadGameGrid");
+			wm.savegame_grid = Grid(go, "SaveGameGrid");
+			wm.player_keybind_grid = Grid(go, "PlayerKeyBindGrid");
+			wm.vehicle_keybind_grid = Grid(go, "VehicleKeyBindGrid");
+			wm.new_vehicle_item = Engine.Prefab("new_vehicle_item").transform;
+			wm.newsavegame_item = Engine.Prefab("newsavegame_item").transform;
+			GameTest.Child(wm.newsavegame_item.gameObject, "NameLabel", typeof(UILabel));
+			wm.keybind_item = KeyBindItem();
+		}, player).GetComponent<worldmenu_controler>();
+	}
+
+	// The row of the key-binding grid that shows the named button.
+	public static Transform Row (Transform grid, string button) {
+		foreach (Transform t in grid)
+			if (t.Find("NameLabel").GetComponent<UILabel>().text == button) return t;
+		return null;
+	}
+	public static string Label (Transform row, string path) { return row.Find(path).GetComponent<UILabel>().text; }
+}
