@@ -51,3 +51,21 @@ public class KeyBindingTests : GameTest {
 		Assert.Equal(before, File.ReadAllBytes(Path.Combine(pdp, "inputManager.txt")));
 	}
 }
+
+public class WorkshopKeyBindingTests : GameTest {
+	[Fact]
+	public void WorkshopRebindsAKey () {
+		ToolsScene.Persistant();
+		workshop_controler ws = ToolsScene.Workshop();
+		Engine.Step();
+		Transform jump = ToolsScene.Row(ws.player_keybind_grid, "Jump");
+		Assert.Equal("space", ToolsScene.Label(jump, "KeyboardKey/Label"));
+		jump.Find("KeyboardKey").gameObject.SendMessage("OnClick");
+		Hold("j", 0.5f);
+		Assert.Equal("j", ToolsScene.Label(jump, "KeyboardKey/Label"));
+		Engine.Reset();
+		eInput again = null;
+		Build("persistant", go => again = AddInput(go));
+		Assert.Equal("j", again.buttons[again.JUMP].keyboard_key);
+	}
+}

@@ -1,5 +1,6 @@
 // Scene pieces for the key-binding, tutorial, music, story, sky and NGUI helper jobs (J9-J15).
 using System;
+using System.IO;
 using UnityEngine;
 
 public static class ToolsScene {
@@ -67,4 +68,59 @@ public static class ToolsScene {
 		return null;
 	}
 	public static string Label (Transform row, string path) { return row.Find(path).GetComponent<UILabel>().text; }
+
+	// A child at a '/' path under root, made where missing, with the components given on the last one.
+	public static GameObject At (GameObject root, string path, params Type[] components) {
+		GameObject go = root;
+		foreach (string n in path.Split('/')) {
+			Transform t = go.transform.Find(n);
+			go = t != null ? t.gameObject : GameTest.Child(go, n);
+		}
+		foreach (Type c in components) go.AddComponent(c);
+		return go;
+	}
+
+	// The workshop camera (Camera.main) with its creators, menu anchors, key-binding grids and side-view tutorial panel.
+	public static workshop_controler Workshop () {
+		GameObject menu = GameTest.Make("menu_camera");
+		foreach (string panel in new[] { "LeftTopAnchor/MainPanel/MainCreatorPanel", "RightTopAnchor/SettingsPanel/SetPanel", "LeftTopAnchor/ChassisPanel", "LeftTopAnchor/PartPanel", "LeftTopAnchor/VehiclePanel", "BottomLeftAnchor/MainPanel", "LeftTopAnchor/BrowserPanel", "CenterAnchor" })
+			At(menu, panel, typeof(TweenPosition), typeof(panel_hider));
+		At(menu, "LeftTopAnchor/MainPanel", typeof(TweenPosition));
+		At(menu, "RightTopAnchor/SettingsPanel", typeof(TweenPosition));
+		At(menu, "LeftTopAnchor/MainPanel/MainCreatorPanel/PictureButton/Picture", typeof(UITexture));
+		GameObject tutorial = GameTest.Build("TutorialPanel", go => {
+			go.AddComponent<TweenPosition>();
+			tutorial_controler tc = go.AddComponent<tutorial_controler>();
+			tc.tutorial_label = GameTest.Child(go, "Label", typeof(UILabel)).transform;
+			tc.tutorial_image = GameTest.Child(go, "Image", typeof(UITexture)).transform;
+			GameTest.Child(go, "Title", typeof(UILabel));
+		}, At(menu, "BottomRightAnchor"));
+		return GameTest.Build("Main Camera", go => {
+			go.tag = "MainCamera";
+			go.AddComponent<Camera>();
+			go.AddComponent<free_cam_controler>();
+			workshop_controler ws = go.AddComponent<workshop_controler>();
+			ws.menu_camera = menu.transform;
+			ws.main_transform = GameTest.Make("main").transform;
+			GameTest.Child(ws.main_transform.gameObject, "cam_point");
+			ws.part_creator_transform = GameTest.Make("part_creator").transform;
+			ws.chassis_creator_transform = GameTest.Make("chassis_creator").transform;
+			ws.vehicle_creator_transform = GameTest.Make("vehicle_creator").transform;
+			ws.mover_arrow_transform = GameTest.Make("mover_arrow", typeof(axis_mover)).transform;
+			ws.vehiclename_label = GameTest.Make("vehiclename", typeof(UILabel)).transform;
+			ws.player_keybind_grid = Grid(menu, "PlayerKeyBindGrid");
+			ws.vehicle_keybind_grid = Grid(menu, "VehicleKeyBindGrid");
+			ws.keybind_item = KeyBindItem();
+		}).GetComponent<workshop_controler>();
+	}
+
+	// A folder shipped under src/StreamingAssets, copied into the test's streamingAssetsPath.
+	public static void Streaming (string streaming, string folder) {
+		string from = GameTest.ProjectFile("src/StreamingAssets/" + folder);
+		foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories)) {
+			string to = Path.Combine(streaming, folder, Path.GetRelativePath(from, f));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(f, to, true);
+		}
+	}
 }

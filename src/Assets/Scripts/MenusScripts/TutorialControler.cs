@@ -25,9 +25,9 @@ public class tutorial_controler : MonoBehaviour {
 		
 		if(pers.sideview_tutorial != string.Empty)
 		{
-			if(File.Exists(root_url + "Manual/" + pers.sideview_tutorial + ".txt"))
+			if(File.Exists(root_url + "Tutorials/" + pers.sideview_tutorial + ".txt"))
 			{
-				StreamReader READER = new StreamReader(root_url + "Manual/" + pers.sideview_tutorial + ".txt");
+				StreamReader READER = new StreamReader(root_url + "Tutorials/" + pers.sideview_tutorial + ".txt");
 				string tut_text = READER.ReadToEnd();
 				READER.Close();
 				
