@@ -5,11 +5,16 @@ using UnityEngine;
 
 public static class ToolsScene {
 	// The "persistant" object as the login scene leaves it (its Awake found the GameController menu anchor under a UIRoot).
-	public static persistant Persistant () {
+	public static persistant Persistant (params Type[] more) {
 		Engine.RegisterLevel("login", () => {});
 		GameObject root = GameTest.Make("UI Root", typeof(UIRoot));
 		GameTest.Child(root, "GameController").tag = "GameController";
-		return GameTest.Build("persistant", go => { go.tag = "persistant"; go.AddComponent<persistant>(); GameTest.AddInput(go); }).GetComponent<persistant>();
+		return GameTest.Build("persistant", go => {
+			go.tag = "persistant";
+			go.AddComponent<persistant>();
+			GameTest.AddInput(go);
+			foreach (Type t in more) go.AddComponent(t);
+		}).GetComponent<persistant>();
 	}
 
 	// A paging grid as the menus hold it: UIGrid, grid_page_maker and its two page buttons.
@@ -41,12 +46,25 @@ public static class ToolsScene {
 		return item.transform;
 	}
 
-	// The world menu on the player's menu camera, with the grids and row prefabs its Start fills.
+	// The world menu on the player's menu camera, with the grids, panels and row prefabs its Start fills;
+	// the player's own controller is left asleep (these jobs need only the menu camera it names).
 	public static worldmenu_controler WorldMenu () {
-		GameObject player = GameTest.Make("player");
-		player.tag = "Player";
+		GameObject player = GameTest.Build("player", go => { go.tag = "Player"; go.AddComponent<player_controler>().enabled = false; });
 		return GameTest.Build("menu_camera", go => {
 			worldmenu_controler wm = go.AddComponent<worldmenu_controler>();
+			player.GetComponent<player_controler>().menu_camera = go.transform;
+			foreach (string panel in new[] { "VehicleKeyBindingsPanel", "PlayerKeyBindingsPanel", "ActionPanel" }) {
+				TweenPosition closed = At(go, panel, typeof(TweenPosition)).GetComponent<TweenPosition>();
+				closed.from = closed.to = closed.transform.localPosition = new Vector3(0, 1000, 0);
+			}
+			At(go, "TopGUI/TutorialPanel", typeof(TweenPosition));
+			At(go, "TopGUI/TutorialPanel/Label", typeof(UILabel));
+			wm.map_objective_panel = At(go, "MapObjective", typeof(TweenPosition)).transform;
+			At(go, "MapObjective/Label", typeof(UILabel));
+			wm.action_item = Engine.Prefab("action_item").transform;
+			GameTest.Child(wm.action_item.gameObject, "NameLabel", typeof(UILabel));
+			At(wm.action_item.gameObject, "SelectButton/sprite", typeof(UITexture));
+			wm.vehicle_item = wm.action_item;
 			GameTest.Child(GameTest.Child(GameTest.Child(go, "CenterGUI"), "Faders"), "Black", typeof(TweenPosition));
 			wm.action_grid = Grid(go, "ActionGrid");
 			wm.vehicle_grid = Grid(go, "VehicleGrid");
@@ -122,5 +140,22 @@ public static class ToolsScene {
 			Directory.CreateDirectory(Path.GetDirectoryName(to));
 			File.Copy(f, to, true);
 		}
+	}
+
+	// The world's main camera with its task sound, and the music controler the tutorial cues.
+	public static music_controler WorldCamera () {
+		GameObject cam = GameTest.Make("Main Camera", typeof(Camera));
+		cam.tag = "MainCamera";
+		GameTest.Child(cam, "new_task_source", typeof(AudioSource));
+		return GameTest.Build("music", go => {
+			go.tag = "music_controler";
+			music_controler mc = go.AddComponent<music_controler>();
+			mc.track_audio = go.AddComponent<AudioSource>();
+			mc.ambient_audio_a = GameTest.Child(go, "ambient_a", typeof(AudioSource)).audio;
+			mc.ambient_audio_b = GameTest.Child(go, "ambient_b", typeof(AudioSource)).audio;
+			mc.tracks = new[] { AudioClip.Create("track0", 44100 * 60, 1, 44100, false, false), AudioClip.Create("track1", 44100 * 60, 1, 44100, false, false) };
+			mc.ambient_planes = AudioClip.Create("planes", 44100 * 30, 1, 44100, false, false);
+			mc.ambient_shore = AudioClip.Create("shore", 44100 * 30, 1, 44100, false, false);
+		}).GetComponent<music_controler>();
 	}
 }
