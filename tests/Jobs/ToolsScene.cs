@@ -59,6 +59,8 @@ public static class ToolsScene {
 			}
 			At(go, "TopGUI/TutorialPanel", typeof(TweenPosition));
 			At(go, "TopGUI/TutorialPanel/Label", typeof(UILabel));
+			At(go, "BottomGUI/SubtitlePanel", typeof(TweenPosition));
+			At(go, "BottomGUI/SubtitlePanel/Label", typeof(UILabel));
 			wm.map_objective_panel = At(go, "MapObjective", typeof(TweenPosition)).transform;
 			At(go, "MapObjective/Label", typeof(UILabel));
 			wm.action_item = Engine.Prefab("action_item").transform;
