@@ -186,8 +186,8 @@ public class worldmenu_controler : MonoBehaviour
 					case "NewVehiclePanel":
 					case "VehicleStatsPanel":
 					case "ShareVehiclePanel":
-					case "ShureRemoveVehicle":
-					case "ShureCloneVehicle":
+					case "ShureRemoveVehiclePanel":
+					case "ShureCloneVehiclePanel":
 						SwitchToPanel("ActionPanel");
 						break;
 						
@@ -911,8 +911,8 @@ public class worldmenu_controler : MonoBehaviour
 	{
         int index = GetSelectedActionVehicleIndex();
         if (index != -1) {
-            if (cur_vehicle_options_popup != null) {
-                Destroy(cur_vehicle_options_popup.gameObject);
+            if (cur_action_options_popup != null) {
+                Destroy(cur_action_options_popup.gameObject);
             }
             SwitchToPanel("VehicleStatsPanel");
         }
@@ -923,8 +923,8 @@ public class worldmenu_controler : MonoBehaviour
         int index = GetSelectedActionVehicleIndex();
         if (index != -1) {
 
-            if (cur_vehicle_options_popup != null) {
-                Destroy(cur_vehicle_options_popup.gameObject);
+            if (cur_action_options_popup != null) {
+                Destroy(cur_action_options_popup.gameObject);
             }
 
             SwitchToPanel("ShareVehiclePanel");
@@ -987,8 +987,8 @@ public class worldmenu_controler : MonoBehaviour
         int index = GetSelectedActionVehicleIndex();
         if (index != -1) {
 
-            if (cur_vehicle_options_popup != null) {
-                Destroy(cur_vehicle_options_popup.gameObject);
+            if (cur_action_options_popup != null) {
+                Destroy(cur_action_options_popup.gameObject);
             }
 
             VehicleItem item = action_items[index];
@@ -2979,6 +2979,9 @@ public class worldmenu_controler : MonoBehaviour
 		{
 			File.Move(path, path_to);
 		}
+		
+		if(File.Exists(root_url+old_filen+"/Vehicles/"+old_filen+"_img.png"))
+			File.Move(root_url+old_filen+"/Vehicles/"+old_filen+"_img.png", root_url+old_filen+"/Vehicles/"+filen+"_img.png");
 		
 		Directory.Move(root_url+old_filen, root_url+filen);
 		
