@@ -1,0 +1,119 @@
+// Shared world scene for the player jobs (J27-J33): ground, the Player with its menu_camera, "persistant", Camera.main.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class PlayerScene {
+	public GameObject pers, player, menu, cam;
+	public player_controler pc;
+	public persistant state;
+	public eInput input;
+	public player_cam_controler view;
+	public Transform hand;
+
+	// Every child a world-menu list item is looked up by (the same blank item serves every list).
+	static readonly string[] item_paths = { "NameLabel", "DateLabel", "type", "SelectButton/sprite", "LoadGameButton/sprite", "SaveGameButton/sprite",
+		"KeyboardKey/Label", "KeyboardAxis/Label", "KeyboardAxisLeftKey/Label", "KeyboardAxisRightKey/Label", "KeyboardType/type", "KeyboardInvert/type",
+		"JoystickKey/Label", "JoystickAxis/Label", "JoystickAxisLeftKey/Label", "JoystickAxisRightKey/Label", "JoystickType/type", "JoystickInvert/type",
+		"lockKeyboard", "lockJoystick", "AdvancedContainer/AdvInfoLabelC", "AdvancedContainer/AdvInfoLabelD", "AdvancedContainer/AdvInfoLabelE",
+		"AdvancedContainer/AdvInfoLabelF", "AdvancedContainer/AdvPointerC", "AdvancedContainer/AdvPointerD", "AdvancedContainer/AdvPointerE", "AdvancedContainer/AdvPointerF" };
+	// The menu_camera parts the player, the world menu and the pickups play or write to.
+	static readonly string[] tweened = { "LeftTopGUI/Panel", "LeftBottomGUI/ChatPanel", "LeftBottomGUI/ChatInputPanel", "LeftBottomGUI/Panel/quantumcube_icon",
+		"LeftBottomGUI/Panel/verrekijker_icon", "BottomGUI/SubtitlePanel", "CenterGUI/Faders/Black", "CenterGUI/Faders/Col", "MainBackgroundPanel",
+		"ManualBackgroundPanel", "MainMenuPanel", "ShopPanel", "ActionPanel", "MapPanel" };
+	static readonly string[] labelled = { "LeftTopGUI/Panel/Label", "LeftBottomGUI/ChatPanel/Label", "BottomGUI/SubtitlePanel/Label", "BottomGUI/SubtitlePanel/skipindicator",
+		"WidgetPanel/Center/Panel", "LeftTopGUI/Panel/orb_icon", "LeftTopGUI/Panel/orb_icon2", "LeftTopGUI/Panel/orb_icon3" };
+
+	// weapons: what the player carries, index 0 first (the empty hand is made here when none are given).
+	public PlayerScene (params Transform[] weapons) {
+		Engine.RegisterLevel("login", () => {});
+		GameObject ground = new GameObject("ground");
+		ground.AddComponent<BoxCollider>().size = new Vector3(200, 1, 200);
+		ground.transform.position = new Vector3(0, -0.5f, 0);
+
+		menu = new GameObject("menu_camera");
+		foreach (string p in tweened) Node(menu, p).AddComponent<TweenPosition>().enabled = false;
+		foreach (string p in labelled) Node(menu, p).AddComponent(p.Contains("orb_icon") ? typeof(UISlicedSprite) : typeof(UILabel));
+		Node(menu, "LeftBottomGUI/ChatInputPanel/Input").AddComponent<UIInput>();
+
+		player = GameTest.Build("Player", go => {
+			go.tag = "Player";
+			go.transform.position = new Vector3(0, 1, 0);
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<CapsuleCollider>();
+			GameObject pivot = GameTest.Child(go, "player_pivot");
+			pc = go.AddComponent<player_controler>();
+			pc.menu_camera = menu.transform;
+			pc.o_audio = pc.drown_audio = pc.chat_audio = go.AddComponent<AudioSource>();
+			pc.die_sounds = pc.vaporize_sounds = new[] { new AudioClip() };
+			pc.tasja = GameTest.Child(go, "tasja").transform;
+			pc.trigger_hand = GameTest.Child(pivot, "trigger_hand").transform;
+			pc.left_bag = GameTest.Child(go, "left_bag").transform;
+			pc.right_bag = GameTest.Child(go, "right_bag").transform;
+			pc.action_button_widget = Engine.Prefab("action_widget").transform;
+			if (weapons.Length == 0) weapons = new[] { GameTest.Child(go, "hand").transform };
+			pc.weapons = new List<Transform>(weapons);
+			rigidbody_character_motor motor = go.AddComponent<rigidbody_character_motor>();
+			player_input_controler pic = go.AddComponent<player_input_controler>();
+			pic.motor = motor; pic.controler = pc; pic.player_pivot = pivot.transform;
+			go.AddComponent<player_physics_grab>();
+		});
+		hand = pc.trigger_hand;
+
+		pers = GameTest.Build("persistant", go => {
+			go.tag = "persistant";
+			input = GameTest.AddInput(go);
+			state = go.AddComponent<persistant>();
+		});
+
+		cam = GameTest.Build("Main Camera", go => {
+			go.tag = "MainCamera";
+			go.AddComponent<Camera>();
+			go.AddComponent<Rigidbody>().isKinematic = true;
+			go.AddComponent<BlurEffect>().enabled = false;
+			view = go.AddComponent<player_cam_controler>();
+			view.target = player.transform.GetChild(0);
+			view.water_wall = GameTest.Child(go, "water_wall", typeof(MeshRenderer)).transform;
+			go.AddComponent<game_controler>();
+			camera_hit_effect hits = go.AddComponent<camera_hit_effect>();
+			hits.hit_widget = Engine.Prefab("hit_widget").transform;
+			GameTest.Child(go, "pickup_orb_source", typeof(AudioSource));
+		});
+
+		menu.SetActive(false);
+		worldmenu_controler wm = menu.AddComponent<worldmenu_controler>();
+		Transform item = Engine.Prefab("item").transform;
+		foreach (string p in item_paths) {
+			string leaf = p.Substring(p.LastIndexOf('/') + 1);
+			Node(item.gameObject, p).AddComponent(leaf == "type" ? typeof(UISlicedSprite) : leaf == "sprite" ? typeof(UITexture) : typeof(UILabel));
+		}
+		wm.action_grid = Node(menu, "ActionPanel/Grid").transform;
+		wm.vehicle_grid = Node(menu, "VehiclePanel/Grid").transform;
+		wm.loadgame_grid = Grid("LoadGamePanel/Grid");
+		wm.savegame_grid = Grid("SaveGamePanel/Grid");
+		wm.player_keybind_grid = Grid("PlayerKeyBindingsPanel/Grid");
+		wm.vehicle_keybind_grid = Grid("VehicleKeyBindingsPanel/Grid");
+		wm.action_item = wm.vehicle_item = wm.new_vehicle_item = wm.loadgame_item = wm.savegame_item = wm.newsavegame_item = wm.keybind_item = item;
+		menu.SetActive(true);
+	}
+
+	Transform Grid (string path) {
+		GameObject g = Node(menu, path);
+		g.AddComponent<UIGrid>();
+		grid_page_maker pages = g.AddComponent<grid_page_maker>();
+		pages.dec_button = GameTest.Child(g, "dec").transform;
+		pages.inc_button = GameTest.Child(g, "inc").transform;
+		return g.transform;
+	}
+
+	// The object at path under root, made with its parents where missing.
+	public static GameObject Node (GameObject root, string path) {
+		Transform t = root.transform;
+		foreach (string name in path.Split('/')) {
+			Transform next = t.Find(name);
+			t = next != null ? next : GameTest.Child(t.gameObject, name).transform;
+		}
+		return t.gameObject;
+	}
+}
+
