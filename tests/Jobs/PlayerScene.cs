@@ -11,12 +11,8 @@ public class PlayerScene {
 	public player_cam_controler view;
 	public Transform hand;
 
-	// Every child a world-menu list item is looked up by (the same blank item serves every list).
-	static readonly string[] item_paths = { "NameLabel", "DateLabel", "type", "SelectButton/sprite", "LoadGameButton/sprite", "SaveGameButton/sprite",
-		"KeyboardKey/Label", "KeyboardAxis/Label", "KeyboardAxisLeftKey/Label", "KeyboardAxisRightKey/Label", "KeyboardType/type", "KeyboardInvert/type",
-		"JoystickKey/Label", "JoystickAxis/Label", "JoystickAxisLeftKey/Label", "JoystickAxisRightKey/Label", "JoystickType/type", "JoystickInvert/type",
-		"lockKeyboard", "lockJoystick", "AdvancedContainer/AdvInfoLabelC", "AdvancedContainer/AdvInfoLabelD", "AdvancedContainer/AdvInfoLabelE",
-		"AdvancedContainer/AdvInfoLabelF", "AdvancedContainer/AdvPointerC", "AdvancedContainer/AdvPointerD", "AdvancedContainer/AdvPointerE", "AdvancedContainer/AdvPointerF" };
+	// The children a world-menu list item is looked up by (one blank item serves every list).
+	static readonly string[] item_paths = { "NameLabel", "DateLabel", "type", "SelectButton/sprite", "LoadGameButton/sprite", "SaveGameButton/sprite" };
 	// The menu_camera parts the player, the world menu and the pickups play or write to.
 	static readonly string[] tweened = { "LeftTopGUI/Panel", "LeftBottomGUI/ChatPanel", "LeftBottomGUI/ChatInputPanel", "LeftBottomGUI/Panel/quantumcube_icon",
 		"LeftBottomGUI/Panel/verrekijker_icon", "BottomGUI/SubtitlePanel", "CenterGUI/Faders/Black", "CenterGUI/Faders/Col", "MainBackgroundPanel",
@@ -31,7 +27,7 @@ public class PlayerScene {
 		ground.AddComponent<BoxCollider>().size = new Vector3(200, 1, 200);
 		ground.transform.position = new Vector3(0, -0.5f, 0);
 
-		menu = new GameObject("menu_camera");
+		menu = GameTest.Child(GameTest.Make("UI Root", typeof(UIRoot)), "menu_camera");
 		foreach (string p in tweened) Node(menu, p).AddComponent<TweenPosition>().enabled = false;
 		foreach (string p in labelled) Node(menu, p).AddComponent(p.Contains("orb_icon") ? typeof(UISlicedSprite) : typeof(UILabel));
 		Node(menu, "LeftBottomGUI/ChatInputPanel/Input").AddComponent<UIInput>();
@@ -54,17 +50,13 @@ public class PlayerScene {
 			if (weapons.Length == 0) weapons = new[] { GameTest.Child(go, "hand").transform };
 			pc.weapons = new List<Transform>(weapons);
 			rigidbody_character_motor motor = go.AddComponent<rigidbody_character_motor>();
+			motor.buoyancy_pivots = new Transform[0];
 			player_input_controler pic = go.AddComponent<player_input_controler>();
 			pic.motor = motor; pic.controler = pc; pic.player_pivot = pivot.transform;
+			pic.road_footstep_sounds = pic.swim_sounds = pic.jump_sounds = pc.die_sounds;
 			go.AddComponent<player_physics_grab>();
 		});
 		hand = pc.trigger_hand;
-
-		pers = GameTest.Build("persistant", go => {
-			go.tag = "persistant";
-			input = GameTest.AddInput(go);
-			state = go.AddComponent<persistant>();
-		});
 
 		cam = GameTest.Build("Main Camera", go => {
 			go.tag = "MainCamera";
@@ -80,21 +72,34 @@ public class PlayerScene {
 			GameTest.Child(go, "pickup_orb_source", typeof(AudioSource));
 		});
 
+		pers = GameTest.Build("persistant", go => {
+			go.tag = "persistant";
+			input = GameTest.AddInput(go);
+			state = go.AddComponent<persistant>();
+		});
+
 		menu.SetActive(false);
 		worldmenu_controler wm = menu.AddComponent<worldmenu_controler>();
-		Transform item = Engine.Prefab("item").transform;
-		foreach (string p in item_paths) {
-			string leaf = p.Substring(p.LastIndexOf('/') + 1);
-			Node(item.gameObject, p).AddComponent(leaf == "type" ? typeof(UISlicedSprite) : leaf == "sprite" ? typeof(UITexture) : typeof(UILabel));
-		}
-		wm.action_grid = Node(menu, "ActionPanel/Grid").transform;
-		wm.vehicle_grid = Node(menu, "VehiclePanel/Grid").transform;
+		Transform item = Item();
+		Node(menu, "PlayerKeyBindingsPanel").SetActive(false); // closed panels: their 66 key rows stay asleep
+		Node(menu, "VehicleKeyBindingsPanel").SetActive(false);
+		wm.action_grid = Grid("ActionPanel/Grid");
+		wm.vehicle_grid = Grid("VehiclePanel/Grid");
 		wm.loadgame_grid = Grid("LoadGamePanel/Grid");
 		wm.savegame_grid = Grid("SaveGamePanel/Grid");
 		wm.player_keybind_grid = Grid("PlayerKeyBindingsPanel/Grid");
 		wm.vehicle_keybind_grid = Grid("VehicleKeyBindingsPanel/Grid");
 		wm.action_item = wm.vehicle_item = wm.new_vehicle_item = wm.loadgame_item = wm.savegame_item = wm.newsavegame_item = wm.keybind_item = item;
 		menu.SetActive(true);
+	}
+
+	static Transform Item () {
+		GameObject item = Engine.Prefab("item");
+		foreach (string p in item_paths) {
+			string leaf = p.Substring(p.LastIndexOf('/') + 1);
+			Node(item, p).AddComponent(leaf == "type" ? typeof(UISlicedSprite) : leaf == "sprite" ? typeof(UITexture) : typeof(UILabel));
+		}
+		return item.transform;
 	}
 
 	Transform Grid (string path) {
