@@ -51,4 +51,56 @@ public class PlayerTests : GameTest {
 		Assert.True(w.pers != null);
 		Assert.True(w.player == null);
 	}
+
+	[Fact]
+	public void WeaponsSeatsDeathAndOrbs () {
+		GameObject hand = Make("hand"), beam = Make("beacon_thrower", typeof(beacon_controler));
+		PlayerScene w = new PlayerScene(hand.transform, beam.transform);
+		Build("Respawn", go => { go.tag = "Respawn"; go.transform.position = new Vector3(30, 2, 0); });
+		Engine.RunFrames(3);
+		Assert.Equal(hand.transform.parent, w.hand);
+		Press("tab");
+		Assert.Equal(1, w.pc.weapon_index);
+		Assert.Equal(beam.transform.parent, w.hand);
+		Assert.Equal(hand.transform.parent, w.pc.left_bag);
+		Press("tab");
+		Assert.Equal(0, w.pc.weapon_index);
+
+		// a seat made seatable is an action point: the action key seats the player, the parts get ActivateInput
+		GameObject body = Build("van_0", go => { go.transform.position = new Vector3(0, 1, 2); go.AddComponent<Rigidbody>().isKinematic = true; });
+		GameObject comp = Child(body, "comp", typeof(workshop_component));
+		comp.GetComponent<workshop_component>().values = new string[0];
+		comp.GetComponent<workshop_component>().bodies = new[] { new Bodie { bodie = body.transform } };
+		GameObject seat = Child(comp, "seat", typeof(AudioSource), typeof(hb_seat));
+		Engine.Step();
+		seat.GetComponent<hb_seat>().MakeSeatable();
+		Press("e");
+		Engine.Step();
+		Assert.True(w.pc.in_seat);
+		Assert.Equal(seat.transform, w.player.transform.parent);
+		Assert.Equal(-1.8f, w.player.transform.localPosition.y, 3);
+		Assert.True(w.player.rigidbody.isKinematic);
+		Assert.True(w.pc.GetComponent<player_input_controler>().canControl == false);
+		Assert.True((bool)typeof(hb_seat).GetField("use_input", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(seat.GetComponent<hb_seat>()));
+		Press("escape");
+		Assert.False(w.pc.in_seat);
+		Assert.Null(w.player.transform.parent);
+		Assert.False(w.player.rigidbody.isKinematic);
+
+		// death: 5 s later the player is back at "Respawn"
+		w.player.SendMessage("OnKineticDie", Vector3.zero);
+		Engine.Step();
+		Assert.True(w.pc.is_dead);
+		Engine.Run(5.2f);
+		Assert.False(w.pc.is_dead);
+		Assert.Equal(30f, w.player.transform.position.x, 1);
+
+		// orbs and easytoobtainium raise the counts and the orb label
+		w.player.SendMessage("AddOrb", 1);
+		w.player.SendMessage("AddOrb", 1);
+		w.player.SendMessage("PickupEasytoobtainium", 3);
+		Assert.Equal(2, w.state.orb_b_new);
+		Assert.Equal("2", w.menu.transform.Find("LeftTopGUI/Panel/Label").GetComponent<UILabel>().text);
+		Assert.Equal(3, w.pc.earned_eaytoobtainium);
+	}
 }
