@@ -103,4 +103,119 @@ public class PlayerTests : GameTest {
 		Assert.Equal("2", w.menu.transform.Find("LeftTopGUI/Panel/Label").GetComponent<UILabel>().text);
 		Assert.Equal(3, w.pc.earned_eaytoobtainium);
 	}
+
+	[Fact]
+	public void CameraViewsUnderwaterFogHitMarkerAndGrab () {
+		PlayerScene w = new PlayerScene();
+		GameObject crate = Build("crate", go => {
+			go.transform.position = new Vector3(0, 1.2f, 2);
+			go.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
+			go.AddComponent<Rigidbody>().mass = 5;
+		});
+		Engine.RunFrames(3);
+		Assert.Equal(w.player.transform.GetChild(0), w.cam.transform.parent);
+		w.cam.SendMessage("SwitchToView", "tps-vehicle-loose");
+		Assert.Null(w.cam.transform.parent);
+		Assert.False(w.cam.rigidbody.isKinematic);
+		w.cam.SendMessage("SwitchToView", "fps-player");
+
+		// the action key with no action point near grabs the light crate in front of the camera and holds it up
+		Press("e");
+		Engine.Run(1f);
+		Assert.InRange(crate.transform.position.y, 0.8f, 1.3f);
+		Press("e");
+		Engine.Run(1f);
+		Assert.InRange(crate.transform.position.y, 0.2f, 0.3f);
+
+		// under a water surface (layer 4) the fog goes on and the water wall shows
+		Assert.False(RenderSettings.fog);
+		GameObject water = Build("water", go => {
+			go.layer = 4;
+			go.transform.position = new Vector3(0, 6, 0);
+			go.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
+			Child(go, "surface");
+		});
+		Engine.Step();
+		Assert.True(w.view.is_underwater);
+		Assert.True(RenderSettings.fog);
+		Assert.True(w.view.water_wall.renderer.enabled);
+		Object.Destroy(water);
+		Engine.RunFrames(2);
+		Assert.False(RenderSettings.fog);
+
+		w.cam.SendMessage("Hit");
+		Transform marker = w.menu.transform.Find("WidgetPanel/Center/Panel").GetChild(0);
+		Assert.Equal("hit_widget(Clone)", marker.name);
+		Assert.Equal(32f, marker.localScale.x);
+	}
+
+	[Fact]
+	public void SandCrystalDropsAnOrbAndPickupsReachThePlayer () {
+		PlayerScene w = new PlayerScene();
+		int orbs = LayerMask.NameToLayer("orb");
+		Transform[] orb = new Transform[3];
+		for (int i = 0; i < 3; i++) { orb[i] = Engine.Prefab("orb" + "ABC"[i]).transform; orb[i].tag = "orb_" + "ABC"[i]; }
+		GameObject crystal = Build("crystal", go => {
+			go.transform.position = new Vector3(20, 0, 0);
+			sand_crystal_die d = go.AddComponent<sand_crystal_die>();
+			d.orbA = orb[0]; d.orbB = orb[1]; d.orbC = orb[2]; d.die_prefab = Engine.Prefab("shards").transform;
+		});
+		Engine.Step();
+		crystal.SendMessage("OnKineticDie", Vector3.zero);
+		Engine.Step();
+		Assert.True(crystal == null);
+		Assert.NotNull(GameObject.Find("shards(Clone)"));
+		Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("orb") && t.name.EndsWith("(Clone)"));
+
+		// orb_picker sweeping through an "orb_B" gives the player one B orb and takes the orb away
+		GameObject b = Build("orb_b", go => { go.tag = "orb_B"; go.layer = orbs; go.transform.position = new Vector3(10, 3, 1); go.AddComponent<SphereCollider>(); });
+		GameObject picker = Build("picker", go => { go.transform.position = new Vector3(10, 3, -2); go.AddComponent<orb_picker>().orb_layer = 1 << orbs; });
+		Engine.Step();
+		picker.transform.position = new Vector3(10, 3, 4);
+		Engine.RunFrames(3);
+		Assert.Equal(1, w.state.orb_b_new);
+		Assert.True(b == null);
+
+		// easytoobtainium 5 m away flies in after a second and is picked up
+		GameObject e = Build("easytoobtainium", go => {
+			go.transform.position = new Vector3(5, 1, 0);
+			go.AddComponent<SphereCollider>(); go.AddComponent<Rigidbody>();
+			easytoobtainium et = go.AddComponent<easytoobtainium>();
+			et.amount = 4; et.height_curve = new AnimationCurve();
+		});
+		Engine.Run(0.5f);
+		Assert.Equal(0, w.pc.earned_eaytoobtainium);
+		Engine.Run(3f);
+		Assert.Equal(4, w.pc.earned_eaytoobtainium);
+		Assert.True(e == null);
+	}
+
+	[Fact]
+	public void BeaconIsThrownSticksAndComesBack () {
+		GameObject beam = Make("beacon_thrower", typeof(MeshRenderer), typeof(beacon_controler));
+		beacon_controler bc = beam.GetComponent<beacon_controler>();
+		bc.rnds = new Renderer[] { beam.renderer };
+		GameObject prefab = Engine.Prefab("beacon");
+		prefab.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+		prefab.AddComponent<Rigidbody>();
+		Animation anim = prefab.AddComponent<Animation>();
+		anim.AddClip(new AnimationClip(), "beacon_up"); anim.AddClip(new AnimationClip(), "beacon_down");
+		prefab.AddComponent<beacon>().height_curve = new AnimationCurve();
+		bc.beacon = prefab.transform;
+		PlayerScene w = new PlayerScene(Make("hand").transform, beam.transform);
+		Engine.RunFrames(3);
+		Press("tab");
+		Press("mouse 0");
+		Engine.Run(1.5f);
+		beacon thrown = Object.FindObjectOfType<beacon>();
+		Assert.True(thrown.deployed);
+		Assert.True(thrown.rigidbody.isKinematic);
+		Assert.True(thrown.animation.IsPlaying("beacon_up"));
+		Assert.False(beam.renderer.enabled);
+
+		Press("mouse 0");
+		Engine.Run(3f);
+		Assert.True(thrown == null);
+		Assert.True(beam.renderer.enabled);
+	}
 }
