@@ -109,7 +109,7 @@ namespace UnityEngine {
 		static readonly List<MonoBehaviour> pending_start = new List<MonoBehaviour>();
 		internal static void MakeLive (Component c) {
 			if (c.destroyed) return;
-			if (!c.awoken) { c.awoken = true; Call(c, "Awake"); }
+			if (!c.awoken) { c.awoken = true; FillSerialized(c); Call(c, "Awake"); }
 			Behaviour b = c as Behaviour;
 			if (b != null && b.is_enabled && !b.enable_sent && !c.destroyed && c.game_object.live) {
 				b.enable_sent = true;
@@ -267,7 +267,7 @@ namespace UnityEngine {
 					case SECONDS: ready = phase == 0 && Time.frameCount >= co.resume_frame && Time.time >= co.resume_time - 1e-5f; break;
 					case FIXED: ready = phase == 2; break;
 					case END_OF_FRAME: ready = phase == 3 && Time.frameCount >= co.resume_frame; break;
-					default: ready = phase == 0 && (co.wait_for != null ? co.wait_for.done : co.wait_www == null || co.wait_www.isDone); break;
+					default: ready = phase == 0 && (co.wait_for != null ? co.wait_for.done : co.wait_www == null || co.wait_www.isDone && Time.frameCount >= co.resume_frame); break;
 				}
 				if (ready) Advance(co);
 			}
@@ -441,6 +441,21 @@ namespace UnityEngine {
 				}
 			}
 		}
+		// A scene's script comes out of Unity's serializer: its serialized strings, arrays, lists and
+		// [Serializable] class fields are never null.
+		static void FillSerialized (Component c) {
+			for (Type t = c.GetType(); t != null && t.Assembly != typeof(Engine).Assembly; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+					if (f.IsNotSerialized || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+					Type ft = f.FieldType;
+					if (f.GetValue(c) != null || !Serializable(ft) || typeof(Object).IsAssignableFrom(ft)) continue;
+					if (ft == typeof(string)) f.SetValue(c, "");
+					else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (!ft.IsAbstract && !ft.IsValueType) {
+						try { f.SetValue(c, Activator.CreateInstance(ft, true)); } catch (MissingMethodException) {}
+					}
+				}
+		}
 		static bool Serializable (Type t) {
 			if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
@@ -468,7 +483,7 @@ namespace UnityEngine {
 			if (engine_type || !t.IsDefined(typeof(SerializableAttribute), false)) return value;
 			object copy = Activator.CreateInstance(t, true);
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-				if (!f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+				if (!f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false) || t.Assembly == typeof(Engine).Assembly))
 					f.SetValue(copy, CopyValue(f.GetValue(value), map, false, depth + 1));
 			return copy;
 		}
