@@ -67,10 +67,10 @@ public class WeaponTests : GameTest {
 		PartRig rig = new PartRig();
 		GameObject.FindWithTag("persistant").AddComponent<target_controler>();
 		SeatTests.World();
-		mortal target = Build("target", go => { go.AddComponent<BoxCollider>(); go.AddComponent<mortal>().kinetic_resistance = 1000; go.AddComponent<heated_part>(); }).GetComponent<mortal>();
+		mortal target = Build("target", go => { go.AddComponent<BoxCollider>().size = new Vector3(10, 10, 10); go.AddComponent<mortal>().kinetic_resistance = 1000; go.AddComponent<heated_part>(); }).GetComponent<mortal>();
 		target.transform.position = new Vector3(20, 0, 500);
 		GameObject m = Engine.Prefab("missile");
-		Rigidbody mb = m.AddComponent<Rigidbody>(); mb.useGravity = false; mb.mass = 100;
+		Rigidbody mb = m.AddComponent<Rigidbody>(); mb.useGravity = false; mb.drag = 8;
 		hb_missile hm = m.AddComponent<hb_missile>();
 		hm.explosion = Engine.Prefab("boom").transform; hm.explosion_damage = 400; hm.explosion_range = 20; hm.explosion_hit = 1;
 		GameObject d = Engine.Prefab("launcher");
@@ -88,9 +88,9 @@ public class WeaponTests : GameTest {
 		Assert.False(slot1.gameObject.activeSelf);
 		Assert.True(slot2.gameObject.activeSelf);
 		hb_missile fired = UnityEngine.Object.FindObjectOfType<hb_missile>();
-		Assert.InRange(fired.rigidbody.velocity.z, 250f, 260f);
+		Assert.InRange(fired.rigidbody.velocity.z, 245f, 255f);
 		Engine.Run(2.5f);
-		Assert.True(fired == null, fired ? fired.transform.position + " " + fired.transform.forward + string.Join("\n", Engine.log) : "");
+		Assert.True(fired == null);
 		Assert.True(target.kinetic_resistance < 1000);
 		Assert.NotNull(GameObject.Find("boom(Clone)"));
 

@@ -17,7 +17,8 @@ namespace UnityEngine {
 			Vector3 d = t.InverseTransformPoint(ray.origin + ray.direction) - o;
 			Vector3 h = new Vector3(Mathf.Abs(size.x), Mathf.Abs(size.y), Mathf.Abs(size.z)) * 0.5f;
 			Vector3 lo = center - h, hi = center + h;
-			if (o.x > lo.x && o.x < hi.x && o.y > lo.y && o.y < hi.y && o.z > lo.z && o.z < hi.z) return false;
+			const float skin = 1e-4f;   // a ray starting on the surface (a previous hit point) hits it at distance 0
+			if (o.x > lo.x + skin && o.x < hi.x - skin && o.y > lo.y + skin && o.y < hi.y - skin && o.z > lo.z + skin && o.z < hi.z - skin) return false;
 			float near = float.NegativeInfinity, far = float.PositiveInfinity;
 			int axis = -1;
 			for (int i = 0; i < 3; i++) {
@@ -31,7 +32,8 @@ namespace UnityEngine {
 				if (t2 < far) far = t2;
 				if (near > far) return false;
 			}
-			if (axis < 0 || near < 0f || near > maxDistance) return false;
+			if (axis < 0 || far < 0f || near < -skin || near > maxDistance) return false;
+			if (near < 0f) near = 0f;
 			Vector3 n = Vector3.zero;
 			n[axis] = d[axis] > 0f ? -1f : 1f;
 			Vector3 s = t.lossyScale;
