@@ -124,6 +124,7 @@ namespace UnityEngine {
 				foreach (Component c in go.components) {
 					if (c.destroyed) continue;
 					if (c is Rigidbody) bodies.Add((Rigidbody)c);
+					if (c is WheelCollider) ((WheelCollider)c).Record();
 					Collider col = c as Collider;
 					if (col != null && col.enabled && !col.isTrigger && col.HasShape) colliders.Add(col);
 				}

@@ -16,6 +16,9 @@ namespace UnityEngine {
 		public float suspensionDistance = 0.3f;
 		public JointSpring suspensionSpring = new JointSpring { spring = 5500f, damper = 1000f };
 		public float motorTorque, brakeTorque, steerAngle;
+		// ---- host-facing: the torques the wheel held when the last fixed step ran (what the physics would turn it by) ----
+		public float lastMotorTorque, lastBrakeTorque;
+		internal void Record () { lastMotorTorque = enabled ? motorTorque : 0f; lastBrakeTorque = enabled ? brakeTorque : 0f; }
 		public WheelFrictionCurve forwardFriction = Curve();
 		public WheelFrictionCurve sidewaysFriction = Curve();
 		// Nothing spins the wheel: rpm holds what the host or a test sets.
