@@ -13,6 +13,13 @@ public class CreatorTests : GameTest {
 			"drawlink gear-seat_cam", "drawdata gear wd_engine_gear*Center*10*20*1*1");
 		WorkshopScene.CpartPrefab("seat", "string HBname Player", "string filename seat_dp", "drawscreen screen", "string ID");
 		CreatorScene.Dpart("wheel_dp"); CreatorScene.Dpart("tank_dp"); CreatorScene.Dpart("engine_dp", "engine"); CreatorScene.Dpart("seat_dp", "seat_cam");
+		// a joint Cpart: its hinge holds an arm (joint_mapper) that the assembler bakes as a second body
+		GameObject hinge = WorkshopScene.CpartPrefab("hinge", "string HBname Hinge", "string ID");
+		hinge.tag = hinge.transform.Find("hinge_component").gameObject.tag = "joint";
+		GameObject arm = Child(hinge, "arm", typeof(Rigidbody), typeof(joint_mapper));
+		arm.transform.localPosition = arm.GetComponent<joint_mapper>().default_pos = new Vector3(0f, 0f, -1f);
+		HingeJoint hj = hinge.AddComponent<HingeJoint>();
+		hj.connectedBody = arm.rigidbody; hj.axis = Vector3.up; hj.useLimits = true; hj.limits = new JointLimits { min = -30f, max = 45f };
 		WorkshopScene.WriteVehicle("t", cparts);
 		Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "t", "Loadouts"));
 		return WorkshopScene.current;
@@ -122,7 +129,7 @@ public class CreatorTests : GameTest {
 
 	[Fact]
 	public void QuantumCubeThrowSpawnsTheBakedVehicleWhereItLands () {
-		Vehicle("seat", "wheel", "tank", "engine");
+		Vehicle("seat", "wheel", "tank", "hinge");
 		quantum_cube_controler q = World(out game_controler gc);
 		q.EnableUse();
 		q.Fire();
@@ -138,6 +145,13 @@ public class CreatorTests : GameTest {
 		Assert.NotNull(body.transform.GetComponentInChildren<BoxCollider>());
 		Assert.Equal(LayerMask.NameToLayer("vehicle_phy"), body.GetComponentInChildren<BoxCollider>().gameObject.layer);
 		Assert.Single(GameObject.FindGameObjectWithTag("persistant").GetComponent<persistant>().vehicle_list);
+		// the hinge joins the arm's body to the main body with its settings, enlisted to the hinge's component
+		HingeJoint hinge = body.GetComponent<HingeJoint>();
+		Assert.Equal(GameObject.Find("t_1").rigidbody, hinge.connectedBody);
+		Assert.Equal(Vector3.down, hinge.axis);   // the part is turned over where it joins the node
+		Assert.True(hinge.useLimits);
+		Assert.Equal(45f, hinge.limits.max);
+		Assert.Equal(hinge, body.GetComponentsInChildren<workshop_component>()[3].enlisted_joint);
 
 		// no such vehicle: the cube is told FailedSpawn, shows its fail effect and goes
 		GameObject other = (Object.Instantiate(q.throwable_quantum_cube) as Transform).gameObject;
