@@ -91,7 +91,7 @@ public class CreatorTests : GameTest {
 		Assert.True(Holds(file, "link", "consumers-engine-jetengine-thruster", tank.GetValue("consumers-engine-jetengine-thruster")));
 	}
 
-	// J25: the world, with the player's quantum cube and the camera's game_controler.
+	// J25: the world, with the in-game player (tagged, its menu_camera), its quantum cube and the camera's game_controler.
 	static quantum_cube_controler World (out game_controler gc) {
 		game_controler g = null; quantum_cube_controler q = null;
 		Engine.RegisterLevel("world", () => {
@@ -105,8 +105,7 @@ public class CreatorTests : GameTest {
 				g.empty_wscomponent = Engine.Prefab("empty_wscomponent").transform;
 				g.creation_effect = Engine.Prefab("creation_effect").transform;
 			});
-			GameObject player = new GameObject("Player"); player.SetActive(false);
-			player_controler pc = player.AddComponent<player_controler>();
+			player_controler pc = SeatTests.Player();
 			pc.current_vehicle_name = "t";
 			GameObject cube = Engine.Prefab("throwable_quantum_cube");
 			cube.tag = "quantum_cube";
@@ -163,7 +162,7 @@ public class CreatorTests : GameTest {
 
 	[Fact]
 	public void TestDriveLoadsTheCurrentVehicle () {
-		Vehicle("seat", "wheel", "tank", "engine");
+		Vehicle("seat", "wheel", "tank", "hinge");
 		Engine.RegisterLevel("test_drive", () => Build("spawner", go => {
 			temp_vehicle_spawner s = go.AddComponent<temp_vehicle_spawner>();
 			s.cam = Make("cam", typeof(Camera), typeof(Rigidbody)).transform;
@@ -178,6 +177,7 @@ public class CreatorTests : GameTest {
 		temp_vehicle_spawner sp = Object.FindObjectOfType<temp_vehicle_spawner>();
 		Assert.Equal(4, sp.GetComponentsInChildren<workshop_component>().Length);
 		Assert.Equal(GameObject.FindGameObjectWithTag("seat_cam").transform, sp.cam.parent);
+		Assert.Equal(45f, sp.GetComponentInChildren<HingeJoint>().limits.max);   // read past the joint's component index
 		Assert.Equal(new Vector3(0f, -20f, 0f), Physics.gravity);
 	}
 
@@ -236,6 +236,9 @@ public class CreatorTests : GameTest {
 	public void CockpitLayoutPlacesDragsAndSavesAGauge () {
 		Workshop w = Vehicle("seat", "wheel", "tank", "engine");
 		CreatorScene.Widget<wd_engine_gear>("wd_engine_gear");
+		CreatorScene.Dpart("seat_dp", "seat_cam", typeof(hb_seat), typeof(AudioSource));
+		hb_engine motor = CreatorScene.Dpart("engine_dp", "engine", typeof(hb_engine)).GetComponent<hb_engine>();
+		motor.gear_ratio = new[] { 3f, 2f }; motor.engine_exhausts = new ParticleSystem[0];
 		main_controler mc = CreatorScene.MainCreator(w);
 		w.ws.SwitchToMainCreator();
 		Engine.RunFrames(20);
@@ -272,5 +275,25 @@ public class CreatorTests : GameTest {
 		Assert.Equal(new Vector3(40f, 60f, 0f), gauge.localPosition);
 		mc.ApplyLayoutSettings();
 		Assert.Equal("wd_engine_gear*Center*40*60*1*1", engine_c.GetValueWithType("gear", "drawdata"));
+
+		// baked and spawned in the world: seated, the player sees the gauge where it was laid out, reading the engine's gear
+		mc.ApplyLoadouts();
+		Engine.RunFrames(20);
+		quantum_cube_controler q = World(out game_controler gc);
+		gc.SpawnVehicle("t", Object.Instantiate(q.throwable_quantum_cube) as Transform);
+		Engine.Run(1f);
+		Transform panel = q.player_code.menu_camera.Find("WidgetPanel/Center/Panel");
+		Assert.False(panel.GetChild(0).gameObject.activeSelf);   // made at spawn, hidden until someone sits
+		hb_seat seat_cam = Object.FindObjectOfType<hb_seat>();
+		seat_cam.SendMessage("ExecuteAction");
+		Engine.RunFrames(2);
+		Transform shown = Assert.Single(seat_cam.transform.parent.GetComponent<workshop_component>().widgets);
+		Assert.Equal(panel, shown.parent);
+		Assert.True(shown.gameObject.activeSelf);
+		Assert.Equal(new Vector3(40f, 60f, 0f), shown.localPosition);
+		Assert.Equal("N", shown.GetComponent<wd_engine_gear>().label.text);
+		Object.FindObjectOfType<hb_engine>().cur_gear = -1;
+		Engine.Step();
+		Assert.Equal("R", shown.GetComponent<wd_engine_gear>().label.text);
 	}
 }

@@ -7,6 +7,10 @@ public class SeatTests : GameTest {
 	public static player_controler World () {
 		GameObject cam = GameObject.FindWithTag("MainCamera") ?? Build("Main Camera", go => { go.tag = "MainCamera"; go.AddComponent<Camera>(); });
 		cam.AddComponent<game_controler>().enabled = false;
+		return Player();
+	}
+	// The player alone, with the menu_camera panels a seat and its gauges use.
+	public static player_controler Player () {
 		player_controler pc = null;
 		Build("player", go => {
 			go.tag = "Player";
@@ -17,6 +21,7 @@ public class SeatTests : GameTest {
 			pc.menu_camera = Child(go, "menu_camera").transform;
 			GameObject panel = Child(Child(pc.menu_camera.gameObject, "LeftTopGUI"), "ControlePanel", typeof(TweenPosition));
 			Child(panel, "grid", typeof(UIGrid));
+			PlayerScene.Node(pc.menu_camera.gameObject, "WidgetPanel/Center/Panel");
 		});
 		return pc;
 	}
