@@ -36,7 +36,9 @@ public class UIPopupList : MonoBehaviour {
 		}
 	}
 
+	// Choosing the first item at start is no click on an item: a list already opened stays open.
 	void Start () {
+		bool open = mOpen;
 		if (string.IsNullOrEmpty(mSelectedItem)) {
 			if (items.Count > 0) selection = items[0];
 		}
@@ -45,6 +47,7 @@ public class UIPopupList : MonoBehaviour {
 			mSelectedItem = null;
 			selection = s;
 		}
+		mOpen = open;
 	}
 
 	// Opens the list of items below the popup (a click on the popup does the same).
