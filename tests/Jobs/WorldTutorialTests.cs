@@ -19,7 +19,8 @@ public class WorldTutorialTests : GameTest {
 		Assert.Equal(new[] { "doombringer", "mycar" }, File.ReadAllLines(Path.Combine(pdp, "vehicles.txt")));
 		foreach (string d in new[] { "Bodies", "BodiesEditable/temp", "Loadouts", "Parts", "VehiclesEditable/temp" })
 			Assert.True(Directory.Exists(Path.Combine(pdp, "doombringer", d)));
-		Assert.True(File.Exists(Path.Combine(pdp, "doombringer/Vehicles/doombringer_img.png")));
+		foreach (string f in new[] { "doombringer.txt", "doombringer_img.png" })
+			Assert.True(File.Exists(Path.Combine(pdp, "doombringer/Vehicles", f)));
 		Transform menu = player.GetComponent<player_controler>().menu_camera;
 		Assert.Equal("doombringer", ToolsScene.Label(menu.GetComponent<worldmenu_controler>().action_grid.GetChild(0), "NameLabel"));
 		string label = menu.Find("TopGUI/TutorialPanel/Label").GetComponent<UILabel>().text;
