@@ -199,6 +199,55 @@ public static class WorkshopScene {
 		w.vcc.vehicle_save_indicator = Tween(At(vc, "save_indicator")).transform;
 	}
 
+	// The part creator as the scene holds it on the part creator object (asleep until switched to): its grid seen
+	// from straight above, the hover marker and the pipe prefab whose nodes lie on the "part" layer.
+	public static part_creator_controler PartCreator (Workshop w) {
+		GameObject pc = w.part_creator;
+		Transform cam_point = pc.transform.Find("cam_point");
+		cam_point.position = new Vector3(0f, 4f, 0f); cam_point.rotation = Quaternion.Euler(90f, 0f, 0f);
+		part_creator_controler c = pc.AddComponent<part_creator_controler>();
+		c.part_layer = 1 << Layer("part");
+		c.part_bake_indicator = Tween(At(pc, "bake_indicator")).transform;
+		c.grid = At(pc, "Grid").transform;
+		c.grid_border = At(pc, "grid_border", typeof(MeshRenderer)).transform;
+		c.hover = At(pc, "hover", typeof(MeshRenderer)).transform;
+		c.part_container = At(pc, "part_container").transform;
+		c.menu_camera = w.menu.transform;
+		c.buildable_indicator = Engine.Prefab("buildable_indicator").transform;
+		c.allisbuildable_indicator = Engine.Prefab("allisbuildable_indicator").transform;
+		GameObject part = Engine.Prefab("pipe");
+		part.AddComponent<MeshFilter>(); part.AddComponent<MeshRenderer>();
+		pipe p = part.AddComponent<pipe>();
+		p.node = PipeNode("node"); p.end_part = PipeNode("end_part");
+		c.part = part.transform;
+		return c;
+	}
+	static Transform PipeNode (string name) {
+		GameObject n = Engine.Prefab(name);
+		n.AddComponent<BoxCollider>().size = Vector3.one * 0.08f;
+		n.layer = Layer("part");
+		return n.transform;
+	}
+
+	// The save popup on CenterAnchor/SavePanel: its name input, the grid listing the folder's files, and the Save button.
+	public static save_popup SavePopup (Workshop w) {
+		GameObject panel = w.menu.transform.Find("CenterAnchor/SavePanel").gameObject;
+		save_popup popup = panel.AddComponent<save_popup>();
+		popup.input = At(panel, "Input", typeof(UIInput)).transform;
+		At(panel, "DraggablePanel/Grid", typeof(UIGrid));
+		GameObject item = Engine.Prefab("save_item");
+		At(item, "Image Button", typeof(item_button)); At(item, "Image Button/Label", typeof(UILabel));
+		popup.empty_item = item.transform;
+		UIButtonMessage save = At(panel, "SaveButton", typeof(UIButtonMessage)).GetComponent<UIButtonMessage>();
+		save.target = panel; save.functionName = "SaveButton";
+		return popup;
+	}
+	// Types a name into the open save popup and presses Save.
+	public static void SaveAs (Workshop w, string name) {
+		w.Find<UIInput>("CenterAnchor/SavePanel/Input").text = name;
+		w.menu.transform.Find("CenterAnchor/SavePanel/SaveButton").SendMessage("OnClick");
+	}
+
 	// A click of mouse 0 (eInput 14) on what is under the world point, as a player makes it.
 	public static void Click (Vector3 world, string key = "mouse 0") {
 		Engine.SetMousePosition(Camera.main.WorldToScreenPoint(world));
