@@ -229,6 +229,46 @@ public static class WorkshopScene {
 		return n.transform;
 	}
 
+	// The chassis creator as the scene holds it on the chassis creator object (asleep until switched to): the
+	// chassis container with the kinematic fixed node (two connectors) below the camera's view, and its prefabs.
+	public static chassis_creator_controler ChassisCreator (Workshop w) {
+		GameObject cc = w.chassis_creator;
+		chassis_creator_controler c = cc.AddComponent<chassis_creator_controler>();
+		c.menu_camera = w.menu.transform;
+		c.connector_layer = 1 << Layer("connector");
+		c.chassis_container = At(cc, "chassis_container").transform;
+		GameObject fixed_node = At(cc, "chassis_container/fixed_node", typeof(Rigidbody));
+		fixed_node.GetComponent<Rigidbody>().isKinematic = true;
+		fixed_node.transform.position = w.chassis_creator.transform.Find("cam_point").position + new Vector3(0f, -1f, 5f);
+		Node(fixed_node, "node0", new Vector3(0f, 0f, 0.5f)); Node(fixed_node, "node1", new Vector3(0f, 0f, -0.5f));
+		c.fixed_node = fixed_node.transform;
+		GameObject replacer = Engine.Prefab("fixed_node_replacer");
+		replacer.AddComponent<MeshFilter>().sharedMesh = Cube();
+		At(replacer, "node0").transform.localPosition = new Vector3(0f, 0f, 0.5f);
+		c.fixed_node_replacer = replacer.transform;
+		c.connector_rotator = w.vcc.connector_rotator;
+		c.empty_chassis_part = c.empty_chassis = w.vcc.empty_chassis_part;
+		c.chassis_node = w.vcc.chassis_node;
+		GameObject tool = Engine.Prefab("measure_tool");
+		MeasureJoint(tool);
+		foreach (string a in new[] { "arrow_up", "arrow_down", "arrow_left", "arrow_right" }) MeasureJoint(At(tool, "Joint/Joint.1/" + a));
+		c.measure_tool = tool.transform;
+		c.chassis_bake_indicator = Tween(At(cc, "bake_indicator")).transform;
+		c.chassis_save_indicator = Tween(At(cc, "save_indicator")).transform;
+		return c;
+	}
+	static void MeasureJoint (GameObject go) {
+		At(go, "Joint/Joint.1");
+		At(go, "Joint/digit", typeof(TextMesh), typeof(MeshRenderer));
+	}
+	// Writes <pdp>/<vehicle>/Parts/<name>.txt and its node positions with the workshop's own codecs: a unit block
+	// with a node at each end along z, as the part creator would have saved it.
+	public static void WritePart (Workshop w, string name) {
+		string parts = Path.Combine(Application.persistentDataPath, w.vehicle, "Parts");
+		File.WriteAllBytes(Path.Combine(parts, name + ".txt"), w.ws.WriteMesh(Cube()));
+		File.WriteAllBytes(Path.Combine(parts, name + "_nodepositions.txt"), w.ws.WriteNodes(new[] { new Vector3(0f, 0f, 0.5f), new Vector3(0f, 0f, -0.5f) }));
+	}
+
 	// The save popup on CenterAnchor/SavePanel: its name input, the grid listing the folder's files, and the Save button.
 	public static save_popup SavePopup (Workshop w) {
 		GameObject panel = w.menu.transform.Find("CenterAnchor/SavePanel").gameObject;

@@ -60,4 +60,56 @@ public class WorkshopToolsTests : GameTest {
 		Assert.Equal(1f, Vector3.Distance(nodes[0], nodes[1]), 2);
 		Assert.Equal(0, pc.part_container.childCount);   // cleared for the next part
 	}
+
+	[Fact]
+	public void ChassisCreatorMeasuresJoinsSavesLoadsAndBakesABody () {
+		Workshop w = WorkshopScene.Load("t");
+		chassis_creator_controler cc = WorkshopScene.ChassisCreator(w);
+		WorkshopScene.SavePopup(w);
+		WorkshopScene.WritePart(w, "p1");
+		w.ws.SwitchToChassisCreator();
+		Engine.Step();
+
+		// the measure tool: dragged out from a fixed connector, it shows the length in tenths; let go, it is gone
+		Transform side = cc.fixed_node.Find("node1/side");
+		Engine.SetMousePosition(Camera.main.WorldToScreenPoint(side.position));
+		Engine.SetKey("mouse 0", true); Engine.Step();
+		Engine.SetMousePosition(Camera.main.WorldToScreenPoint(side.position + new Vector3(0f, 0f, 0.57f)));
+		Engine.Step();
+		Transform tool = GameObject.Find("measure_tool(Clone)").transform;
+		Assert.Equal("5", tool.Find("Joint/digit").GetComponent<TextMesh>().text);
+		Engine.SetKey("mouse 0", false); Engine.Step();
+		Assert.True(tool == null);
+
+		// the browser's selected part comes free in front of the camera; its connector, then the fixed node's, are clicked
+		cc.OpenBrowser();
+		foreach (Transform t in w.browser.grid.GetComponentsInChildren<Transform>()) if (t.name == "part_item(Clone)") t.Find("Button").SendMessage("OnClick");
+		cc.SpawnPart();
+		Transform part = cc.chassis_container.Find("p1");
+		Assert.False(part.rigidbody.isKinematic);
+		WorkshopScene.Click(part.Find("node0/side").position);
+		WorkshopScene.Click(side.position);
+		Assert.Equal(part.rigidbody, cc.fixed_node.GetComponent<FixedJoint>().connectedBody);
+		Assert.True(part.rigidbody.isKinematic);
+		Vector3 at = part.position;
+
+		// saved as the editable chassis and loaded back: the same part in the same place, joined again
+		cc.SaveChassis();
+		WorkshopScene.SaveAs(w, "e1");
+		cc.LoadIt("e1");
+		Engine.RunFrames(5);
+		Assert.Equal(2, cc.chassis_container.childCount);
+		part = cc.chassis_container.Find("p1");
+		Assert.True(Vector3.Distance(at, part.position) < 0.01f);
+		Assert.Equal(part.rigidbody, cc.fixed_node.GetComponent<FixedJoint>().connectedBody);
+
+		// baked into a body: the part's and the fixed node's meshes in one, with their nodes
+		cc.BuildChassis();
+		WorkshopScene.SaveAs(w, "b1");
+		Engine.RunFrames(12);
+		string bodies = Path.Combine(pdp, "t", "Bodies");
+		Assert.Equal(8, w.ws.ReadMesh(File.ReadAllBytes(Path.Combine(bodies, "b1.txt"))).vertexCount);
+		Assert.Equal(3, w.ws.ReadNodes(File.ReadAllBytes(Path.Combine(bodies, "b1_nodepositions.txt"))).Length);
+		Assert.Equal(2, cc.chassis_container.childCount);   // and the editable chassis is back
+	}
 }
