@@ -112,4 +112,59 @@ public class WorkshopToolsTests : GameTest {
 		Assert.Equal(3, w.ws.ReadNodes(File.ReadAllBytes(Path.Combine(bodies, "b1_nodepositions.txt"))).Length);
 		Assert.Equal(2, cc.chassis_container.childCount);   // and the editable chassis is back
 	}
+
+	[Fact]
+	public void ToolsDragABodyToggleTheSeatControlAndMoveTheChassisByTheArrow () {
+		Workshop w = WorkshopScene.Load("t");
+		// on the main creator: a free body holding a seat component, whose control button sits beside it
+		physics_drag drag = w.main.AddComponent<physics_drag>();
+		drag.drag_from_sphere = Engine.Prefab("drag_from_sphere").transform;
+		drag.drag_to_sphere = Engine.Prefab("drag_to_sphere").transform;
+		GameObject body = WorkshopScene.At(w.main, "t_0", typeof(Rigidbody), typeof(BoxCollider));
+		body.transform.position = new Vector3(0f, 3f, 0f);
+		body.rigidbody.useGravity = false;
+		WorkshopScene.At(body, "seat_component", typeof(workshop_component));
+		GameObject seat = WorkshopScene.At(body, "seat_component/seat(Clone)", typeof(AudioSource), typeof(hb_seat));
+		seat.GetComponent<hb_seat>().controle_indicator = Engine.Prefab("controle_indicator").transform;
+		seat.transform.parent.SendMessage("SetBodies", new[] { new Bodie { bodie = body.transform } });
+		GameObject button = WorkshopScene.At(seat, "controle_button", typeof(BoxCollider), typeof(Rigidbody));
+		button.transform.localPosition = new Vector3(1.5f, 0f, 0f);
+		button.rigidbody.isKinematic = true; button.layer = LayerMask.NameToLayer("phy_part");
+		button.GetComponent<BoxCollider>().size = Vector3.one * 0.4f;
+		button.AddComponent<controleseat_button>().target = seat.transform;
+		Engine.Step();
+
+		// the seat control button: one click gives the seat the workshop's controls, the next takes them back
+		WorkshopScene.Click(button.transform.position);
+		Assert.NotNull(seat.transform.Find("controle_indicator(Clone)"));
+		WorkshopScene.Click(button.transform.position);
+		Assert.Null(seat.transform.Find("controle_indicator(Clone)"));
+
+		// held on the body and moved aside, the mouse pulls the body toward it
+		Engine.SetMousePosition(Camera.main.WorldToScreenPoint(body.transform.position));
+		Engine.SetKey("mouse 0", true); Engine.Step();
+		Engine.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(2f, 3f, 0f)));
+		Engine.Run(0.5f);
+		Assert.InRange(body.transform.position.x, 0.1f, 2f);
+		Transform to = GameObject.Find("drag_to_sphere(Clone)").transform;
+		Assert.True(Vector3.Distance(new Vector3(2f, 3f, 0f), to.position) < 0.01f);
+		Engine.SetKey("mouse 0", false); Engine.Step();
+		Assert.Equal(-1000f, to.position.y);
+
+		// the move arrow (seen by the menu camera) sends MovePart to the open creator: the chassis's fixed node steps along
+		chassis_creator_controler cc = WorkshopScene.ChassisCreator(w);
+		w.ws.SwitchToChassisCreator();
+		axis_mover mover = w.ws.mover_arrow_transform.GetComponent<axis_mover>();
+		mover.menu_layer = 1 << LayerMask.NameToLayer("UI");
+		mover.transform.position = new Vector3(0f, 0f, 5f);
+		GameObject arrow = WorkshopScene.At(mover.gameObject, "arrow_right", typeof(BoxCollider));
+		arrow.layer = LayerMask.NameToLayer("UI");
+		arrow.transform.localRotation = Quaternion.Euler(0f, -90f, 0f);
+		Vector3 from = cc.fixed_node.position;
+		Engine.Step();
+		Engine.SetMousePosition(w.menu.camera.WorldToScreenPoint(arrow.transform.position));
+		Engine.SetKey("mouse 0", true); Engine.Step();
+		Engine.SetKey("mouse 0", false); Engine.Step();
+		Assert.True(Vector3.Distance(from + Vector3.right, cc.fixed_node.position) < 0.001f);
+	}
 }
