@@ -199,6 +199,95 @@ public static class WorkshopScene {
 		w.vcc.vehicle_save_indicator = Tween(At(vc, "save_indicator")).transform;
 	}
 
+	// The part creator as the scene holds it on the part creator object (asleep until switched to): its grid seen
+	// from straight above, the hover marker and the pipe prefab whose nodes lie on the "part" layer.
+	public static part_creator_controler PartCreator (Workshop w) {
+		GameObject pc = w.part_creator;
+		Transform cam_point = pc.transform.Find("cam_point");
+		cam_point.position = new Vector3(0f, 4f, 0f); cam_point.rotation = Quaternion.Euler(90f, 0f, 0f);
+		part_creator_controler c = pc.AddComponent<part_creator_controler>();
+		c.part_layer = 1 << Layer("part");
+		c.part_bake_indicator = Tween(At(pc, "bake_indicator")).transform;
+		c.grid = At(pc, "Grid").transform;
+		c.grid_border = At(pc, "grid_border", typeof(MeshRenderer)).transform;
+		c.hover = At(pc, "hover", typeof(MeshRenderer)).transform;
+		c.part_container = At(pc, "part_container").transform;
+		c.menu_camera = w.menu.transform;
+		c.buildable_indicator = Engine.Prefab("buildable_indicator").transform;
+		c.allisbuildable_indicator = Engine.Prefab("allisbuildable_indicator").transform;
+		GameObject part = Engine.Prefab("pipe");
+		part.AddComponent<MeshFilter>(); part.AddComponent<MeshRenderer>();
+		pipe p = part.AddComponent<pipe>();
+		p.node = PipeNode("node"); p.end_part = PipeNode("end_part");
+		c.part = part.transform;
+		return c;
+	}
+	static Transform PipeNode (string name) {
+		GameObject n = Engine.Prefab(name);
+		n.AddComponent<BoxCollider>().size = Vector3.one * 0.08f;
+		n.layer = Layer("part");
+		return n.transform;
+	}
+
+	// The chassis creator as the scene holds it on the chassis creator object (asleep until switched to): the
+	// chassis container with the kinematic fixed node (two connectors) below the camera's view, and its prefabs.
+	public static chassis_creator_controler ChassisCreator (Workshop w) {
+		GameObject cc = w.chassis_creator;
+		chassis_creator_controler c = cc.AddComponent<chassis_creator_controler>();
+		c.menu_camera = w.menu.transform;
+		c.connector_layer = 1 << Layer("connector");
+		c.chassis_container = At(cc, "chassis_container").transform;
+		GameObject fixed_node = At(cc, "chassis_container/fixed_node", typeof(Rigidbody));
+		fixed_node.GetComponent<Rigidbody>().isKinematic = true;
+		fixed_node.transform.position = w.chassis_creator.transform.Find("cam_point").position + new Vector3(0f, -1f, 5f);
+		Node(fixed_node, "node0", new Vector3(0f, 0f, 0.5f)); Node(fixed_node, "node1", new Vector3(0f, 0f, -0.5f));
+		c.fixed_node = fixed_node.transform;
+		GameObject replacer = Engine.Prefab("fixed_node_replacer");
+		replacer.AddComponent<MeshFilter>().sharedMesh = Cube();
+		At(replacer, "node0").transform.localPosition = new Vector3(0f, 0f, 0.5f);
+		c.fixed_node_replacer = replacer.transform;
+		c.connector_rotator = w.vcc.connector_rotator;
+		c.empty_chassis_part = c.empty_chassis = w.vcc.empty_chassis_part;
+		c.chassis_node = w.vcc.chassis_node;
+		GameObject tool = Engine.Prefab("measure_tool");
+		MeasureJoint(tool);
+		foreach (string a in new[] { "arrow_up", "arrow_down", "arrow_left", "arrow_right" }) MeasureJoint(At(tool, "Joint/Joint.1/" + a));
+		c.measure_tool = tool.transform;
+		c.chassis_bake_indicator = Tween(At(cc, "bake_indicator")).transform;
+		c.chassis_save_indicator = Tween(At(cc, "save_indicator")).transform;
+		return c;
+	}
+	static void MeasureJoint (GameObject go) {
+		At(go, "Joint/Joint.1");
+		At(go, "Joint/digit", typeof(TextMesh), typeof(MeshRenderer));
+	}
+	// Writes <pdp>/<vehicle>/Parts/<name>.txt and its node positions with the workshop's own codecs: a unit block
+	// with a node at each end along z, as the part creator would have saved it.
+	public static void WritePart (Workshop w, string name) {
+		string parts = Path.Combine(Application.persistentDataPath, w.vehicle, "Parts");
+		File.WriteAllBytes(Path.Combine(parts, name + ".txt"), w.ws.WriteMesh(Cube()));
+		File.WriteAllBytes(Path.Combine(parts, name + "_nodepositions.txt"), w.ws.WriteNodes(new[] { new Vector3(0f, 0f, 0.5f), new Vector3(0f, 0f, -0.5f) }));
+	}
+
+	// The save popup on CenterAnchor/SavePanel: its name input, the grid listing the folder's files, and the Save button.
+	public static save_popup SavePopup (Workshop w) {
+		GameObject panel = w.menu.transform.Find("CenterAnchor/SavePanel").gameObject;
+		save_popup popup = panel.AddComponent<save_popup>();
+		popup.input = At(panel, "Input", typeof(UIInput)).transform;
+		At(panel, "DraggablePanel/Grid", typeof(UIGrid));
+		GameObject item = Engine.Prefab("save_item");
+		At(item, "Image Button", typeof(item_button)); At(item, "Image Button/Label", typeof(UILabel));
+		popup.empty_item = item.transform;
+		UIButtonMessage save = At(panel, "SaveButton", typeof(UIButtonMessage)).GetComponent<UIButtonMessage>();
+		save.target = panel; save.functionName = "SaveButton";
+		return popup;
+	}
+	// Types a name into the open save popup and presses Save.
+	public static void SaveAs (Workshop w, string name) {
+		w.Find<UIInput>("CenterAnchor/SavePanel/Input").text = name;
+		w.menu.transform.Find("CenterAnchor/SavePanel/SaveButton").SendMessage("OnClick");
+	}
+
 	// A click of mouse 0 (eInput 14) on what is under the world point, as a player makes it.
 	public static void Click (Vector3 world, string key = "mouse 0") {
 		Engine.SetMousePosition(Camera.main.WorldToScreenPoint(world));
