@@ -395,7 +395,7 @@ namespace UnityEngine {
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			GameObject clone = CloneTree(source, map);
 			foreach (KeyValuePair<Object, Object> kv in new List<KeyValuePair<Object, Object>>(map))
-				if (kv.Key is Component) CopyFields((Component)kv.Key, (Component)kv.Value, map);
+				if (kv.Key is Component) { CopyFields((Component)kv.Key, (Component)kv.Value, map); FillSerialized((Component)kv.Value); }
 			clone.name = source.name + "(Clone)";
 			clone.transform.local_position = position ?? source.transform.position;
 			clone.transform.local_rotation = rotation ?? source.transform.rotation;
@@ -433,16 +433,12 @@ namespace UnityEngine {
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					if (f.IsNotSerialized || f.IsInitOnly) continue;
 					if (!engine_type && !((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && Serializable(f.FieldType))) continue;
-					object v = f.GetValue(from);
-					// a serialized asset never holds a null list or array: Unity gives the clone an empty one
-					if (v == null && !engine_type && f.FieldType.IsArray) v = Array.CreateInstance(f.FieldType.GetElementType(), 0);
-					else if (v == null && !engine_type && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(f.FieldType);
-					f.SetValue(to, CopyValue(v, map, engine_type, 0));
+					f.SetValue(to, CopyValue(f.GetValue(from), map, engine_type, 0));
 				}
 			}
 		}
-		// A scene's script comes out of Unity's serializer: its serialized strings, arrays, lists and
-		// [Serializable] class fields are never null.
+		// A scene's script and a clone come out of Unity's serializer: their serialized strings, arrays,
+		// lists and [Serializable] class fields are never null.
 		static void FillSerialized (Component c) {
 			for (Type t = c.GetType(); t != null && t.Assembly != typeof(Engine).Assembly; t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
