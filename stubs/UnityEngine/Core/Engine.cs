@@ -17,7 +17,7 @@ namespace UnityEngine {
 
 		public static void Reset () {
 			foreach (GameObject go in new List<GameObject>(objects)) go.destroyed = true;
-			objects.Clear(); routines.Clear(); invokes.Clear(); destroys.Clear(); pending_start.Clear();
+			objects.Clear(); scene = null; routines.Clear(); invokes.Clear(); destroys.Clear(); pending_start.Clear();
 			levels.Clear(); level_names.Clear(); resources.Clear(); log.Clear();
 			pending_level = null; quitRequested = false; Logged = null;
 			Time.ResetClock();
@@ -75,10 +75,13 @@ namespace UnityEngine {
 
 		// ---- objects ----
 		static readonly List<GameObject> objects = new List<GameObject>();
-		internal static void Register (GameObject go) { objects.Add(go); }
+		internal static void Register (GameObject go) { objects.Add(go); scene = null; }
+		// The scene objects, kept until an object is made, destroyed or moves in the hierarchy (callers only read the list).
+		static List<GameObject> scene;
 		internal static List<GameObject> SceneObjects () {
+			if (scene != null) return scene;
 			objects.RemoveAll(o => o.destroyed);
-			return objects.FindAll(o => o.in_scene);
+			return scene = objects.FindAll(o => o.in_scene);
 		}
 		static readonly Dictionary<string, Type> type_cache = new Dictionary<string, Type>();
 		internal static Type FindType (string name) {
@@ -132,6 +135,7 @@ namespace UnityEngine {
 			}
 		}
 		internal static void LiveChanged (GameObject go, bool was_live) {
+			scene = null;
 			bool now = go.live;
 			if (now == was_live) return;
 			Walk(go, true, now);
@@ -319,6 +323,7 @@ namespace UnityEngine {
 				foreach (Component c in new List<Component>(go.components)) DestroyComponent(c);
 				if (go.transform.parent_transform != null) go.transform.parent_transform.children.Remove(go.transform);
 				go.destroyed = true;
+				scene = null;
 				return;
 			}
 			Component comp = obj as Component;
