@@ -1,4 +1,4 @@
-// J27 player hub, J28 camera and grab, J30 pickups, J31 beacon: the Player in the world scene (PlayerScene).
+// J27 player hub, J28 camera and grab, J30 pickups, J31 beacon: the Player in the world scene (PlayerScene; the shop in WorldMenuScene's).
 using UnityEngine;
 using Xunit;
 
@@ -50,6 +50,25 @@ public class PlayerTests : GameTest {
 		Assert.Equal("island", Application.loadedLevelName);
 		Assert.True(w.pers != null);
 		Assert.True(w.player == null);
+	}
+
+	[Fact]
+	public void ActionKeyAtAShopEntranceOpensTheShop () {
+		persistant pers = WorldMenuScene.Open("dannyjoe_dome");
+		pers.buyable_parts.Add(new BuyablePart { part_name = "wheel", orb_a_cost = 2 });
+		pers.orb_a_count = 5;
+		player_controler pc = WorldMenuScene.Player.GetComponent<player_controler>();
+		pc.action_button_widget = Engine.Prefab("action_widget").transform;
+		pc.weapons.Add(Child(WorldMenuScene.Player, "hand").transform);
+		Press("tab"); // the empty hand: the action key works with weapon 0
+		Build("shop", go => { go.transform.position = new Vector3(1, 0, 0); go.AddComponent<shop_entrance>().actionbutton_text = "Shop"; });
+		Engine.Step();
+		Press("e");
+		Engine.Run(1f);
+		Assert.True(pc.in_menu);
+		Assert.True(WorldMenuScene.IsOpen("ShopPanel"));
+		Assert.Equal("5", WorldMenuScene.Panel("ShopPanel/orb_A_label").GetComponent<UILabel>().text);
+		Assert.Equal("wheel", WorldMenuScene.Menu.shop_grid.GetChild(0).Find("unlocked_container/NameLabel").GetComponent<UILabel>().text);
 	}
 
 	[Fact]
