@@ -33,8 +33,6 @@ public class UIInput : MonoBehaviour {
 		}
 	}
 
-	public string defaultText { get { Init(); return mDefaultText; } set { Init(); mDefaultText = value; UpdateLabel(); } }
-
 	void Init () {
 		if (!mDoInit) return;
 		mDoInit = false;

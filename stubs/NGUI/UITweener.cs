@@ -22,9 +22,6 @@ public abstract class UITweener : MonoBehaviour {
 	float mDirection = 1f;
 	float mLastReal = -1f;
 
-	// How far along the tween is, 0 at 'from', 1 at 'to' (before easing).
-	public float tweenFactor { get { return mFactor; } }
-
 	void OnEnable () { mLastReal = Time.realtimeSinceStartup; }
 
 	void Update () {

@@ -26,7 +26,6 @@ public class UIAtlas : MonoBehaviour {
 	public class Sprite {
 		public string name = "Unity Bug";
 		public Rect outer = new Rect(0f, 0f, 1f, 1f);
-		public Rect inner = new Rect(0f, 0f, 1f, 1f);
 	}
 
 	public List<Sprite> spriteList = new List<Sprite>();

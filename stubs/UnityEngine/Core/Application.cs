@@ -7,12 +7,7 @@ namespace UnityEngine {
 		public static int loadedLevel { get; internal set; }
 		public static string persistentDataPath { get; internal set; }
 		public static string streamingAssetsPath { get; internal set; }
-		public static string dataPath { get { return streamingAssetsPath; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isLoadingLevel { get { return false; } }
-		public static bool runInBackground { get; set; }
-		public static int targetFrameRate { get; set; }
 
 		public static void LoadLevel (string name) { Engine.LoadLevel(name); }
 		public static void LoadLevel (int index) { Engine.LoadLevel(index); }

@@ -55,12 +55,9 @@ namespace UnityEngine {
 				Engine.EnabledChanged(this);
 			}
 		}
-		public bool isActiveAndEnabled { get { return is_enabled && game_object.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour {
-		public bool useGUILayout = true;
-
 		public Coroutine StartCoroutine (IEnumerator routine) { return Engine.StartRoutine(this, routine, null); }
 		public Coroutine StartCoroutine (string methodName) { return StartCoroutine(methodName, null); }
 		public Coroutine StartCoroutine (string methodName, object value) {

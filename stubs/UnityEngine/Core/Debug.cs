@@ -10,7 +10,6 @@ namespace UnityEngine {
 		public static void LogException (System.Exception exception) { Engine.LogException(exception); }
 		public static void DrawLine (Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) {}
 		public static void DrawRay (Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) {}
-		public static void Break () {}
 		static void Write (string line) { Engine.WriteLog(line); }
 	}
 }

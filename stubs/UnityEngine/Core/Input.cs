@@ -45,17 +45,13 @@ namespace UnityEngine {
 		public static bool GetKey (KeyCode key) { return GetKey(KeyName(key)); }
 		public static bool GetKeyDown (KeyCode key) { return GetKeyDown(KeyName(key)); }
 		public static bool GetKeyUp (KeyCode key) { return GetKeyUp(KeyName(key)); }
-		public static bool GetMouseButton (int button) { return GetKey("mouse " + button); }
 		public static bool GetMouseButtonDown (int button) { return GetKeyDown("mouse " + button); }
 		public static bool GetMouseButtonUp (int button) { return GetKeyUp("mouse " + button); }
 		public static bool GetButton (string buttonName) { return GetKey(buttonName) || GetKey(buttonName.ToLowerInvariant()); }
 		public static bool GetButtonDown (string buttonName) { return GetKeyDown(buttonName) || GetKeyDown(buttonName.ToLowerInvariant()); }
 		public static bool GetButtonUp (string buttonName) { return GetKeyUp(buttonName) || GetKeyUp(buttonName.ToLowerInvariant()); }
 		public static float GetAxis (string axisName) { float v; return axes.TryGetValue(axisName, out v) ? v : 0f; }
-		public static float GetAxisRaw (string axisName) { return GetAxis(axisName); }
 		public static Vector3 mousePosition { get { return mouse_position; } }
 		public static string inputString { get { return frame_text; } }
-		public static bool anyKey { get { return now.Count > 0; } }
-		public static bool anyKeyDown { get { foreach (string k in now) if (!prev.Contains(k)) return true; return false; } }
 	}
 }

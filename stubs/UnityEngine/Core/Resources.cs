@@ -9,7 +9,6 @@ namespace UnityEngine {
 		public static Object[] LoadAll (string path) { return Engine.LoadAllResources(path, null); }
 		public static Object[] LoadAll (string path, Type systemTypeInstance) { return Engine.LoadAllResources(path, systemTypeInstance); }
 		public static T[] LoadAll<T> (string path) where T : Object { return Array.ConvertAll(Engine.LoadAllResources(path, typeof(T)), o => (T)o); }
-		public static void UnloadUnusedAssets () {}
 	}
 
 	public class TextAsset : Object {

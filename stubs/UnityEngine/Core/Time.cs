@@ -8,13 +8,11 @@ namespace UnityEngine {
 
 		public static float time { get { return in_fixed ? fixed_time : clock; } }
 		public static float deltaTime { get { return in_fixed ? fixedDeltaTime : delta; } }
-		public static float fixedTime { get { return fixed_time; } }
 		public static float fixedDeltaTime { get; set; }
 		public static float timeScale { get; set; }
 		public static int frameCount { get { return frames; } }
 		public static float realtimeSinceStartup { get { return real; } }
 		public static float timeSinceLevelLoad { get { return clock - level_load_time; } }
-		public static float smoothDeltaTime { get { return delta; } }
 
 		static Time () { ResetClock(); }
 		internal static void ResetClock () {

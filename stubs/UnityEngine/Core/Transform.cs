@@ -39,7 +39,6 @@ namespace UnityEngine {
 				return parent_transform == null ? local : parent_transform.localToWorldMatrix * local;
 			}
 		}
-		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
 		public Transform parent {
 			get { return parent_transform; }
@@ -65,7 +64,6 @@ namespace UnityEngine {
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild (int index) { return children[index]; }
 		public IEnumerator GetEnumerator () { return new List<Transform>(children).GetEnumerator(); }
-		public void DetachChildren () { foreach (Transform c in new List<Transform>(children)) c.parent = null; }
 		public bool IsChildOf (Transform p) { return this == p || (parent_transform != null && parent_transform.IsChildOf(p)); }
 
 		public Transform Find (string name) {
@@ -78,7 +76,6 @@ namespace UnityEngine {
 			}
 			return cur;
 		}
-		public Transform FindChild (string name) { return Find(name); }
 
 		public Vector3 TransformPoint (Vector3 p) {
 			Vector3 w = local_position + local_rotation * Vector3.Scale(local_scale, p);
@@ -95,7 +92,6 @@ namespace UnityEngine {
 		public Vector3 TransformDirection (float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformDirection (Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 		public Vector3 InverseTransformDirection (float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
-		public Vector3 TransformVector (Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
 
 		public void Translate (Vector3 translation) { Translate(translation, Space.Self); }
 		public void Translate (Vector3 translation, Space relativeTo) {

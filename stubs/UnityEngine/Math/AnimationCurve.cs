@@ -81,16 +81,6 @@ namespace UnityEngine {
 			return index;
 		}
 
-		public int MoveKey(int index, Keyframe key) {
-			key_list.RemoveAt(index);
-			int at = AddKey(key);
-			return at;
-		}
-
-		public void RemoveKey(int index) {
-			key_list.RemoveAt(index);
-		}
-
 		void SmoothTangents(int index) {
 			Keyframe k = key_list[index];
 			bool has_prev = index > 0;

@@ -27,6 +27,5 @@ namespace UnityEngine {
 		public float value { get { return m_value; } set { m_value = value; } }
 		public float inTangent { get { return m_in_tangent; } set { m_in_tangent = value; } }
 		public float outTangent { get { return m_out_tangent; } set { m_out_tangent = value; } }
-		public int tangentMode { get { return m_tangent_mode; } set { m_tangent_mode = value; } }
 	}
 }

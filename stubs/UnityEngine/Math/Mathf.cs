@@ -28,9 +28,7 @@ namespace UnityEngine {
 		public static float Ceil(float f) { return MathF.Ceiling(f); }
 		public static float Floor(float f) { return MathF.Floor(f); }
 		public static float Round(float f) { return MathF.Round(f); }
-		public static int CeilToInt(float f) { return (int)MathF.Ceiling(f); }
 		public static int FloorToInt(float f) { return (int)MathF.Floor(f); }
-		public static int RoundToInt(float f) { return (int)MathF.Round(f); }
 
 		// 1 for zero and positive numbers, -1 for negative ones.
 		public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
@@ -103,26 +101,9 @@ namespace UnityEngine {
 			return a + DeltaAngle(a, b) * Clamp01(t);
 		}
 
-		public static float InverseLerp(float from, float to, float value) {
-			if (from == to) return 0f;
-			return Clamp01((value - from) / (to - from));
-		}
-
 		public static float MoveTowards(float current, float target, float maxDelta) {
 			if (Abs(target - current) <= maxDelta) return target;
 			return current + Sign(target - current) * maxDelta;
-		}
-
-		public static float MoveTowardsAngle(float current, float target, float maxDelta) {
-			float delta = DeltaAngle(current, target);
-			if (-maxDelta < delta && delta < maxDelta) return target;
-			return MoveTowards(current, current + delta, maxDelta);
-		}
-
-		public static float SmoothStep(float from, float to, float t) {
-			t = Clamp01(t);
-			t = t * t * (3f - 2f * t);
-			return from + (to - from) * t;
 		}
 
 		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime) {

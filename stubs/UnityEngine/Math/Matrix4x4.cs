@@ -74,30 +74,6 @@ namespace UnityEngine {
 			}
 		}
 
-		public bool isIdentity { get { return this == identity; } }
-
-		public Vector4 GetColumn(int i) {
-			return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
-		}
-
-		public Vector4 GetRow(int i) {
-			return new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]);
-		}
-
-		public void SetColumn(int i, Vector4 v) {
-			this[0, i] = v.x;
-			this[1, i] = v.y;
-			this[2, i] = v.z;
-			this[3, i] = v.w;
-		}
-
-		public void SetRow(int i, Vector4 v) {
-			this[i, 0] = v.x;
-			this[i, 1] = v.y;
-			this[i, 2] = v.z;
-			this[i, 3] = v.w;
-		}
-
 		// Translation * rotation * scale: scales first, then rotates, then moves.
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) {
 			float x2 = q.x * 2f, y2 = q.y * 2f, z2 = q.z * 2f;
@@ -119,10 +95,6 @@ namespace UnityEngine {
 			m.m23 = pos.z;
 			m.m33 = 1f;
 			return m;
-		}
-
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) {
-			this = TRS(pos, q, s);
 		}
 
 		public static Matrix4x4 Scale(Vector3 v) {
@@ -171,41 +143,6 @@ namespace UnityEngine {
 			Matrix4x4 r = new Matrix4x4();
 			for (int i = 0; i < 16; i++) r[i] = (float)(inv[i] / det);
 			return r;
-		}
-
-		public float determinant {
-			get {
-				Matrix4x4 m = this;
-				double d = 0.0;
-				for (int col = 0; col < 4; col++) {
-					double minor = Det3(m, 0, col);
-					d += ((col % 2 == 0) ? 1.0 : -1.0) * m[0, col] * minor;
-				}
-				return (float)d;
-			}
-		}
-
-		static double Det3(Matrix4x4 m, int skip_row, int skip_col) {
-			double[] e = new double[9];
-			int k = 0;
-			for (int row = 0; row < 4; row++) {
-				if (row == skip_row) continue;
-				for (int col = 0; col < 4; col++) {
-					if (col == skip_col) continue;
-					e[k++] = m[row, col];
-				}
-			}
-			return e[0] * (e[4] * e[8] - e[5] * e[7]) - e[1] * (e[3] * e[8] - e[5] * e[6]) + e[2] * (e[3] * e[7] - e[4] * e[6]);
-		}
-
-		// Full projective transform of a point (divides by w).
-		public Vector3 MultiplyPoint(Vector3 v) {
-			float px = m00 * v.x + m01 * v.y + m02 * v.z + m03;
-			float py = m10 * v.x + m11 * v.y + m12 * v.z + m13;
-			float pz = m20 * v.x + m21 * v.y + m22 * v.z + m23;
-			float pw = m30 * v.x + m31 * v.y + m32 * v.z + m33;
-			pw = 1f / pw;
-			return new Vector3(px * pw, py * pw, pz * pw);
 		}
 
 		// Affine transform of a point (ignores the bottom row).

@@ -25,27 +25,9 @@ namespace UnityEngine {
 		public Vector3 normal { get { return m_normal; } set { m_normal = value; } }
 		public float distance { get { return m_distance; } set { m_distance = value; } }
 
-		public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) {
-			this = new Plane(inNormal, inPoint);
-		}
-
-		public void Set3Points(Vector3 a, Vector3 b, Vector3 c) {
-			this = new Plane(a, b, c);
-		}
-
 		// Signed: positive on the side the normal points to.
 		public float GetDistanceToPoint(Vector3 inPt) {
 			return Vector3.Dot(m_normal, inPt) + m_distance;
-		}
-
-		public bool GetSide(Vector3 inPt) {
-			return GetDistanceToPoint(inPt) > 0f;
-		}
-
-		public bool SameSide(Vector3 inPt0, Vector3 inPt1) {
-			float d0 = GetDistanceToPoint(inPt0);
-			float d1 = GetDistanceToPoint(inPt1);
-			return (d0 > 0f && d1 > 0f) || (d0 <= 0f && d1 <= 0f);
 		}
 
 		// True when the ray meets the plane ahead of its origin; enter is the distance along the ray

@@ -118,15 +118,6 @@ namespace UnityEngine {
 			return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
 		}
 
-		public void ToAngleAxis(out float angle, out Vector3 axis) {
-			Quaternion q = Normalized(this);
-			if (q.w < 0f) q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-			angle = 2f * MathF.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-			float s = MathF.Sqrt(MathF.Max(0f, 1f - q.w * q.w));
-			if (s < 1e-6f) axis = Vector3.right;
-			else axis = new Vector3(q.x / s, q.y / s, q.z / s);
-		}
-
 		public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection) {
 			Vector3 from = fromDirection.normalized;
 			Vector3 to = toDirection.normalized;
@@ -140,10 +131,6 @@ namespace UnityEngine {
 			}
 			Vector3 c = Vector3.Cross(from, to);
 			return Normalized(new Quaternion(c.x, c.y, c.z, 1f + d));
-		}
-
-		public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) {
-			this = FromToRotation(fromDirection, toDirection);
 		}
 
 		// A rotation whose forward (+z) is along forward and whose up (+y) leans toward upwards.

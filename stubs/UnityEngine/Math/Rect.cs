@@ -19,10 +19,6 @@ namespace UnityEngine {
 		public Rect(Rect source) : this(source.m_x, source.m_y, source.m_width, source.m_height) {
 		}
 
-		public static Rect MinMaxRect(float left, float top, float right, float bottom) {
-			return new Rect(left, top, right - left, bottom - top);
-		}
-
 		public void Set(float left, float top, float width, float height) {
 			m_x = left;
 			m_y = top;
@@ -77,10 +73,6 @@ namespace UnityEngine {
 
 		public bool Contains(Vector3 point) {
 			return Contains(new Vector2(point.x, point.y));
-		}
-
-		public bool Overlaps(Rect other) {
-			return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 		}
 
 		public static bool operator ==(Rect a, Rect b) {

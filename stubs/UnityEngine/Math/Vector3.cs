@@ -76,10 +76,6 @@ namespace UnityEngine {
 			return zero;
 		}
 
-		public static float Magnitude(Vector3 a) {
-			return a.magnitude;
-		}
-
 		public static float SqrMagnitude(Vector3 a) {
 			return a.sqrMagnitude;
 		}

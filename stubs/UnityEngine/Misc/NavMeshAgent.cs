@@ -17,10 +17,8 @@ namespace UnityEngine {
 			has_path = true; stopped = false;
 			return true;
 		}
-		public float remainingDistance { get { return has_path ? Vector3.Distance(transform.position, target) : 0f; } }
 		public Vector3 velocity { get { return moving; } }
 		public void Stop () { stopped = true; moving = Vector3.zero; }
-		public void Resume () { stopped = false; }
 
 		void Awake () { agents.Add(this); }
 

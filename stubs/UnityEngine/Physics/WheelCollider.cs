@@ -14,7 +14,6 @@ namespace UnityEngine {
 		public Vector3 center = Vector3.zero;
 		public float radius = 0.5f;
 		public float suspensionDistance = 0.3f;
-		public JointSpring suspensionSpring = new JointSpring { spring = 5500f, damper = 1000f };
 		public float motorTorque, brakeTorque, steerAngle;
 		// ---- host-facing: the torques the wheel held when the last fixed step ran (what the physics would turn it by) ----
 		public float lastMotorTorque, lastBrakeTorque;

@@ -52,10 +52,6 @@ namespace UnityEngine {
 			get { Refresh(); return Raw; }
 			set { Refresh(); base_time = value; base_at = Time.time; }
 		}
-		public float normalizedTime {
-			get { return length > 0f ? time / length : 0f; }
-			set { time = value * length; }
-		}
 	}
 
 	public sealed class Animation : Behaviour {

@@ -11,10 +11,6 @@ namespace UnityEngine {
 		public void SetFloat (string name, float value) { floats[name] = value; }
 		public float GetFloat (string name) { float v; return floats.TryGetValue(name, out v) ? v : 0f; }
 		public void SetBool (string name, bool value) { bools[name] = value; }
-		public bool GetBool (string name) { bool v; return bools.TryGetValue(name, out v) && v; }
-		// A trigger stays set until reset (nothing here consumes it).
-		public void SetTrigger (string name) { bools[name] = true; }
-		public void ResetTrigger (string name) { bools[name] = false; }
 
 		public void SetLookAtPosition (Vector3 lookAtPosition) { this.lookAtPosition = lookAtPosition; }
 		public void SetLookAtWeight (float weight) { lookAtWeight = weight; }

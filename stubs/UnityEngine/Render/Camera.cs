@@ -7,7 +7,6 @@ namespace UnityEngine {
 		public float nearClipPlane = 0.3f;
 		public float farClipPlane = 1000f;
 		public float depth;
-		public int cullingMask = -1;
 		public Color backgroundColor = new Color(49f / 255f, 77f / 255f, 121f / 255f, 5f / 255f);
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 		public RenderTexture targetTexture;
@@ -33,8 +32,6 @@ namespace UnityEngine {
 		public Rect pixelRect {
 			get { return new Rect(rect.x * TargetWidth, rect.y * TargetHeight, rect.width * TargetWidth, rect.height * TargetHeight); }
 		}
-		public float pixelWidth { get { return pixelRect.width; } }
-		public float pixelHeight { get { return pixelRect.height; } }
 		public float aspect {
 			get { Rect r = pixelRect; return r.height > 0f ? r.width / r.height : 1f; }
 		}
@@ -73,7 +70,6 @@ namespace UnityEngine {
 			return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
 		}
 		public Vector3 WorldToScreenPoint (Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
-		public Vector3 ScreenToWorldPoint (Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 
 		// A ray from the near plane through the point, away from the camera.
 		public Ray ViewportPointToRay (Vector3 position) {

@@ -8,6 +8,5 @@ namespace UnityEngine {
 		public Color color = Color.white;
 		public float intensity = 1f;
 		public float range = 10f;
-		public LightShadows shadows = LightShadows.None;
 	}
 }

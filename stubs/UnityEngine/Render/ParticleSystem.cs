@@ -5,7 +5,6 @@ namespace UnityEngine {
 	public sealed class ParticleSystem : Component {
 		public bool enableEmission = true;
 		public float emissionRate = 10f;
-		public float startSpeed = 5f;
 		public float startLifetime = 5f;
 		public float duration = 5f;
 		public bool loop = true;
@@ -17,12 +16,6 @@ namespace UnityEngine {
 
 		// A looping system plays until stopped; another one until its duration and the last particles' lifetime have passed.
 		public bool isPlaying { get { return playing && (loop || Time.time - started < duration + startLifetime); } }
-		public int particleCount {
-			get {
-				born.RemoveAll(t => Time.time - t >= startLifetime);
-				return born.Count;
-			}
-		}
 
 		public void Play () { Play(true); }
 		public void Play (bool withChildren) {

@@ -56,7 +56,6 @@ namespace UnityEngine {
 			if (index < 0 || index >= positions.Count) { Debug.LogError("LineRenderer.SetPosition index out of bounds!"); return; }
 			positions[index] = position;
 		}
-		public Vector3 GetPosition (int index) { return positions[index]; }
 		public void SetWidth (float start, float end) { startWidth = start; endWidth = end; }
 		public void SetColors (Color start, Color end) { startColor = start; endColor = end; }
 	}

@@ -13,7 +13,6 @@ namespace UnityEngine {
 
 		static QualitySettings () { SetQualityLevel(5); Engine.Resetting += () => SetQualityLevel(5); }
 
-		public static int GetQualityLevel () { return level; }
 		// Levels 0..5 (Fastest..Fantastic), each bringing roughly the settings a new Unity project gives it.
 		public static void SetQualityLevel (int index, bool applyExpensiveChanges = true) {
 			if (index < 0 || index > 5) return;

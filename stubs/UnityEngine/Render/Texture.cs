@@ -21,13 +21,6 @@ namespace UnityEngine {
 			pixels = new Color[tex_width * tex_height];
 		}
 
-		// Like Unity's default (repeat) wrap mode, coordinates outside the texture wrap around.
-		public Color GetPixel (int x, int y) {
-			if (pixels.Length == 0) return Color.clear;
-			x = ((x % tex_width) + tex_width) % tex_width;
-			y = ((y % tex_height) + tex_height) % tex_height;
-			return pixels[y * tex_width + x];
-		}
 		public void SetPixel (int x, int y, Color color) {
 			if (x < 0 || y < 0 || x >= tex_width || y >= tex_height) return;
 			pixels[y * tex_width + x] = Store(color);
@@ -91,7 +84,6 @@ namespace UnityEngine {
 	public sealed class MovieTexture : Texture {
 		float movie_duration, started;
 		bool playing;
-		public AudioClip audioClip;
 
 		public MovieTexture () : this(0f) {}
 		public MovieTexture (float duration) { movie_duration = duration; }
