@@ -10,7 +10,6 @@ namespace UnityEngine {
 		string object_name = "";
 
 		public virtual string name { get { return object_name; } set { object_name = value; } }
-		public HideFlags hideFlags { get; set; }
 
 		public int GetInstanceID () { return instance_id; }
 		public override int GetHashCode () { return instance_id; }
@@ -56,6 +55,4 @@ namespace UnityEngine {
 			return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
 		}
 	}
-
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
 }

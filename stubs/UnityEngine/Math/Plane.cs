@@ -25,11 +25,6 @@ namespace UnityEngine {
 		public Vector3 normal { get { return m_normal; } set { m_normal = value; } }
 		public float distance { get { return m_distance; } set { m_distance = value; } }
 
-		// Signed: positive on the side the normal points to.
-		public float GetDistanceToPoint(Vector3 inPt) {
-			return Vector3.Dot(m_normal, inPt) + m_distance;
-		}
-
 		// True when the ray meets the plane ahead of its origin; enter is the distance along the ray
 		// (negative when the plane is behind, 0 when the ray runs parallel).
 		public bool Raycast(Ray ray, out float enter) {

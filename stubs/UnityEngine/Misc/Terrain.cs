@@ -21,11 +21,6 @@ namespace UnityEngine {
 			get { return height_res; }
 			set { height_res = Math.Max(2, value); heights = new float[height_res, height_res]; }
 		}
-		public float[,] GetHeights (int xBase, int yBase, int width, int height) {
-			float[,] r = new float[height, width];
-			for (int y = 0; y < height; y++) for (int x = 0; x < width; x++) r[y, x] = heights[yBase + y, xBase + x];
-			return r;
-		}
 		public void SetHeights (int xBase, int yBase, float[,] values) {
 			for (int y = 0; y < values.GetLength(0); y++)
 				for (int x = 0; x < values.GetLength(1); x++) heights[yBase + y, xBase + x] = Mathf.Clamp01(values[y, x]);
@@ -81,14 +76,6 @@ namespace UnityEngine {
 				foreach (Object o in FindObjectsOfType(typeof(Terrain))) if (((Terrain)o).enabled) return (Terrain)o;
 				return null;
 			}
-		}
-
-		// Height of the ground under a world point, measured from the terrain's own y; 0 without data.
-		public float SampleHeight (Vector3 worldPosition) {
-			if (terrainData == null) return 0f;
-			Vector3 local = worldPosition - transform.position;
-			Vector3 s = terrainData.size;
-			return terrainData.GetInterpolatedHeight(s.x > 0f ? local.x / s.x : 0f, s.z > 0f ? local.z / s.z : 0f);
 		}
 	}
 }

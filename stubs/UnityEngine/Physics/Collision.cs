@@ -7,7 +7,6 @@ namespace UnityEngine {
 		// Points away from the other collider, toward thisCollider.
 		public Vector3 normal { get { return m_normal; } }
 		public Collider thisCollider { get { return m_this; } }
-		public Collider otherCollider { get { return m_other; } }
 	}
 
 	// One side's view of a contact: the other collider and its body (gameObject and transform are the body's when it has one).

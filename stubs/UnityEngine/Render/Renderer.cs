@@ -48,10 +48,6 @@ namespace UnityEngine {
 		public float startWidth = 1f, endWidth = 1f;
 		public Color startColor = Color.white, endColor = Color.white;
 
-		public void SetVertexCount (int count) {
-			while (positions.Count > count) positions.RemoveAt(positions.Count - 1);
-			while (positions.Count < count) positions.Add(Vector3.zero);
-		}
 		public void SetPosition (int index, Vector3 position) {
 			if (index < 0 || index >= positions.Count) { Debug.LogError("LineRenderer.SetPosition index out of bounds!"); return; }
 			positions[index] = position;
