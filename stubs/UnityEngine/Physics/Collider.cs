@@ -65,16 +65,17 @@ namespace UnityEngine {
 		}
 	}
 
-	public class CapsuleCollider : Collider {
+	// The capsule shape that CapsuleCollider and CharacterController share (not Unity's: nothing outside derives from it).
+	public abstract class CapsuleShape : Collider {
+		internal CapsuleShape () {}
 		public Vector3 center = Vector3.zero;
 		public float radius = 0.5f;
 		public float height = 2f;
-		// 0 = x, 1 = y, 2 = z.
-		public int direction = 1;
+		internal abstract int axis { get; }
 
 		// The capsule as a world segment p0..p1 with a world radius.
 		internal void Segment (out Vector3 p0, out Vector3 p1, out float r) {
-			Shapes.CapsuleSegment(this, center, radius, height, direction, out p0, out p1, out r);
+			Shapes.CapsuleSegment(this, center, radius, height, axis, out p0, out p1, out r);
 		}
 		public override Bounds bounds { get { Vector3 a, b; float r; Segment(out a, out b, out r); return Shapes.SegmentBounds(a, b, r); } }
 		internal override bool Cast (Ray ray, float maxDistance, out float distance, out Vector3 normal) {
@@ -85,5 +86,11 @@ namespace UnityEngine {
 			Vector3 a, b; float r; Segment(out a, out b, out r);
 			return Shapes.SegmentClosestPoint(a, b, r, p);
 		}
+	}
+
+	public class CapsuleCollider : CapsuleShape {
+		// 0 = x, 1 = y, 2 = z.
+		public int direction = 1;
+		internal override int axis { get { return direction; } }
 	}
 }
