@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Network (Unity 4 legacy networking): one process and no transport; this peer can be the server, never a client.
+// Stand-in for UnityEngine.Network (Unity 4 legacy networking): one process and no transport; this peer can be the server, or a client of the session NetworkHost serves.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,19 +9,25 @@ namespace UnityEngine {
 		static NetworkPeerType peer_type;
 		internal static readonly List<NetworkPlayer> connected = new List<NetworkPlayer>();
 		internal static readonly List<NetworkHost.SentRPC> sent = new List<NetworkHost.SentRPC>();
+		internal static readonly List<Object> instantiated = new List<Object>();
 		internal static int next_view_id, next_player;
 		internal static int max_connections, listen_port;
 		internal static bool use_nat;
 		internal static string connect_address, connect_password;
 		internal static int connect_port;
+		internal static NetworkPlayer me;
+		internal static string served_address, served_password;
+		internal static int served_port;
 
 		static Network () { Engine.Resetting += Reset; Reset(); }
 		static void Reset () {
 			peer_type = NetworkPeerType.Disconnected;
-			connected.Clear(); sent.Clear();
+			connected.Clear(); sent.Clear(); instantiated.Clear();
 			next_view_id = 1; next_player = 1;
 			max_connections = 0; listen_port = 0; use_nat = false;
 			connect_address = null; connect_password = null; connect_port = 0;
+			me = new NetworkPlayer(0);
+			served_address = null; served_password = null; served_port = 0;
 			sendRate = 15f;
 			incomingPassword = "";
 		}
@@ -29,7 +35,7 @@ namespace UnityEngine {
 		public static bool isServer { get { return peer_type == NetworkPeerType.Server; } }
 		public static bool isClient { get { return peer_type == NetworkPeerType.Client; } }
 		public static NetworkPeerType peerType { get { return peer_type; } }
-		public static NetworkPlayer player { get { return new NetworkPlayer(0); } }
+		public static NetworkPlayer player { get { return me; } }
 		public static NetworkPlayer[] connections { get { return connected.ToArray(); } }
 		public static float sendRate { get; set; }
 		public static string incomingPassword { get; set; }
@@ -46,22 +52,35 @@ namespace UnityEngine {
 			return NetworkConnectionError.NoError;
 		}
 
-		// No address answers: every attempt fails with ConnectionFailed.
+		// Only the session NetworkHost serves answers: at its address and port, with its password, this peer joins it as a client
+		// (player 0 is the server); a wrong password fails with InvalidPassword, any other address with ConnectionFailed.
 		public static NetworkConnectionError Connect (string IP, int remotePort, string password = "") {
 			if (peer_type != NetworkPeerType.Disconnected) {
 				Debug.LogError("Failed to connect: this peer is already running as a server or client.");
 				return NetworkConnectionError.AlreadyConnectedToAnotherServer;
 			}
 			connect_address = IP; connect_port = remotePort; connect_password = password;
-			Tell("OnFailedToConnect", NetworkConnectionError.ConnectionFailed, true);
+			if (served_address == null || IP != served_address || remotePort != served_port)
+				Tell("OnFailedToConnect", NetworkConnectionError.ConnectionFailed, true);
+			else if (password != served_password)
+				Tell("OnFailedToConnect", NetworkConnectionError.InvalidPassword, true);
+			else {
+				peer_type = NetworkPeerType.Client;
+				me = new NetworkPlayer(next_player++);
+				connected.Add(new NetworkPlayer(0));
+				Tell("OnConnectedToServer", null, false);
+			}
 			return NetworkConnectionError.NoError;
 		}
 
-		public static void Disconnect () {
+		public static void Disconnect () { Close(NetworkDisconnection.Disconnected); }
+		// The scripts hear of it while the peer is still the server or client, then it is neither.
+		internal static void Close (NetworkDisconnection how) {
 			if (peer_type == NetworkPeerType.Disconnected) return;
+			Tell("OnDisconnectedFromServer", how, true);
 			peer_type = NetworkPeerType.Disconnected;
 			connected.Clear();
-			Tell("OnDisconnectedFromServer", NetworkDisconnection.Disconnected, true);
+			me = new NetworkPlayer(0);
 		}
 
 		public static NetworkViewID AllocateViewID () { return NewViewID(player); }
@@ -74,7 +93,9 @@ namespace UnityEngine {
 				Debug.LogError("Failed Network.Instantiate because we are not connected.");
 				return null;
 			}
-			return Spawn(prefab, position, rotation, player);
+			Object clone = Spawn(prefab, position, rotation, player);
+			if (clone != null) instantiated.Add(clone);
+			return clone;
 		}
 		// Clones the prefab with a fresh view ID (owned by 'owner') on each of its NetworkViews, then sends OnNetworkInstantiate.
 		internal static Object Spawn (Object prefab, Vector3 position, Quaternion rotation, NetworkPlayer owner) {

@@ -17,6 +17,8 @@ namespace UnityEngine {
 			public override string ToString () { return name + " -> " + target + " (" + args.Length + " args)"; }
 		}
 		public static IReadOnlyList<SentRPC> sent { get { return Network.sent; } }
+		// What this peer Network.Instantiated, as the other peers receive it.
+		public static IReadOnlyList<Object> instantiated { get { return Network.instantiated; } }
 
 		// What the last Network.InitializeServer and Network.Connect were called with.
 		public static int maxConnections { get { return Network.max_connections; } }
@@ -25,6 +27,17 @@ namespace UnityEngine {
 		public static string connectAddress { get { return Network.connect_address; } }
 		public static int connectPort { get { return Network.connect_port; } }
 		public static string connectPassword { get { return Network.connect_password; } }
+
+		// The other game serves a session at this address and port with this password (as after its InitializeServer):
+		// Network.Connect to it makes this peer a client, with the server as player 0.
+		public static void Serve (string address, int port, string password) {
+			Network.served_address = address; Network.served_port = port; Network.served_password = password;
+		}
+		// The other game ends the session it serves: a client of it loses the connection.
+		public static void EndSession () {
+			Network.served_address = null;
+			if (Network.isClient) Network.Close(NetworkDisconnection.LostConnection);
+		}
 
 		// Another player joins this server: OnPlayerConnected reaches every behaviour.
 		public static NetworkPlayer ConnectPlayer () {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.NetworkPlayer: a peer of the session, by number (0 is this peer, the server).
+// Stand-in for UnityEngine.NetworkPlayer: a peer of the session, by number (0 is the server; a client gets the next free number).
 namespace UnityEngine {
 	public struct NetworkPlayer {
 		internal int index;
