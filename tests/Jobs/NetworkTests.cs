@@ -48,8 +48,10 @@ public class NetworkTests : NetworkScene {
 	}
 
 	[Fact]
-	public void JoiningATypedAddressFailsWithTheErrorShownAndOfflineGamesNeverConnect () {
+	public void JoiningATypedAddressReachesOnlyAServedSessionOfThisVersionAndDisconnectReturnsToSinglePlay () {
 		LoadWorld();
+		GameObject old_car = new GameObject("old_car_0");
+		pers.vehicle_list.Add(new Vehicle { bodie_list = new[] { new Bodie { bodie = old_car.transform } } });
 		menu.transform.Find("NetworkPanel/DirectIPConnect/Input").GetComponent<UIInput>().selected = true;
 		Engine.TypeText("192.168.1.20");
 		Engine.Step();
@@ -63,14 +65,42 @@ public class NetworkTests : NetworkScene {
 		Assert.Null(NetworkHost.connectAddress);
 
 		pers.play_online = "playonline";
-		menu.SendMessage("ConnectToLanServer");
+		menu.SendMessage("ConnectToLanServer"); // nobody serves that address
 		Engine.Step();
 		Assert.Equal("192.168.1.20", NetworkHost.connectAddress);
 		Assert.Equal(14808, NetworkHost.connectPort);
 		Assert.Equal("HomebrewV12", NetworkHost.connectPassword);
-		Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
 		Assert.Equal("Connection failed.", Label("ErrorPanel/Info").text);
+
+		NetworkHost.Serve("192.168.1.20", 14808, "HomebrewV11"); // another version of the game serves there
+		menu.SendMessage("ConnectToLanServer");
+		Engine.Step();
+		Assert.Equal("Incompatible version.", Label("ErrorPanel/Info").text);
+		Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
 		Assert.Empty(Avatars());
+		Assert.True(old_car != null);
+
+		NetworkHost.Serve("192.168.1.20", 14808, "HomebrewV12");
+		menu.SendMessage("ConnectToLanServer");
+		Engine.Step();
+		Assert.True(Network.isClient);
+		Assert.NotEqual(Assert.Single(Network.connections), Network.player); // the server, and me as another player
+		GameObject me = Assert.Single(Avatars());
+		Assert.True(me.networkView.isMine);
+		Assert.Same(me.transform, Assert.Single(NetworkHost.instantiated)); // the server receives my avatar
+		Assert.Equal(me.transform, pers.network_tasja);
+		Assert.True(old_car == null);
+		Assert.Contains(NetworkHost.sent, s => s.name == "ReceiveDestroyBodie" && (RPCMode)s.target == RPCMode.Others);
+		Assert.True(menu.transform.Find("NetworkPanel/DirectIPConnected").gameObject.activeSelf);
+		Assert.False(menu.transform.Find("NetworkPanel/DirectIPConnect").gameObject.activeSelf);
+
+		menu.SendMessage("DisconnectFromServer");
+		Engine.Step();
+		Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
+		Assert.Empty(Avatars());
+		Assert.True(menu.transform.Find("NetworkPanel/DirectIPConnect").gameObject.activeSelf);
+		Assert.False(menu.transform.Find("NetworkPanel/DirectIPConnected").gameObject.activeSelf);
+		Assert.Contains("succesfully disconnected", Engine.log);
 		NoErrors();
 	}
 
