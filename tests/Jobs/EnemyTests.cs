@@ -64,6 +64,7 @@ public class EnemyTests : GameTest {
 		Engine.RegisterLevel("login", () => {});
 		GameObject player = Player(new Vector3(50f, 0f, 0f));
 		tria_invasion_controler prefab = Invasion(0);
+		prefab.spawn_distance = 2000f; // as in the level, a wave has all come before its first sheep can reach the final shield
 		Build("invasion_starter", go => { go.transform.position = new Vector3(50f, 0f, 0f); go.AddComponent<tria_invasion_starter>().invasion_prefab = prefab.transform; });
 		Engine.Run(9f);
 		Assert.Null(GameObject.Find("invasion(Clone)"));
@@ -85,7 +86,7 @@ public class EnemyTests : GameTest {
 		Assert.True(s1 == null);
 		Assert.NotNull(GameObject.Find("sheep_die(Clone)"));
 
-		Engine.Run(16f); // the first sheep to reach the outer shield breaks it; the others lose their target
+		Engine.Run(21f); // the first sheep to reach the outer shield breaks it; the others lose their target
 		Assert.True(outer == null);
 		Assert.NotNull(GameObject.Find("shield_snap(Clone)"));
 		Assert.Equal(0, player.GetComponent<Deaths>().count);
@@ -135,17 +136,35 @@ public class EnemyTests : GameTest {
 	}
 
 	[Fact]
-	public void ALateJoinerIsToldOfEveryAlienInTheFormItsHandlersTake () {
-		Network.InitializeServer(4, 25000, false);
+	public void ALateJoinerIsToldOfEveryAlienAndBuildsThemOnItsSide () {
 		Player(new Vector3(5000f, 0f, 0f));
-		Transform inv = ((tria_invasion_controler)Object.Instantiate(Invasion(17))).transform;
+		Transform prefab = Invasion(17).transform;
+		Network.InitializeServer(4, 25000, false); // this game serves the invasion, as the starter brings it
+		Transform inv = (Transform)Network.Instantiate(prefab, Vector3.zero, Quaternion.identity, 0);
 		Engine.Run(6.5f);
 		NetworkPlayer late = NetworkHost.ConnectPlayer();
 		List<NetworkHost.SentRPC> told = new List<NetworkHost.SentRPC>();
 		foreach (NetworkHost.SentRPC r in NetworkHost.sent) if (r.target.Equals(late)) told.Add(r);
 		Assert.Equal(5, told.FindAll(r => r.name == "SpawnBigSheepNet").Count);
 		Assert.Single(told.FindAll(r => r.name == "SpawnMotherNet"));
-		foreach (NetworkHost.SentRPC r in told) NetworkHost.SendRPC(r.view, late, r.name, r.args);
+
+		// then it joins a copy of the game serving the same invasion, which tells it what this server told its late joiner
+		Network.Disconnect();
+		NetworkHost.Serve("10.0.0.7", 25000, "");
+		Network.Connect("10.0.0.7", 25000);
+		NetworkPlayer server = Network.connections[0];
+		Transform theirs = (Transform)NetworkHost.Instantiate(prefab, Vector3.zero, Quaternion.identity, server);
+		Engine.Step();
+		Assert.True(inv == null); // a joining peer drops its own invasion
+		foreach (NetworkHost.SentRPC r in told) NetworkHost.SendRPC(theirs.networkView, server, r.name, r.args);
+		foreach (NetworkHost.SentRPC r in told) Assert.Equal((Vector3)r.args[0], theirs.Find((string)r.args[1]).position);
+		Assert.Same(theirs.Find("final"), theirs.GetComponentInChildren<tria_mothership_ai>().target);
+		Engine.Run(2f);
+		Assert.Equal(2 + told.Count, theirs.childCount); // its two shields and the aliens told: the client spawns none itself
+
+		NetworkHost.EndSession(); // the server goes away: the client's invasion goes with its aliens
+		Engine.Step();
+		Assert.True(theirs == null);
 		Assert.DoesNotContain(Engine.log, l => l.StartsWith("Error"));
 	}
 
