@@ -51,6 +51,7 @@ public static class CreatorScene {
 		sel.AddComponent<MeshFilter>(); sel.AddComponent<MeshRenderer>();
 		sel.AddComponent<Rigidbody>().isKinematic = true;   // its own body, so that a ray's hit.transform is the selector
 		sel.layer = Layer("component_selector");
+		for (int l = 0; l < 32; l++) Physics.IgnoreLayerCollision(sel.layer, l);   // the project's layer collision matrix: selectors touch nothing
 		mc.component_selector = sel.transform;
 		mc.link_selector = Selector("link_selector"); mc.already_linked_selector = Selector("already_linked_selector");
 		GameObject dot = Engine.Prefab("link_dot"); dot.AddComponent<link_dot_controler>(); At(dot, "line", typeof(LineRenderer));

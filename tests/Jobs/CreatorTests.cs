@@ -69,12 +69,14 @@ public class CreatorTests : GameTest {
 		workshop_component tank = CreatorScene.Selector(mc, "FuelTank").parent.GetComponent<workshop_component>();
 		Assert.Equal(engine.GetComponent<workshop_component>().GetValue("ID"), tank.GetValue("consumers-engine-jetengine-thruster"));
 
-		// test physics: the bodies turn dynamic under the workshop's gravity, then are put back kinematic where they were
+		// test physics: the bodies turn dynamic and fall under the workshop's gravity, then are put back kinematic where they were
 		GameObject phy = GameTest.Make("phy_button"); GameTest.Child(phy, "BackgroundB", typeof(UISlicedSprite));
 		Vector3 at = body.position;
 		mc.TogglePhysics(phy);
 		Engine.Run(0.3f);
 		Assert.False(body.isKinematic);
+		Vector3 fell = body.position - at;
+		Assert.True(fell.y < -1f && new Vector2(fell.x, fell.z).magnitude < 0.01f, "moved by " + fell);
 		Assert.Equal(new Vector3(0f, -20f, 0f), Physics.gravity);
 		Assert.Equal("phy_button_on", phy.transform.Find("BackgroundB").GetComponent<UISlicedSprite>().spriteName);
 		mc.TogglePhysics(phy);

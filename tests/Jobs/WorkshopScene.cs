@@ -113,6 +113,8 @@ public static class WorkshopScene {
 		w.ws.player_keybind_grid = Grid(At(keys, "PlayerGrid")).transform;
 		w.ws.vehicle_keybind_grid = Grid(At(keys, "VehicleGrid")).transform;
 		w.ws.connector_layer = 1 << Layer("connector");
+		// the project's layer collision matrix: connectors never touch the parts (free, or joined on phy_part) that hold them
+		foreach (string l in new[] { "Default", "phy_part" }) Physics.IgnoreLayerCollision(Layer("connector"), Layer(l));
 		w.ws.connector_rotator_layer = 1 << Layer("connector_rotator");
 		w.ws.connector_joint_layer = 1 << Layer("connector_joint");
 		w.ws.phy_part_layer = 1 << Layer("phy_part");

@@ -15,6 +15,7 @@ namespace UnityEngine {
 			gravity = new Vector3(0f, -9.81f, 0f);
 			solverIterationCount = 6;
 			ignored.Clear();
+			System.Array.Clear(ignored_layers, 0, 32);
 			touching.Clear();
 		}
 
@@ -113,6 +114,12 @@ namespace UnityEngine {
 			if (collider1 == null || collider2 == null) return;
 			if (ignore) ignored.Add(PairKey(collider1, collider2)); else ignored.Remove(PairKey(collider1, collider2));
 		}
+		// The layer collision matrix (the project's physics settings): bit b of ignored_layers[a] set when a and b never touch.
+		static readonly int[] ignored_layers = new int[32];
+		public static void IgnoreLayerCollision (int layer1, int layer2, bool ignoreLayerCollision = true) {
+			if (ignoreLayerCollision) { ignored_layers[layer1] |= 1 << layer2; ignored_layers[layer2] |= 1 << layer1; }
+			else { ignored_layers[layer1] &= ~(1 << layer2); ignored_layers[layer2] &= ~(1 << layer1); }
+		}
 
 		// ---- the fixed step ----
 		const float skin = 0.005f;
@@ -156,7 +163,7 @@ namespace UnityEngine {
 				if (!dyn_a && !dyn_b) continue;
 				if (!box[i].Intersects(box[j])) continue;
 				Collider a = colliders[i], b = colliders[j];
-				if (ignored.Contains(PairKey(a, b))) continue;
+				if (ignored.Contains(PairKey(a, b)) || (ignored_layers[a.gameObject.layer] & (1 << b.gameObject.layer)) != 0) continue;
 				Vector3 normal, point; float depth;
 				if (!Contact(a, b, out normal, out depth, out point) || depth < -skin) continue;
 
