@@ -236,7 +236,7 @@ public class CreatorTests : GameTest {
 
 	[Fact]
 	public void CockpitLayoutPlacesDragsAndSavesAGauge () {
-		Workshop w = Vehicle("seat", "wheel", "tank", "engine");
+		Workshop w = Vehicle("seat", "hinge", "tank", "engine");
 		CreatorScene.Widget<wd_engine_gear>("wd_engine_gear");
 		CreatorScene.Dpart("seat_dp", "seat_cam", typeof(hb_seat), typeof(AudioSource));
 		hb_engine motor = CreatorScene.Dpart("engine_dp", "engine", typeof(hb_engine)).GetComponent<hb_engine>();
@@ -285,7 +285,8 @@ public class CreatorTests : GameTest {
 		gc.SpawnVehicle("t", Object.Instantiate(q.throwable_quantum_cube) as Transform);
 		Engine.Run(1f);
 		Transform panel = q.player_code.menu_camera.Find("WidgetPanel/Center/Panel");
-		Assert.False(panel.GetChild(0).gameObject.activeSelf);   // made at spawn, hidden until someone sits
+		Assert.Equal(1, panel.childCount);   // the baked layout's gauge, made at spawn, hidden until someone sits
+		Assert.False(panel.GetChild(0).gameObject.activeSelf);
 		hb_seat seat_cam = Object.FindObjectOfType<hb_seat>();
 		seat_cam.SendMessage("ExecuteAction");
 		Engine.RunFrames(2);

@@ -1148,7 +1148,7 @@ public class main_controler : MonoBehaviour {
         }
         #endregion
 
-        while (buf.PeekChar() != -1)
+        while (buf.BaseStream.Position < buf.BaseStream.Length)
             wbuf.Write(buf.ReadByte());
 
         buf.Close();
