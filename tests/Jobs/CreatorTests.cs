@@ -12,17 +12,27 @@ public class CreatorTests : GameTest {
 		WorkshopScene.CpartPrefab("engine", "string HBname Engine", "string filename engine_dp", "string ID",
 			"drawlink gear-seat_cam", "drawdata gear wd_engine_gear*Center*10*20*1*1");
 		WorkshopScene.CpartPrefab("seat", "string HBname Player", "string filename seat_dp", "drawscreen screen", "string ID");
+		WorkshopScene.CpartPrefab("battery", "string HBname Battery", "string filename battery_dp", "link consumers-motor-user", "string ID");
 		CreatorScene.Dpart("wheel_dp"); CreatorScene.Dpart("tank_dp"); CreatorScene.Dpart("engine_dp", "engine"); CreatorScene.Dpart("seat_dp", "seat_cam");
-		// a joint Cpart: its hinge holds an arm (joint_mapper) that the assembler bakes as a second body
+		CreatorScene.Dpart("battery_dp", "Untagged", typeof(hb_battery));
+		GameObject motor = CreatorScene.Dpart("motor_dp", "Untagged", typeof(hb_motor));
+		motor.GetComponent<hb_motor>().onoff_indicator = Child(motor, "indicator").transform;
+		// a joint Cpart: its hinge holds an arm (joint_mapper) with a motor, that the assembler bakes as a second body
 		GameObject hinge = WorkshopScene.CpartPrefab("hinge", "string HBname Hinge", "string ID");
 		hinge.tag = hinge.transform.Find("hinge_component").gameObject.tag = "joint";
 		GameObject arm = Child(hinge, "arm", typeof(Rigidbody), typeof(joint_mapper));
+		Child(arm, "motor_component", typeof(workshop_component)).GetComponent<workshop_component>().values = new[] { "string HBname Motor", "string filename motor_dp", "string ID" };
 		arm.transform.localPosition = arm.GetComponent<joint_mapper>().default_pos = new Vector3(0f, 0f, -1f);
 		HingeJoint hj = hinge.AddComponent<HingeJoint>();
 		hj.connectedBody = arm.rigidbody; hj.axis = Vector3.up; hj.useLimits = true; hj.limits = new JointLimits { min = -30f, max = 45f };
-		WorkshopScene.WriteVehicle("t", cparts);
+		WorkshopScene.WriteVehicle("t", Link, cparts);
 		Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "t", "Loadouts"));
 		return WorkshopScene.current;
+	}
+	// Before the bake, a battery is linked to feed the arm's motor, as the main creator would link it.
+	static void Link (Workshop w) {
+		Transform battery = w.vcc.vehicle_container.Find("type3_ycsf_battery/battery_component"), motor = w.vcc.vehicle_container.Find("arm/motor_component");
+		if (battery != null) battery.GetComponent<workshop_component>().SetValue("consumers-motor-user", motor.GetComponent<workshop_component>().GetValue("ID"));
 	}
 	static bool Holds (string file, params string[] triple) {
 		MemoryStream m = new MemoryStream();
@@ -164,10 +174,14 @@ public class CreatorTests : GameTest {
 
 	[Fact]
 	public void TestDriveLoadsTheCurrentVehicle () {
-		Vehicle("seat", "wheel", "tank", "hinge");
+		Vehicle("seat", "battery", "hinge");
 		Engine.RegisterLevel("test_drive", () => Build("spawner", go => {
 			temp_vehicle_spawner s = go.AddComponent<temp_vehicle_spawner>();
-			s.cam = Make("cam", typeof(Camera), typeof(Rigidbody)).transform;
+			s.cam = Build("Main Camera", c => {   // the level's camera, with the workshop's (sleeping) controler and its cockpit layout panel
+				c.tag = "MainCamera"; c.AddComponent<Camera>(); c.AddComponent<Rigidbody>();
+				workshop_controler ws = c.AddComponent<workshop_controler>(); ws.enabled = false; ws.menu_camera = c.transform;
+				CreatorScene.WidgetPanel(new Workshop { menu = c }, go.transform);
+			}).transform;
 			s.fixed_node = Child(go, "fixed_node").transform;
 			GameObject chassis = Engine.Prefab("empty_chassis");
 			chassis.AddComponent<MeshFilter>(); chassis.AddComponent<MeshCollider>(); chassis.AddComponent<Rigidbody>();
@@ -180,6 +194,7 @@ public class CreatorTests : GameTest {
 		Assert.Equal(4, sp.GetComponentsInChildren<workshop_component>().Length);
 		Assert.Equal(GameObject.FindGameObjectWithTag("seat_cam").transform, sp.cam.parent);
 		Assert.Equal(45f, sp.GetComponentInChildren<HingeJoint>().limits.max);   // read past the joint's component index
+		Assert.Equal(Object.FindObjectOfType<hb_battery>(), Assert.Single(Object.FindObjectOfType<hb_motor>().batteries));   // the battery feeds the arm's motor
 		Assert.Equal(new Vector3(0f, -20f, 0f), Physics.gravity);
 	}
 

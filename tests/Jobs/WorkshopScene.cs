@@ -310,7 +310,9 @@ public static class WorkshopScene {
 	// Writes <pdp>/<vehicle>/Vehicles/<vehicle>.txt through vehicle_creator_controler.BuildVehicle: the workshop level is
 	// loaded, each Cpart (registered with CpartPrefab, owned without limit) is spawned from the browser and joined to the
 	// fixed node by clicks, then the vehicle is baked. Returns the file's path.
-	public static string WriteVehicle (string vehicle, params string[] cparts) {
+	public static string WriteVehicle (string vehicle, params string[] cparts) { return WriteVehicle(vehicle, null, cparts); }
+	// The same, with joined run on the joined parts just before the bake.
+	public static string WriteVehicle (string vehicle, System.Action<Workshop> joined, params string[] cparts) {
 		Workshop w = Load(vehicle);
 		persistant pers = w.pers.GetComponent<persistant>();
 		foreach (string c in cparts)
@@ -322,6 +324,7 @@ public static class WorkshopScene {
 			Click(part.Find("node0/side").position);
 			Click(w.fixed_node.Find("node" + i + "/side").position);
 		}
+		if (joined != null) joined(w);
 		w.vcc.BuildVehicle();
 		Engine.RunFrames(12);
 		return Path.Combine(Application.persistentDataPath, vehicle, "Vehicles", vehicle + ".txt");

@@ -332,7 +332,7 @@ public class temp_vehicle_spawner : MonoBehaviour {
 
 		//Apply Bodie Refs to Each Component
 		foreach(Transform com in all_comps){
-			com.SendMessage("SetBodies", bodie_list.ToArray());
+			com.SendMessage("SetBodies", bodie_list.ConvertAll(b => new Bodie{ bodie = b }).ToArray());
 		}
 		
 		//Tell Components to Apply Stuff
