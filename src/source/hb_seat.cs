@@ -114,7 +114,7 @@ public class hb_seat : MonoBehaviour {
 		foreach(string s in path){
 			pth+=s+"/";
 		}
-		return pth;
+		return pth.TrimEnd('/');
 		
 	}
 

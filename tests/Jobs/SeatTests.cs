@@ -48,10 +48,19 @@ public class SeatTests : GameTest {
 		seat.SendMessage("MakeSeatable");
 		Assert.True(seat.can_enter_seat);
 		Assert.Equal(rig.seat, pc.action_buttons[0].button_target);
+		// as a server, with the player's own avatar (as network_controler spawns it): seated, the seat hands it the parts it controls
+		Network.InitializeServer(4, 25000, false);
+		pc.network_tasja = Build("other_player", go => {
+			go.AddComponent<NetworkView>(); go.AddComponent<Rigidbody>(); go.AddComponent<CapsuleCollider>();
+			other_player_controler op = go.AddComponent<other_player_controler>();
+			op.body = Child(go, "body").transform;
+			op.standing_body = Child(op.body.gameObject, "standing_body").transform; op.seated_body = Child(op.body.gameObject, "seated_body").transform;
+		}).transform;
 		seat.SendMessage("ExecuteAction");
 		Engine.RunFrames(3);
 		Assert.True(pc.in_seat);
 		Assert.Equal(rig.seat, pc.transform.parent);
+		Assert.NotNull(rig.body.GetComponentInChildren<finder_hb>().networkView);
 		Hold("x", 0.1f);
 		Assert.Equal(50f, tank.cur_fuel);
 
