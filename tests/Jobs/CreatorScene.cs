@@ -54,7 +54,9 @@ public static class CreatorScene {
 		for (int l = 0; l < 32; l++) Physics.IgnoreLayerCollision(sel.layer, l);   // the project's layer collision matrix: selectors touch nothing
 		mc.component_selector = sel.transform;
 		mc.link_selector = Selector("link_selector"); mc.already_linked_selector = Selector("already_linked_selector");
-		GameObject dot = Engine.Prefab("link_dot"); dot.AddComponent<link_dot_controler>(); At(dot, "line", typeof(LineRenderer));
+		GameObject dot = Engine.Prefab("link_dot"); At(dot, "line", typeof(LineRenderer));
+		link_dot_controler ldc = dot.AddComponent<link_dot_controler>();
+		ldc.input_controler_mat = ldc.fuel_mat = ldc.power_mat = ldc.pressure_mat = new Material((Shader)null);   // the line materials
 		mc.link_dot = dot.transform;
 		GameObject chassis = Engine.Prefab("empty_chassis");
 		chassis.AddComponent<MeshFilter>(); chassis.AddComponent<MeshRenderer>(); chassis.AddComponent<Rigidbody>();

@@ -218,6 +218,7 @@ public class CreatorTests : GameTest {
 		GameObject body = Build("body", go => go.AddComponent<Rigidbody>().isKinematic = true);
 		GameObject wheel_dp = CreatorScene.Dpart("wheel_dp", "wheel", typeof(WheelCollider), typeof(hb_wheel));
 		wheel_dp.GetComponent<hb_wheel>().wheel = wheel_dp.GetComponent<WheelCollider>();
+		wheel_dp.GetComponent<hb_wheel>().wheel_pivot = wheel_dp.transform;
 		CreatorScene.Dpart("engine_dp", "engine", typeof(hb_engine)).GetComponent<hb_engine>().gear_ratio = new[] { 3f, 2f };
 		CreatorScene.Dpart("tank_dp", "Untagged", typeof(hb_fuel_tank)).GetComponent<hb_fuel_tank>().fuel = 50f;
 
