@@ -186,14 +186,14 @@ public class PlayerTests : GameTest {
 		Assert.NotNull(GameObject.Find("shards(Clone)"));
 		Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("orb") && t.name.EndsWith("(Clone)"));
 
-		// orb_picker sweeping through an "orb_B" gives the player one B orb and takes the orb away
-		GameObject b = Build("orb_b", go => { go.tag = "orb_B"; go.layer = orbs; go.transform.position = new Vector3(10, 3, 1); go.AddComponent<SphereCollider>(); });
+		// orb_picker sweeping through an "orb_A" gives the player one A orb and takes the orb away
+		GameObject a = Build("orb_a", go => { go.tag = "orb_A"; go.layer = orbs; go.transform.position = new Vector3(10, 3, 1); go.AddComponent<SphereCollider>(); });
 		GameObject picker = Build("picker", go => { go.transform.position = new Vector3(10, 3, -2); go.AddComponent<orb_picker>().orb_layer = 1 << orbs; });
 		Engine.Step();
 		picker.transform.position = new Vector3(10, 3, 4);
 		Engine.RunFrames(3);
-		Assert.Equal(1, w.state.orb_b_new);
-		Assert.True(b == null);
+		Assert.Equal(1, w.state.orb_a_new);
+		Assert.True(a == null);
 
 		// easytoobtainium 5 m away flies in after a second and is picked up
 		GameObject e = Build("easytoobtainium", go => {

@@ -19,7 +19,7 @@ public class orb_picker : MonoBehaviour {
 			
 		if(Physics.Raycast(pre_pos, transform.position-pre_pos, out hit, Vector3.Distance(transform.position, pre_pos), orb_layer)){
 			if(hit.transform.gameObject.tag == "orb_A"){
-				player.SendMessage("AddOrb", 0);
+				player.SendMessage("AddOrb", (object)0);
 			}
 			if(hit.transform.gameObject.tag == "orb_B"){
 				player.SendMessage("AddOrb", 1);
