@@ -39,14 +39,15 @@ public class PanelHelperTests : GameTest {
 		Engine.Run(2.6f);
 		Assert.Equal(new Vector3(0, 100, 0), slide.transform.localPosition);
 
-		// input_restrictor: a float field keeps only the number typed into it
+		// input_restrictor: an int field drops a minus sign in the middle of the number
 		UIInput field = Build("Value", go => {
 			UIInput input = go.AddComponent<UIInput>();
-			go.AddComponent<input_restrictor>().input = input;
+			input_restrictor r = go.AddComponent<input_restrictor>();
+			r.input = input; r.input_type = "int";
 		}).GetComponent<UIInput>();
-		field.text = "1a.5 ";
+		field.text = "4-2";
 		field.SendMessage("OnInput");
-		Assert.Equal("1.5", field.text);
+		Assert.Equal("42", field.text);
 
 		// sound_on_play: a tween opening (Play(false)) clicks
 		GameObject button = Make("button", typeof(AudioSource));

@@ -16,7 +16,7 @@ public class input_restrictor : MonoBehaviour {
 				text = FilterOutAllNonNumbers(text);
 				float number;
 				if (!float.TryParse(text, out number)) {
-					FilterOut(new char[1]{'-'}, text);
+					text = FilterOut(new char[1]{'-'}, text);
 				}
 				if (no_space) {
 					text = FilterOut(new char[1]{' '}, text);
@@ -26,7 +26,7 @@ public class input_restrictor : MonoBehaviour {
 				text = FilterOutAllNonNumbersInt(text);
 				int intnumber;
 				if (!int.TryParse(text, out intnumber)) {
-					FilterOut(new char[1]{'-'}, text);
+					text = FilterOut(new char[1]{'-'}, text);
 				}
 				if (no_space) {
 					text = FilterOut(new char[1]{' '}, text);
