@@ -1,4 +1,5 @@
 // J11: the manual (manual_controler) and the side-view tutorial (tutorial_controler, opened by workshop_controler).
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -63,5 +64,12 @@ public class ManualTests : GameTest {
 		tc = Object.FindObjectOfType<tutorial_controler>();
 		Assert.Equal(1, tc.page);
 		Assert.Equal("Replace the broken wheel.", tc.tutorial_label.GetComponent<UILabel>().text);
+
+		// a shorter tutorial opened on the last page of this one starts at its first page
+		tc.NextPage();
+		File.WriteAllText(Path.Combine(streaming, "Tutorials/Short.txt"), "One./Two.");
+		Camera.main.SendMessage("OpenSideViewTutorial", "Short");
+		Assert.Equal(0, pers.sideview_tutorial_page);
+		Assert.Equal("One.", tc.tutorial_label.GetComponent<UILabel>().text);
 	}
 }

@@ -350,6 +350,8 @@ public class workshop_controler : MonoBehaviour
     {
         if (File.Exists(Application.streamingAssetsPath + "/Tutorials/" + filename + ".txt"))
         {
+            if (pers.sideview_tutorial != filename)
+                pers.sideview_tutorial_page = 0;
             pers.sideview_tutorial = filename;
 
             menu_camera.Find("BottomRightAnchor/TutorialPanel").SendMessage("Play", false);
@@ -359,6 +361,7 @@ public class workshop_controler : MonoBehaviour
             reader.Close();
 
             menu_camera.Find("BottomRightAnchor/TutorialPanel/Title").GetComponent<UILabel>().text = filename;
+            menu_camera.Find("BottomRightAnchor/TutorialPanel").GetComponent<tutorial_controler>().page = pers.sideview_tutorial_page;
             menu_camera.Find("BottomRightAnchor/TutorialPanel").GetComponent<tutorial_controler>().InitTutorial(text);
         }
         else
