@@ -25,8 +25,10 @@ public static class FirstLevels {
 		go.SetActive(true);
 	}
 
+	// The login camera (tagged GameController, under the UI root) and the live persistant object, which it sends ContineuGame.
 	static void BuildLogin (TextAsset key_strings) {
-		GameObject pers = Engine.Prefab("persistant");
+		GameObject pers = new GameObject("persistant");
+		pers.SetActive(false);
 		pers.tag = "persistant";
 		pers.AddComponent<persistant>();
 		pers.AddComponent<eInput>().key_strings = key_strings;
@@ -35,6 +37,8 @@ public static class FirstLevels {
 
 		GameObject go = new GameObject("login");
 		go.SetActive(false);
+		go.tag = "GameController";
+		go.transform.parent = new GameObject("UI Root").AddComponent<UIRoot>().transform;
 		go.AddComponent<AudioSource>();
 		login_controler lc = go.AddComponent<login_controler>();
 		lc.persistant_prefab = pers.transform;
@@ -51,5 +55,6 @@ public static class FirstLevels {
 			f.SetValue(lc, part.transform);
 		}
 		go.SetActive(true);
+		pers.SetActive(true);
 	}
 }

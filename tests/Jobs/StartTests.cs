@@ -37,6 +37,7 @@ public class StartTests : GameTest {
 	[Fact]
 	public void J2_ActivationIsRefusedAndAShortNameSendsNothing () {
 		login_controler login = Load<login_controler>(FirstLevels.login);
+		Assert.True(File.Exists(Path.Combine(pdp, "settings.txt"))); // the persistant object's Awake, at the first start
 		Assert.True(Shown(login.activation_panel));
 		Assert.False(Shown(login.login_panel));
 
