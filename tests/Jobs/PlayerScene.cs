@@ -66,7 +66,10 @@ public class PlayerScene {
 			view = go.AddComponent<player_cam_controler>();
 			view.target = player.transform.GetChild(0);
 			view.water_wall = GameTest.Child(go, "water_wall", typeof(MeshRenderer)).transform;
-			go.AddComponent<game_controler>();
+			game_controler gc = go.AddComponent<game_controler>();
+			gc.fixed_node_prefab = gc.empty_wscomponent = gc.creation_effect = Engine.Prefab("empty").transform;
+			gc.empty_bodie = Engine.Prefab("empty_bodie").transform;
+			foreach (Type t in new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(Rigidbody) }) gc.empty_bodie.gameObject.AddComponent(t);
 			camera_hit_effect hits = go.AddComponent<camera_hit_effect>();
 			hits.hit_widget = Engine.Prefab("hit_widget").transform;
 			GameTest.Child(go, "pickup_orb_source", typeof(AudioSource));
