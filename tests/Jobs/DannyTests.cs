@@ -11,7 +11,7 @@ public class DannyTests : GameTest {
 			Directory.CreateDirectory(Path.GetDirectoryName(to));
 			File.Copy(f, to);
 		}
-		Engine.RegisterLevel("orkshop_hangar", () => {});
+		Engine.RegisterLevel("orkshop_hangar", () => ToolsScene.Workshop());
 		PlayerScene w = new PlayerScene();
 		danny_controler danny = null;
 		Build("danny", go => {

@@ -13,8 +13,10 @@ public class PhysicsJobTests : GameTest {
 		return box;
 	}
 
-	// The world menu's anchor and the "persistant" object with the player's input, as the world scene holds them.
+	// The world menu's anchor and the "persistant" object with the player's input, as the world scene holds them;
+	// the game has its login level (without it persistant plays the demo and continues a saved game).
 	static void WorldBasics () {
+		Engine.RegisterLevel("login", () => {});
 		Child(Make("UI Root", typeof(UIRoot)), "menu_anchor").tag = "GameController";
 		Build("persistant", go => { go.tag = "persistant"; AddInput(go); go.AddComponent<persistant>(); });
 	}
@@ -29,7 +31,7 @@ public class PhysicsJobTests : GameTest {
 			player_input_controler pic = go.AddComponent<player_input_controler>();
 			pic.motor = motor;
 			pic.player_pivot = Child(go, "player_pivot").transform;
-			pic.jump_sounds = pic.road_footstep_sounds = new[] { AudioClip.Create("step", 441, 1, 44100, false, false) };
+			pic.jump_sounds = pic.road_footstep_sounds = pic.swim_sounds = new[] { AudioClip.Create("step", 441, 1, 44100, false, false) };
 			motor.buoyancy_pivots = new[] { Child(go, "float_pivot").transform };
 		});
 		return player.GetComponent<rigidbody_character_motor>();

@@ -118,6 +118,7 @@ public static class ToolsScene {
 		return GameTest.Build("Main Camera", go => {
 			go.tag = "MainCamera";
 			go.AddComponent<Camera>();
+			go.AddComponent<Rigidbody>().useGravity = false;
 			go.AddComponent<free_cam_controler>();
 			workshop_controler ws = go.AddComponent<workshop_controler>();
 			ws.menu_camera = menu.transform;

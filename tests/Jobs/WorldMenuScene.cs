@@ -12,9 +12,10 @@ public static class WorldMenuScene {
 		"ShureBuyPanel", "HighscorePanel", "ShureSaveGamePanel", "ShureRemoveSaveGamePanel", "RenameVehiclePanel",
 		"ManualShopPanel", "ResolutionCountdownPanel", "ErrorPanel", "NewUnlockedPartPanel" };
 
-	// Registers the game's levels (the world ones build this scene), loads `level`, then wakes the persistant object.
+	// Registers the game's levels (the world ones build this scene, the workshop ToolsScene's), loads `level`, then wakes the persistant object.
 	public static persistant Open (string level) {
-		foreach (string l in new[] { "login", "orkshop_hangar" }) Engine.RegisterLevel(l, () => {});
+		Engine.RegisterLevel("login", () => {});
+		Engine.RegisterLevel("orkshop_hangar", () => ToolsScene.Workshop());
 		foreach (string l in new[] { "freeland_sea", "dannyjoe_dome" }) Engine.RegisterLevel(l, World);
 		Application.LoadLevel(level);
 		Engine.Step();
