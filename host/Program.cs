@@ -33,7 +33,7 @@ static class Program {
 		string held = null;
 		for (int n = 0; !Engine.quitRequested && Time.time < end_time; n++) {
 			string line;
-			if (n % frames_per_line == 0 && lines.TryDequeue(out line)) {
+			if ((n + 1) % frames_per_line == 0 && lines.TryDequeue(out line)) {
 				if (line == "") held = "return";
 				else if (line.StartsWith("key ")) held = line.Substring(4);
 				else if (line.StartsWith("click ")) Click(line.Substring(6));

@@ -22,9 +22,21 @@ public abstract class GameTest : IDisposable {
 		Engine.SetDataPaths(pdp, streaming);
 	}
 
+	// A job that throws fails its test: the engine log may hold no exception thrown through the game's code.
 	public void Dispose () {
+		string thrown = Engine.log.Find(ThrownByGame);
 		Engine.Reset();
 		try { Directory.Delete(Path.GetDirectoryName(pdp), true); } catch (IOException) {}
+		Assert.Null(thrown);
+	}
+	static bool ThrownByGame (string line) {
+		foreach (string frame in line.Split('\n')) {
+			string f = frame.Trim();
+			if (!f.StartsWith("at ") || f.IndexOf('(') < 0) continue;
+			string method = f.Substring(3, f.IndexOf('(') - 3);
+			if (method.LastIndexOf('.') > 0 && typeof(persistant).Assembly.GetType(method.Substring(0, method.LastIndexOf('.'))) != null) return true;
+		}
+		return false;
 	}
 
 	// A file shipped in the project, by its path from the repository root.

@@ -45,8 +45,9 @@ public class PanelHelperTests : GameTest {
 			input_restrictor r = go.AddComponent<input_restrictor>();
 			r.input = input; r.input_type = "int";
 		}).GetComponent<UIInput>();
-		field.text = "4-2";
-		field.SendMessage("OnInput");
+		field.selected = true;
+		Engine.TypeText("4-2");
+		Engine.Step();
 		Assert.Equal("42", field.text);
 
 		// sound_on_play: a tween opening (Play(false)) clicks
