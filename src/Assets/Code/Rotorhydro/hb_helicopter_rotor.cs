@@ -479,12 +479,12 @@ public class hb_helicopter_rotor : MonoBehaviour
     void UseFuel(float amount){
         int avail_fuel_count = 0;
         foreach (hb_fuel_tank ft in fueltanks) {
-            if(ft.cur_fuel > 0){
+            if(ft != null && ft.cur_fuel > 0){
                 avail_fuel_count += 1;
             }
         }
         foreach (hb_fuel_tank ft in fueltanks) {
-            if(ft.cur_fuel > 0){
+            if(ft != null && ft.cur_fuel > 0){
                 ft.cur_fuel -= (amount/avail_fuel_count);
             }
         }
@@ -496,7 +496,7 @@ public class hb_helicopter_rotor : MonoBehaviour
         int valid_fuel_count = 0;
         float ret_val = 0;
         foreach (hb_fuel_tank ft in fueltanks) {
-            if(ft.cur_fuel > 0){
+            if(ft != null && ft.cur_fuel > 0){
                 ret_val += ft.fuel_power_factor;
                 valid_fuel_count += 1;
             }
