@@ -272,6 +272,7 @@ public class hb_light : MonoBehaviour
 			if(!have_power)
 			{
 				TurnOffLight();
+				is_on = false;
 				if(audio && light_deactivate_sound)
 					audio.PlayOneShot(light_deactivate_sound);
 				if(Network.isClient || Network.isServer)
@@ -338,12 +339,12 @@ public class hb_light : MonoBehaviour
 		int have_power = 0;
 		foreach(hb_battery hbb in batteries)
 		{
-			if(hbb.cur_power > 0)
+			if(hbb!=null && hbb.cur_power > 0)
 				have_power ++;
 		}
 		foreach(hb_battery hbb in batteries)
 		{
-			if(hbb.cur_power > 0)
+			if(hbb!=null && hbb.cur_power > 0)
 				hbb.cur_power -= amount/have_power;
 		}
 	}
@@ -356,7 +357,7 @@ public class hb_light : MonoBehaviour
 		float v = 0;
 		foreach(hb_battery hbb in batteries)
 		{
-			if(hbb.cur_power > 0)
+			if(hbb!=null && hbb.cur_power > 0)
 				v += hbb.volt;
 		}
 		return v;
