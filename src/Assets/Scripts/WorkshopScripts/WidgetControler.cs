@@ -23,6 +23,8 @@ public class widget_controler : MonoBehaviour {
 		string new_align = align_popup.GetComponent<advanced_popup>().selection.Split('/')[1];
 		
 		Transform selected_widget = FindSelectedWidget();
+		if(selected_widget == null)
+			return;
 		selected_widget.parent = widget_container.Find(new_align + "/Panel");
 		selected_widget.SendMessage("SetSelected", true);
 	}
