@@ -12,6 +12,7 @@ public class electric_node : MonoBehaviour {
 			have_power = true;
 		}else{
 			have_power = false;
+			return;
 		}
 
 		foreach(Transform tar in target_nodes){
