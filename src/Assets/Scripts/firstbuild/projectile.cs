@@ -79,7 +79,7 @@ public class projectile : MonoBehaviour {
 			}
 			
 			
-			Ray ray2 = new Ray(pre_position, pre_position - transform.position);
+			Ray ray2 = new Ray(pre_position, transform.position - pre_position);
 			if(Physics.Raycast(ray2, out hit, Vector3.Distance(pre_position, transform.position), water_layer))
 			{
 				DoHit(hit);
@@ -155,7 +155,7 @@ public class projectile : MonoBehaviour {
 			
 			float tmp_speed = velocity.magnitude;
 			tmp_speed *= 0.2f;
-			velocity = velocity.normalized * tmp_speed;
+			velocity = new_forward.normalized * tmp_speed;
 			
 		}
 		else {
@@ -170,6 +170,7 @@ public class projectile : MonoBehaviour {
 				Ray ray = new Ray(hit.point, transform.forward);
 	
 				RaycastHit[] hits = Physics.RaycastAll(ray, 100f, hit_layer);
+				System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
 				
 				System.Collections.Generic.List<mortal> mort_list = new System.Collections.Generic.List<mortal>();
 				System.Collections.Generic.List<Vector3> hit_points = new System.Collections.Generic.List<Vector3>();
