@@ -710,10 +710,11 @@ public class player_controler : MonoBehaviour
 					))
 					&& c < 100)
 			{
-				final_pos = this.transform.position + Vector3.up;
+				final_pos = final_pos + Vector3.up;
 				c++;
 			}
 			this.rigidbody.MovePosition(final_pos);
+			this.collider.enabled = true;
 			
 			//Make seat colliders enabled again
 			foreach(Bodie bb in tempseat.parent.GetComponent<workshop_component>().bodies)
