@@ -716,6 +716,10 @@ public class vehicle_creator_controler : MonoBehaviour {
 		menu_camera.Find("CenterAnchor/SavePanel").SendMessage("Play",true);
 		menu_camera.Find("CenterAnchor/SavePanel").SendMessage("Cleanup");
 		if(filename.Contains("/") || filename.Length <2){ Debug.Log("invalid filename when saving part"); return; }
+		string[] bestanden = Directory.GetFiles(asset_vehicle_editable_url + "temp","*.txt");
+		foreach(string bestand in bestanden) { File.Delete(bestand); }
+		temp_filename = GetNewFilename();
+		SaveVehicleEditable("temp/"+temp_filename);
 		StartCoroutine(SaveVehicleFinal(filename));
 	}
 
