@@ -2050,7 +2050,7 @@ public class workshop_controler : MonoBehaviour
             print("Invalid triangle count in the mesh data!");
             return null;
         }
-        if (dataFlags < 1 || (dataFlags & 1) == 0 || dataFlags > 15)
+        if (dataFlags < 1 || dataFlags > 15)
         {
             print("Invalid vertex format in the mesh data!");
             return null;
@@ -2603,7 +2603,7 @@ public class workshop_controler : MonoBehaviour
 
             foreach (Transform t in save_actives)
             {
-                vehicle_active_restore_list.Add(t.gameObject.activeInHierarchy);
+                vehicle_active_restore_list.Add(t.gameObject.activeSelf);
                 vehicle_active_restore_list_transform.Add(t);
                 t.gameObject.SetActive(false);
             }
