@@ -2570,8 +2570,9 @@ public class worldmenu_controler : MonoBehaviour
                 }
             }
 
-            SetActiveRecursively(nn.widget.Find("locked_container").gameObject, false);
-            SetActiveRecursively(nn.widget.Find("unlocked_container").gameObject, true);
+            bool is_unlocked = pers.orb_a_total >= nn.buyable_part.orb_a_unlock && pers.orb_b_total >= nn.buyable_part.orb_b_unlock && pers.orb_c_total >= nn.buyable_part.orb_c_unlock;
+            SetActiveRecursively(nn.widget.Find("locked_container").gameObject, !is_unlocked);
+            SetActiveRecursively(nn.widget.Find("unlocked_container").gameObject, is_unlocked);
 
             items.Add(nn);
 
