@@ -30,6 +30,13 @@ public class tria_laser_weapon : MonoBehaviour {
 	bool missfire;
 
 	void Update(){
+		if (!target && laser) {
+			Destroy(laser.gameObject);
+			if(hiteffect){
+				Destroy(hiteffect.gameObject);
+			}
+			s_time = 0f;
+		}
 		if (target) {
 			if(laser == null){
 				start_offset = GetStartOffset();
@@ -64,9 +71,10 @@ public class tria_laser_weapon : MonoBehaviour {
 					if(CheckMortal(hit)){
 						hit.transform.GetComponent<mortal>().DoKineticDamage(damage_energy , hit.point);
 					float shared_damage = damage_energy;
-					Ray ray = new Ray(hit.point , transform.forward);
+					Ray ray = new Ray(hit.point , laser.forward);
 
 					RaycastHit[] hits = Physics.RaycastAll(ray , 100f , hit_layer);
+					System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
 
 					List<mortal> mortalslist = new List<mortal>();
 					List<Vector3> point_list = new List<Vector3>();
