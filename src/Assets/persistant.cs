@@ -100,6 +100,8 @@ public class persistant : MonoBehaviour {
 	public string fast_travel_level = string.Empty;
 	public Vector3 fast_travel_pos = Vector3.zero;
 	string root_url;
+	private Terrain grass_terrain;
+	private float grass_density;
 	void Awake () {
 		DontDestroyOnLoad(gameObject);
 		root_url = Application.persistentDataPath + "/";
@@ -1257,6 +1259,9 @@ public class persistant : MonoBehaviour {
 			Terrain.activeTerrain.treeDistance = 1000.0f + (settings_threedistance * 2000.0f);
 		}
 		if(settings_usegrass){
+			if(Terrain.activeTerrain && Terrain.activeTerrain == grass_terrain && Terrain.activeTerrain.detailObjectDensity == 0.0f){
+				Terrain.activeTerrain.detailObjectDensity = grass_density;
+			}
 			switch(settings_grassdetail){
 				case "Low":
 				QualitySettings.softVegetation = false;
@@ -1268,6 +1273,10 @@ public class persistant : MonoBehaviour {
 		}
 		else{
 			if(Terrain.activeTerrain){
+				if(Terrain.activeTerrain.detailObjectDensity > 0.0f){
+					grass_terrain = Terrain.activeTerrain;
+					grass_density = Terrain.activeTerrain.detailObjectDensity;
+				}
 				Terrain.activeTerrain.detailObjectDensity = 0.0f;
 			}
 		}
