@@ -130,10 +130,15 @@ public class hb_propellor_engine:MonoBehaviour {
 		if(is_running) {
 						
 			if(throttle_axis_input!=-1) {
-				rpm_to = idle_rpm+input.GetAxis(throttle_axis_input)*(max_rpm-idle_rpm);
-				rpm_to = Mathf.Clamp(rpm_to,idle_rpm,max_rpm);
-				if(Network.isClient || Network.isServer) {
-					if(networkView && networkView.isMine) { networkView.RPC ("SetRPMTo", RPCMode.Others, rpm_to); }
+				if(input_controler!=null && use_input) {
+					float new_rpm_to = idle_rpm+input.GetAxis(throttle_axis_input)*(max_rpm-idle_rpm);
+					new_rpm_to = Mathf.Clamp(new_rpm_to,idle_rpm,max_rpm);
+					if(new_rpm_to != rpm_to) {
+						rpm_to = new_rpm_to;
+						if(Network.isClient || Network.isServer) {
+							if(networkView && networkView.isMine) { networkView.RPC ("SetRPMTo", RPCMode.Others, rpm_to); }
+						}
+					}
 				}
 			}
 			else {
@@ -193,7 +198,7 @@ public class hb_propellor_engine:MonoBehaviour {
 		cur_anti_torque = rpm_factor * max_anti_torque * invert;
 		
 		// update propellor
-		if(cur_rpm > (max_rpm*(1.0f/5.0f)) && blade.renderer.enabled) { blur_blade.renderer.enabled=true; blade.renderer.enabled=false; } else { blade.renderer.enabled=true; blur_blade.renderer.enabled=false; }
+		if(cur_rpm > (max_rpm*(1.0f/5.0f))) { blur_blade.renderer.enabled=true; blade.renderer.enabled=false; } else { blade.renderer.enabled=true; blur_blade.renderer.enabled=false; }
 		if(blade.renderer.enabled) blade.Rotate(new Vector3(0.0f,0.0f,-cur_rpm*360.0f*Time.deltaTime*(1.0f/60.0f)*invert),Space.Self);
 		if(blur_blade.renderer.enabled) blur_blade.Rotate(new Vector3(0.0f,0.0f,-cur_rpm*360.0f*Time.deltaTime*(1.0f/60.0f)*invert),Space.Self);
 		
@@ -325,12 +330,12 @@ public class hb_propellor_engine:MonoBehaviour {
 	private void UseFuel(float amount) {
 		int fuel_tanks_available = 0;
 		foreach(hb_fuel_tank ft in fueltanks) {
-			if(ft.cur_fuel>0) {
+			if(ft!=null && ft.cur_fuel>0) {
 				fuel_tanks_available++;
 			}
 		}
 		foreach(hb_fuel_tank ft in fueltanks) {
-			if(ft.cur_fuel>0) {
+			if(ft!=null && ft.cur_fuel>0) {
 				ft.cur_fuel -= amount/fuel_tanks_available;
 			}
 		}
@@ -343,7 +348,7 @@ public class hb_propellor_engine:MonoBehaviour {
 		int tank_count=0;
 		float avg_fuel_power=0.0f;
 		foreach(hb_fuel_tank ft in fueltanks) {
-			if(ft.cur_fuel>0) {
+			if(ft!=null && ft.cur_fuel>0) {
 				avg_fuel_power += ft.fuel_power_factor;
 				tank_count++;
 			}
