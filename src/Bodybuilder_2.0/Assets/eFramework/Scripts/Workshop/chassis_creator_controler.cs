@@ -196,7 +196,7 @@ public class chassis_creator_controler : MonoBehaviour
 						}
 						
 						//we have a side selected and the newly picked side is on another part than selected_connector: Make connection
-						if ( selected_connector != null && fresh_hover != selected_connector && fresh_hover.parent.parent != selected_connector.parent.parent )
+						else if ( selected_connector != null && fresh_hover != selected_connector && fresh_hover.parent.parent != selected_connector.parent.parent )
 						{
 							MakeConnection( selected_connector, fresh_hover );
 							
@@ -1008,6 +1008,13 @@ public class chassis_creator_controler : MonoBehaviour
 		for ( int i = 0; i < part_count; i++ )
 		{
 			Transform new_part = CreatePart( part_filenames[i] );
+			
+			if ( new_part == null )
+			{
+				ClearAll();
+				workshop_scr.EndProgressBar();
+				yield break;
+			}
 			
 			new_part.position = fixed_node.TransformPoint( local_positions[i] );
 			new_part.eulerAngles = fixed_node.eulerAngles + local_eulers[i];
