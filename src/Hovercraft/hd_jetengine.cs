@@ -361,10 +361,10 @@ public class hb_jetengine : MonoBehaviour {
 	void UseFuel ( float amount ) {
 		int num_not_empty = 0;
 		foreach (hb_fuel_tank cur_ft in fueltanks) {
-			if (cur_ft.cur_fuel>0.0f) {num_not_empty++;}
+			if (cur_ft!=null && cur_ft.cur_fuel>0.0f) {num_not_empty++;}
 		}
 		foreach (hb_fuel_tank cur_ft in fueltanks) {
-			if (cur_ft.cur_fuel>0.0f) {
+			if (cur_ft!=null && cur_ft.cur_fuel>0.0f) {
 				cur_ft.cur_fuel -= amount/num_not_empty;
 			}
 		}
@@ -374,7 +374,7 @@ public class hb_jetengine : MonoBehaviour {
 		int num_not_empty = 0;
 		float tot_power = 0.0f;
 		foreach (hb_fuel_tank cur_ft in fueltanks) {
-			if (cur_ft.cur_fuel>0.0f) {tot_power += cur_ft.fuel_power_factor;num_not_empty++;}
+			if (cur_ft!=null && cur_ft.cur_fuel>0.0f) {tot_power += cur_ft.fuel_power_factor;num_not_empty++;}
 		}
 		if (num_not_empty>0) {tot_power /= num_not_empty;}
 		return tot_power;
