@@ -84,7 +84,7 @@ public class hb_joint_motor : MonoBehaviour {
 	void Update () {
 		if (is_broke==false) {
 			if (is_running==true) {
-				UsePressure (pressure_consumption_rate * Mathf.Abs(input.GetAxis(controle_input)) );
+				UsePressure (pressure_consumption_rate * Time.deltaTime * ((input_controler != null && use_input) ? Mathf.Abs(input.GetAxis(controle_input)) : 0.0f) );
 				if ( input_controler != null && use_input && input.GetButtonDown( activation_input ) ) {
 					StopMotor ();
 					if ( oneshot_audio && engine_end_sound ) {oneshot_audio.PlayOneShot(engine_end_sound);}
@@ -193,10 +193,10 @@ public class hb_joint_motor : MonoBehaviour {
 	void UsePressure ( float amount ) {
 		int num_not_empty = 0;
 		foreach (hb_hydrolic_tank cur_ht in hydrolic_tanks) {
-			if (cur_ht.cur_power>0.0f) {num_not_empty++;}
+			if (cur_ht!=null && cur_ht.cur_power>0.0f) {num_not_empty++;}
 		}
 		foreach (hb_hydrolic_tank cur_ht in hydrolic_tanks) {
-			if (cur_ht.cur_power>0.0f) {
+			if (cur_ht!=null && cur_ht.cur_power>0.0f) {
 				cur_ht.cur_power -= amount/num_not_empty;
 			}
 		}
@@ -226,7 +226,7 @@ public class hb_joint_motor : MonoBehaviour {
 			if (cur_ht!=null) {
 				if (cur_ht.cur_power>0.0f) {return true;}
 			}else{
-				Debug.Log("hb_hydrolic_tank could not be found when checking for power ... with :" + cur_ht.ToString() );
+				Debug.Log("hb_hydrolic_tank could not be found when checking for power ... with :" + cur_ht );
 			}
 		}
 		return false;
@@ -236,7 +236,7 @@ public class hb_joint_motor : MonoBehaviour {
 		if (hydrolic_tanks.Count==0) {return 1.0f;}
 		float high_pressure = 0.0f;
 		foreach (hb_hydrolic_tank cur_ht in hydrolic_tanks) {
-			if (cur_ht.cur_pressure>high_pressure) {high_pressure = cur_ht.cur_pressure;}
+			if (cur_ht!=null && cur_ht.cur_pressure>high_pressure) {high_pressure = cur_ht.cur_pressure;}
 		}
 		return high_pressure;
 	}
