@@ -174,7 +174,7 @@ public class part_creator_controler : MonoBehaviour {
 	void ExitPipeMode(){
 		pipe_mode = false;
 		hover.renderer.material.SetColor("_TintColor", new Color(0.2f,0.6f,0.7f,0.2f));
-		current_pipe_part.renderer.material.SetColor("_Color", Color.gray);
+		if (current_pipe_part != null) current_pipe_part.renderer.material.SetColor("_Color", Color.gray);
 		grid_border.renderer.material.SetColor("_Color", new Color(0.0f,.42f,.64f,1.0f));
 		workshop_scr.PlayLocalSound(cubemode_sound);
 	}
