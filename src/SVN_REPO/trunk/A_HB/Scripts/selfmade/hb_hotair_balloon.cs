@@ -27,6 +27,7 @@ public class hb_hotair_balloon : MonoBehaviour
     public List<hb_fuel_tank> fueltanks;
 
     private bool burning_input;
+    private bool remote_burning_input;
     private bool is_burning;
     private float pre_altitude;
     private bool have_fuel;
@@ -113,7 +114,7 @@ public class hb_hotair_balloon : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        this.burning_input = false;
+        this.burning_input = this.remote_burning_input;
 
         if ((this.input_controler != null) && (this.use_input) && (this.input.GetButton(burn_gas)) && (have_fuel == true))
         {
@@ -262,7 +263,7 @@ public class hb_hotair_balloon : MonoBehaviour
         else
         {
             stream.Serialize(ref ins);
-            burning_input = ins;
+            remote_burning_input = ins;
         }
     }
 
