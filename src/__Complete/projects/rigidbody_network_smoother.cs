@@ -86,13 +86,13 @@ public class rigidbody_network_smoother : MonoBehaviour
 			
 			// life isnt in the scape of this nodes
 			// check if we are catching up
-			if(life < lastime)
+			if(life < lastime - path_ownercreatetime)
 			{
 				Debug.Log("catchup");
 				return nodes[lowindex].p;
 			}
 			// check if we are going to fast
-			if(life > firsttime)
+			if(life > firsttime - path_ownercreatetime)
 			{
 				Debug.Log ("slowdown");
 				return nodes[firstindex].p;
@@ -138,12 +138,12 @@ public class rigidbody_network_smoother : MonoBehaviour
 			
 			// life isnt in the scape of this nodes
 			// check if we are catching up
-			if(life < lastime)
+			if(life < lastime - path_ownercreatetime)
 			{
 				return nodes[lowindex].r;
 			}
 			// check if we are going to fast
-			if(life > firsttime)
+			if(life > firsttime - path_ownercreatetime)
 			{
 				return nodes[firstindex].r;
 			}
@@ -195,12 +195,12 @@ public class rigidbody_network_smoother : MonoBehaviour
 
 			// life isnt in the scape of this nodes
 			// check if we are catching up
-			if(life < lastime)
+			if(life < lastime - path_ownercreatetime)
 			{
 				return nodes[lowindex].v;
 			}
 			// check if we are going to fast
-			if(life > firsttime)
+			if(life > firsttime - path_ownercreatetime)
 			{
 				return nodes[firstindex].v;
 			}
