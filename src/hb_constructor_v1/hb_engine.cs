@@ -106,6 +106,12 @@ public class hb_engine : MonoBehaviour {
 	public void DeactivateInput(Transform seat){
 		if(input_controler == seat){
 			use_input = false;
+			cur_throttle_input = 0.0f;
+			if(Network.isClient || Network.isServer){
+				if (networkView && networkView.isMine) {
+					networkView.RPC("SetThrottleInput", RPCMode.Others, cur_throttle_input);
+				}
+			}
 		}
 	}
 	
@@ -420,9 +426,9 @@ public class hb_engine : MonoBehaviour {
 	private void HandleAmbri() {
 		
 		if (manual_ambri) {
-			cur_clutch_input = input.GetAxis(clutch_input);
+			if ((input_controler != null) && (use_input)) cur_clutch_input = input.GetAxis(clutch_input);
 			
-			if(Network.isClient || Network.isServer){
+			if((Network.isClient || Network.isServer) && (input_controler != null) && (use_input)){
 				if (networkView && networkView.isMine) {
 					networkView.RPC("SetClutchInput", RPCMode.Others, cur_clutch_input);
 				}
@@ -607,12 +613,12 @@ public class hb_engine : MonoBehaviour {
 	private void UseFuel(float amount) {
 		int ft_count = 0;
 		foreach (hb_fuel_tank ft in fueltanks) {
-			if (ft.cur_fuel > 0) {
+			if (ft != null && ft.cur_fuel > 0) {
 				ft_count++;
 			}
 		}
 		foreach (hb_fuel_tank ft in fueltanks) {
-			if (ft.cur_fuel > 0) {
+			if (ft != null && ft.cur_fuel > 0) {
 				ft.cur_fuel -= (amount / ft_count);
 			}
 		}
@@ -625,7 +631,7 @@ public class hb_engine : MonoBehaviour {
 		int active_tanks = 0;
 		float avg_power = 0;
 		foreach (hb_fuel_tank ft in fueltanks) {
-			if (ft.cur_fuel > 0) {
+			if (ft != null && ft.cur_fuel > 0) {
 				avg_power += ft.fuel_power_factor;
 				active_tanks++;
 			}
