@@ -218,12 +218,12 @@ public class hb_extractor : MonoBehaviour {
 	private void UsePower(float amount) {
 		int bat_count = 0;
 		foreach (hb_battery bb in batteries) {
-			if (bb.cur_power > 0) {
+			if (bb != null && bb.cur_power > 0) {
 				bat_count++;
 			}
 		}
 		foreach (hb_battery bb in batteries) {
-			if (bb.cur_power > 0) {
+			if (bb != null && bb.cur_power > 0) {
 				bb.cur_power -= (amount / bat_count);
 			}
 		}
@@ -235,7 +235,7 @@ public class hb_extractor : MonoBehaviour {
 		}
 		float high_volt = 0;
 		foreach (hb_battery bb in batteries) {
-			if (bb.cur_power > 0) {
+			if ((bb != null) && (bb.cur_power > 0)) {
 				high_volt += bb.volt;
 			}
 		}
