@@ -193,7 +193,8 @@ public class hb_motor : MonoBehaviour
 		
 		
 		//power consumption
-		UsePower(Mathf.Abs(input.GetAxis(throttle_input))*power_consumption*Time.deltaTime);
+		if(is_on && input_controler!=null && use_input)
+			UsePower(Mathf.Abs(input.GetAxis(throttle_input))*power_consumption*Time.deltaTime);
 		
 		
 		//autogear if not manual
@@ -218,7 +219,7 @@ public class hb_motor : MonoBehaviour
 			if(!(cur_gear==0 && gear_ratio.Length>1)){
 				
 			 	//apply torque to wheel
-				if(cur_gear>0)
+				if(cur_gear>=0)
 					SetTorque(torque*power_factor*gear_ratio[cur_gear]*global_gear_ratio*Mathf.Max(0,Mathf.Abs(input.GetAxis(throttle_input)))*0.02f*10000);
 				else
 					SetTorque(torque*power_factor*gear_ratio[1]*global_gear_ratio*Mathf.Max(0,Mathf.Abs(input.GetAxis(throttle_input)))*0.02f*10000*-1);//reverse
@@ -464,12 +465,12 @@ public class hb_motor : MonoBehaviour
 	{	
 		int how_many_live=0;
 		foreach(hb_battery bb in batteries){
-			if(bb.cur_power>0){
+			if(bb!=null && bb.cur_power>0){
 				how_many_live++;
 			}
 		}
 		foreach(hb_battery bb in batteries){
-			if(bb.cur_power>0){
+			if(bb!=null && bb.cur_power>0){
 				bb.cur_power-=amount/how_many_live;
 			
 			}
@@ -484,7 +485,7 @@ public class hb_motor : MonoBehaviour
 		
 		float a=0;
 		foreach(hb_battery bb in batteries){
-			if(bb.cur_power>0){
+			if(bb!=null && bb.cur_power>0){
 				a+=bb.volt;
 			}
 		}
@@ -531,6 +532,7 @@ public class hb_parachutte : MonoBehaviour
 	void Start ()
 	{
 		target_body=GetBody();
+		pre_pos=transform.position;
 	}
 	//hunt for body
 	Rigidbody GetBody()
@@ -900,7 +902,7 @@ public class hb_pressure_pump : MonoBehaviour
 	void AddPressure(float p)
 	{
 		foreach(hb_hydrolic_tank hbht in hydrolic_tanks){
-			if(hbht.cur_pressure<max_pressure){
+			if(hbht!=null && hbht.cur_pressure<max_pressure){
 				hbht.cur_power+=p*Time.deltaTime;
 			}
 		}
@@ -970,7 +972,7 @@ public class hb_pressure_pump : MonoBehaviour
 	{
 		float a=0;
 		foreach(hb_hydrolic_tank hbht in hydrolic_tanks){
-			if(hbht.cur_pressure>a){
+			if(hbht!=null && hbht.cur_pressure>a){
 				a=hbht.cur_pressure;
 			}
 		}
