@@ -15,7 +15,7 @@ public class input_restrictor : MonoBehaviour {
 			case "float":
 				text = FilterOutAllNonNumbers(text);
 				float number;
-				if (!float.TryParse(text, out number)) {
+				if (text != "-" && !float.TryParse(text, out number)) {
 					text = FilterOut(new char[1]{'-'}, text);
 				}
 				if (no_space) {
@@ -25,7 +25,7 @@ public class input_restrictor : MonoBehaviour {
 			case "int":
 				text = FilterOutAllNonNumbersInt(text);
 				int intnumber;
-				if (!int.TryParse(text, out intnumber)) {
+				if (text != "-" && !int.TryParse(text, out intnumber)) {
 					text = FilterOut(new char[1]{'-'}, text);
 				}
 				if (no_space) {
