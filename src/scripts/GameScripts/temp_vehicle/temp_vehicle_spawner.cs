@@ -387,7 +387,7 @@ public class temp_vehicle_spawner : MonoBehaviour {
 			print("Invalid triangle count in the mesh data!");
 			return null;
 		}
-		if(vertex_format < 1 || (vertex_format & 1) == 0 || vertex_format > 0xF){
+		if(vertex_format < 1 || vertex_format > 0xF){
 			print("Invalid vertex format in the mesh data!");
 			return null;
 		}
