@@ -1944,7 +1944,7 @@ public class main_controler : MonoBehaviour {
             hinge_joint.useLimits = hinge_uselimits[i];
             hinge_joint.limits = hinge_limits[i];
             
-            if (hinge_component_index[i] != -1)
+            if (hinge_component_index[i] != -1 && hinge_component_index[i] != ushort.MaxValue)
             {
                 all_comps[hinge_component_index[i]].SendMessage("JointEnlist", hinge_joint);
             }
@@ -1995,7 +1995,7 @@ public class main_controler : MonoBehaviour {
             spring_joint.minDistance = spring_mindist[i];
             spring_joint.maxDistance = spring_maxdist[i];
 
-            if (spring_component_index[i] != -1)
+            if (spring_component_index[i] != -1 && spring_component_index[i] != ushort.MaxValue)
             {
                 all_comps[spring_component_index[i]].SendMessage("JointEnlist", spring_joint);
             }
@@ -2049,7 +2049,7 @@ public class main_controler : MonoBehaviour {
             char_joint.swing1Limit = char_swing1limit[i];
             char_joint.swing2Limit = char_swing2limit[i];
 
-            if (char_component_index[i] != -1)
+            if (char_component_index[i] != -1 && char_component_index[i] != ushort.MaxValue)
             {
                 all_comps[char_component_index[i]].SendMessage("JointEnlist", char_joint);
             }
@@ -2181,7 +2181,7 @@ public class main_controler : MonoBehaviour {
             config_joint.slerpDrive = config_slerpdrives[i];
             config_joint.projectionMode = config_projectionmodes[i];
 
-            if (config_component_index[i] != -1)
+            if (config_component_index[i] != -1 && config_component_index[i] != ushort.MaxValue)
             {
                 all_comps[config_component_index[i]].SendMessage("JointEnlist", config_joint);
             }
