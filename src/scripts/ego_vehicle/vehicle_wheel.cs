@@ -106,7 +106,7 @@ public class hb_wheel : MonoBehaviour
 
     public void DeactivateInput(Transform seat)
     {
-        if (input_controler == seat) use_input = false;
+        if (input_controler == seat) { use_input = false; braking = false; handbraking = false; }
     }
 
     public void SetInputFor(string inp, string input_for)
@@ -224,7 +224,7 @@ public class hb_wheel : MonoBehaviour
         {
             braking = true;
         }
-        else
+        else if (input_controler != null && use_input)
         {
             braking = false;
         }
@@ -235,7 +235,7 @@ public class hb_wheel : MonoBehaviour
         {
             handbraking = true;
         }
-        else
+        else if (input_controler != null && use_input)
         {
             handbraking = false;
         }
