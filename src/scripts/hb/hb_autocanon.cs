@@ -215,7 +215,7 @@ public class hb_autocanon : MonoBehaviour {
 	IEnumerator BeginCanon()
 	{
 		if(oneshot_audio && canon_activate_sound)
-        	audio.PlayOneShot(canon_activate_sound);
+        	oneshot_audio.PlayOneShot(canon_activate_sound);
 		
 		is_starting = true;
 		yield return new WaitForSeconds(startup_time);
@@ -302,11 +302,11 @@ public class hb_autocanon : MonoBehaviour {
 	{
 		int active_batteries = 0;
 		foreach(hb_battery bat in batteries){
-			if(bat.cur_power > 0)
+			if(bat!=null && bat.cur_power > 0)
 				active_batteries ++;
 		}
 		foreach(hb_battery bat in batteries){
-			if(bat.cur_power > 0)
+			if(bat!=null && bat.cur_power > 0)
 				bat.cur_power -= amount/active_batteries;
 		}
 	}
@@ -318,7 +318,7 @@ public class hb_autocanon : MonoBehaviour {
 		}
 		float highest_volt = 0;
 		foreach(hb_battery bat in batteries){
-			if(bat.cur_power > 0)
+			if(bat!=null && bat.cur_power > 0)
 				highest_volt += bat.volt;
 		}
 		
@@ -330,7 +330,7 @@ public class hb_autocanon : MonoBehaviour {
 		is_broke = true;
 		StopCanon();
 		if (oneshot_audio && canon_die_sound)
-            audio.PlayOneShot(canon_die_sound);
+            oneshot_audio.PlayOneShot(canon_die_sound);
 		if(kinetic_die_effect)
 			Instantiate(kinetic_die_effect, hit_point, Quaternion.identity);
 	}
@@ -341,7 +341,7 @@ public class hb_autocanon : MonoBehaviour {
 		StopCanon();
 		
 		if (oneshot_audio && canon_vaporize_sound)
-            audio.PlayOneShot(canon_vaporize_sound);
+            oneshot_audio.PlayOneShot(canon_vaporize_sound);
 		if(vaporize_die_effect)
 			Instantiate(vaporize_die_effect, transform.position, Quaternion.identity);		
 	}
