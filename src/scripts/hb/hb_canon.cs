@@ -142,7 +142,7 @@ public class hb_canon : MonoBehaviour {
 	IEnumerator BeginCanon()
 	{
 		if(oneshot_audio && canon_activate_sound)
-        	audio.PlayOneShot(canon_activate_sound);
+        	oneshot_audio.PlayOneShot(canon_activate_sound);
 		
 		is_starting = true;
 		yield return new WaitForSeconds(startup_time);
@@ -169,7 +169,7 @@ public class hb_canon : MonoBehaviour {
 		StopCanon();
 		
 		if (oneshot_audio && canon_die_sound)
-            audio.PlayOneShot(canon_die_sound);
+            oneshot_audio.PlayOneShot(canon_die_sound);
 		if(kinetic_die_effect)
 			Instantiate(kinetic_die_effect, hit_point, Quaternion.identity);
 	}
@@ -179,7 +179,7 @@ public class hb_canon : MonoBehaviour {
 		StopCanon();
 		
          if (oneshot_audio && canon_vaporize_sound)
-            audio.PlayOneShot(canon_vaporize_sound);
+            oneshot_audio.PlayOneShot(canon_vaporize_sound);
 		if(vaporize_die_effect)
 			Instantiate(vaporize_die_effect, transform.position, Quaternion.identity);
 	}
