@@ -246,7 +246,7 @@ public class hb_rocketengine : MonoBehaviour {
 				if(hbf.cur_fuel>0){
 					return true;
 				}
-			}else{ Debug.Log("hb_fuel_tank could not be found when checking for fuel ... with :"+hbf.ToString());}
+			}else{ Debug.Log("hb_fuel_tank could not be found when checking for fuel ... with :"+hbf);}
 		}
 		return false;
 	}
@@ -255,13 +255,13 @@ public class hb_rocketengine : MonoBehaviour {
 	void UseFuel (float amount) {
 		int active_tanks=0;
 		foreach(hb_fuel_tank hbf in fueltanks){
-			if(hbf.cur_fuel>0){
+			if(hbf!=null && hbf.cur_fuel>0){
 				active_tanks++;
 			}
 		}
 		//drain it!
 		foreach(hb_fuel_tank hbf in fueltanks){
-			if(hbf.cur_fuel>0){
+			if(hbf!=null && hbf.cur_fuel>0){
 				hbf.cur_fuel-=amount/active_tanks;	
 			}
 		}
@@ -275,7 +275,7 @@ public class hb_rocketengine : MonoBehaviour {
 		int active_tanks=0;
 		float amount=0;
 		foreach(hb_fuel_tank hbf in fueltanks){
-			if(hbf.cur_fuel>0){
+			if(hbf!=null && hbf.cur_fuel>0){
 				amount+=hbf.fuel_power_factor;
 				active_tanks++;
 			}
