@@ -54,7 +54,8 @@ public class hb_seat : MonoBehaviour {
 	}
 	
 	void OnDestroy () {
-		foreach(Transform t in transform){
+		for(int i=transform.childCount-1;i>=0;i--){
+			Transform t=transform.GetChild(i);
 			if(t.gameObject.tag=="other_player"){
 				t.parent=null;
 			}
