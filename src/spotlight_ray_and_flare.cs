@@ -18,7 +18,7 @@ public class spotlight_ray_and_flare : MonoBehaviour {
 
 	void Start () {
 		my_light = GetComponent<Light>();
-		pre_enabled = my_light.enabled;
+		pre_enabled = false;
 		pre_intensity = my_light.intensity;
 		pre_range = my_light.range;
 	}
