@@ -15,6 +15,7 @@ public class blimp_spawner : MonoBehaviour {
 	Transform network_tasja;
 
 	float st = 60f;
+	int blimp_counter = 0;
 
 	void Start() {
 		DontDestroyOnLoad(gameObject);
@@ -122,12 +123,12 @@ public class blimp_spawner : MonoBehaviour {
 	void Spawn(Transform spawner) {
 		if (Network.isServer || Network.isClient) {
 			if (Network.isServer) {
-				network_tasja.GetComponent<other_player_controler>().SendNetworkMessageString(GetTransformPath(transform), "NetworkSpawn", spawner.gameObject.name + "*blimp" + blimp_list.Count.ToString() + "*" + path_nodes[(int)Mathf.Floor(Random.value*path_nodes.Length)].gameObject.name);
+				network_tasja.GetComponent<other_player_controler>().SendNetworkMessageString(GetTransformPath(transform), "NetworkSpawn", spawner.gameObject.name + "*blimp" + (blimp_counter++).ToString() + "*" + path_nodes[(int)Mathf.Floor(Random.value*path_nodes.Length)].gameObject.name);
 			}
 		} else {
 			Transform new_blimp = Instantiate(blimp_prefab, spawner.position, spawner.rotation) as Transform;
 			new_blimp.parent = transform;
-			new_blimp.gameObject.name = "blimp" + blimp_list.Count.ToString();
+			new_blimp.gameObject.name = "blimp" + (blimp_counter++).ToString();
 			foreach (target_blimp_controler tbc in new_blimp.GetComponentsInChildren<target_blimp_controler>()) {
 				tbc.SetTarget(path_nodes[(int)Mathf.Floor(Random.value*path_nodes.Length)]);
 			}
