@@ -50,6 +50,7 @@ public class blimp_system_controler : MonoBehaviour {
 		if (Network.isServer || Network.isClient) {
 			if (Network.isServer) {
 				playing = false;
+				StopAllCoroutines();
 				foreach(Transform child in blimp_container) {
 					Destroy(child.gameObject);
 				}
@@ -58,6 +59,7 @@ public class blimp_system_controler : MonoBehaviour {
 			}
 		} else {
 			playing = false;
+			StopAllCoroutines();
 			foreach(Transform child in blimp_container) {
 				Destroy(child.gameObject);
 			}
@@ -270,7 +272,7 @@ public class blimp_system_controler : MonoBehaviour {
 			}
 		} else {
 			Transform new_blimp = Instantiate(blimp, spawner.position, spawner.rotation) as Transform;
-			new_blimp.parent = transform;
+			new_blimp.parent = blimp_container;
 			new_blimp.gameObject.name = "blimp" + blimp_index.ToString();
 			foreach (target_blimp_controler tbc in new_blimp.GetComponentsInChildren<target_blimp_controler>()) {
 				tbc.target = target;
@@ -317,7 +319,7 @@ public class blimp_system_controler : MonoBehaviour {
 		Debug.Log(spawner_path);
 		Transform spawner = GameObject.Find(spawner_path).transform;
 		Transform new_blimp = Instantiate(blimp, spawner.position, spawner.rotation) as Transform;
-		new_blimp.parent = transform;
+		new_blimp.parent = blimp_container;
 		new_blimp.gameObject.name = blimp_unique_name;
 		foreach (target_blimp_controler tbc in new_blimp.GetComponentsInChildren<target_blimp_controler>()) {
 			tbc.target = target;
