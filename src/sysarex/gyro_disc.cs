@@ -217,6 +217,7 @@ public class hb_gyro_disc : MonoBehaviour {
 	void StopGyro()
 	{
 		target_body.angularDrag-=last_drag;
+		last_drag=0;
 		is_on=false;
 	}
 	
@@ -231,14 +232,14 @@ public class hb_gyro_disc : MonoBehaviour {
 		int using_batteries=0;
 		foreach(hb_battery bat in batteries)
 		{
-			if(bat.cur_power>0)
+			if(bat!=null && bat.cur_power>0)
 			{
 				using_batteries++;
 			}
 		}
 		foreach(hb_battery bat in batteries)
 		{
-			if(bat.cur_power>0)
+			if(bat!=null && bat.cur_power>0)
 			{
 				bat.cur_power-=amount/using_batteries;
 			}
@@ -257,7 +258,7 @@ public class hb_gyro_disc : MonoBehaviour {
 					return true;
 				}
 			}else{
-				Debug.Log("hb_battery could not be found when checking for power ... with :"+bat.ToString());
+				Debug.Log("hb_battery could not be found when checking for power ... with :"+bat);
 			}
 		}
 		return false;
@@ -269,7 +270,7 @@ public class hb_gyro_disc : MonoBehaviour {
 		float highest_volt=0;
 		foreach(hb_battery bat in batteries)
 		{
-			if(bat.cur_power>0)
+			if(bat!=null && bat.cur_power>0)
 			{
 				highest_volt+=bat.volt;
 			}
