@@ -86,7 +86,7 @@ public class hb_helicopter_back_rotor : MonoBehaviour {
 		{		
 			// -- ROTATION
 			float angularVelocity=cur_fac*max_rpm;
-			if(angularVelocity>max_rpm*0.2f && blade.renderer.enabled)
+			if(angularVelocity>max_rpm*0.2f)
 			{
 				blur_blade.renderer.enabled=true;			
 				blade.renderer.enabled=false;				
