@@ -292,14 +292,14 @@ public class hb_hellfire_missile_launsher : MonoBehaviour {
         int having_power = 0;
         foreach (hb_battery bb in batteries)
         {
-            if (bb.cur_power > 0)
+            if (bb != null && bb.cur_power > 0)
             {
                 having_power += 1;
             }
         }
         foreach (hb_battery bb in batteries)
         {
-            if (bb.cur_power > 0)
+            if (bb != null && bb.cur_power > 0)
             {
                 bb.cur_power -= (amount / having_power);
             }
@@ -313,7 +313,7 @@ public class hb_hellfire_missile_launsher : MonoBehaviour {
         float ret_val = 0;
         foreach (hb_battery bb in batteries)
         {
-            if (bb.cur_power > 0)
+            if (bb != null && bb.cur_power > 0)
             {
                 ret_val += bb.volt;
             }
