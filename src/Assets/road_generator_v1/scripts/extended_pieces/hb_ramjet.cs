@@ -186,12 +186,12 @@ public class hb_ramjet:MonoBehaviour {
 	private void UseFuel(float amount) {
 		int fuel_tanks_available = 0;
 		foreach(hb_fuel_tank ft in fueltanks) {
-			if(ft.cur_fuel>0) {
+			if(ft!=null && ft.cur_fuel>0) {
 				fuel_tanks_available++;
 			}
 		}
 		foreach(hb_fuel_tank ft in fueltanks) {
-			if(ft.cur_fuel>0) {
+			if(ft!=null && ft.cur_fuel>0) {
 				ft.cur_fuel -= amount/fuel_tanks_available;
 			}
 		}
@@ -204,7 +204,7 @@ public class hb_ramjet:MonoBehaviour {
 		int tank_count=0;
 		float avg_fuel_power=0.0f;
 		foreach(hb_fuel_tank ft in fueltanks) {
-			if(ft.cur_fuel>0) {
+			if(ft!=null && ft.cur_fuel>0) {
 				avg_fuel_power += ft.fuel_power_factor;
 				tank_count++;
 			}
