@@ -436,14 +436,14 @@ public class hb_hovercraft_propellor_engine : MonoBehaviour {
         int active = 0;
         foreach (hb_fuel_tank ft in fueltanks)
         {
-            if (ft.cur_fuel > 0)
+            if (ft != null && ft.cur_fuel > 0)
             {
                 active += 1;
             }
         }
         foreach (hb_fuel_tank ft in fueltanks)
         {
-            if (ft.cur_fuel > 0)
+            if (ft != null && ft.cur_fuel > 0)
             {
                 ft.cur_fuel -= (amount / active);
             }
@@ -459,7 +459,7 @@ public class hb_hovercraft_propellor_engine : MonoBehaviour {
         float tot = 0;
         foreach (hb_fuel_tank ft in fueltanks)
         {
-            if (ft.cur_fuel > 0)
+            if (ft != null && ft.cur_fuel > 0)
             {
                 tot += ft.fuel_power_factor;
                 active++;
