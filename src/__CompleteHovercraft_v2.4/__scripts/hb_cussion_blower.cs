@@ -348,13 +348,13 @@ public class hb_cussion_blower : MonoBehaviour {
 		
 		foreach(hb_fuel_tank tank in fueltanks)
 		{
-			if(tank.cur_fuel > 0)
+			if(tank!=null && tank.cur_fuel > 0)
 				tanks_with_fuel++;
 		}
 		
 		foreach(hb_fuel_tank tank in fueltanks)
 		{
-			if(tank.cur_fuel > 0)
+			if(tank!=null && tank.cur_fuel > 0)
 				tank.cur_fuel -= amount / tanks_with_fuel;
 		}	
 	}
@@ -371,7 +371,7 @@ public class hb_cussion_blower : MonoBehaviour {
 		
 		foreach(hb_fuel_tank tank in fueltanks)
 		{
-			if(tank.cur_fuel > 0)
+			if(tank!=null && tank.cur_fuel > 0)
 			{
 				power_count += tank.fuel_power_factor;
 				tanks_with_fuel++;
