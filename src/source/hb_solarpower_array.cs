@@ -61,13 +61,13 @@ public class hb_solarpower_array : MonoBehaviour {
 	void ChargeBatteries (float amount) {
 		int active_tanks=0;
 		foreach(hb_battery hbb in batteries){
-			if(hbb.cur_power<hbb.power){
+			if(hbb!=null && hbb.cur_power<hbb.power){
 				active_tanks++;
 			}
 		}
 		//charge it!
 		foreach(hb_battery hbb in batteries){
-			if(hbb.cur_power<hbb.power){
+			if(hbb!=null && hbb.cur_power<hbb.power){
 				hbb.Recharge(amount/active_tanks);	
 			}
 		}
