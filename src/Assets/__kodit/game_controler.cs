@@ -332,7 +332,8 @@ public class game_controler : MonoBehaviour
 			hinge_joint.useLimits = hinge_uselimits[i];
 			hinge_joint.limits = hinge_limits[i];
 			
-			all_comps[hinge_component_index[i]].SendMessage("JointEnlist",hinge_joint);
+			if(hinge_component_index[i] != ushort.MaxValue)
+				all_comps[hinge_component_index[i]].SendMessage("JointEnlist",hinge_joint);
 		}
 		
 		////////////////////////////////////
@@ -376,7 +377,8 @@ public class game_controler : MonoBehaviour
 			spring_joint.minDistance = spring_mindist[i];
 			spring_joint.maxDistance =  spring_maxdist[i];
 			
-			all_comps[spring_component_index[i]].SendMessage("JointEnlist",spring_joint);
+			if(spring_component_index[i] != ushort.MaxValue)
+				all_comps[spring_component_index[i]].SendMessage("JointEnlist",spring_joint);
 		}
 		////////////////////////////////////
 		//Character joints
@@ -423,7 +425,8 @@ public class game_controler : MonoBehaviour
 			char_joint.swing1Limit = char_swing1limit[i];
 			char_joint.swing2Limit = char_swing2limit[i];
 			
-			all_comps[char_component_index[i]].SendMessage("JointEnlist",char_joint);
+			if(char_component_index[i] != ushort.MaxValue)
+				all_comps[char_component_index[i]].SendMessage("JointEnlist",char_joint);
 		}
 		
 		
@@ -543,7 +546,8 @@ public class game_controler : MonoBehaviour
 			
 			config_joint.projectionMode = config_projectionmodes[i];
 			
-			all_comps[config_component_index[i]].SendMessage("JointEnlist",config_joint);
+			if(config_component_index[i] != ushort.MaxValue)
+				all_comps[config_component_index[i]].SendMessage("JointEnlist",config_joint);
 		}
 		
 		//no more reading
@@ -670,7 +674,7 @@ public class game_controler : MonoBehaviour
 			return null;
 		}
 		
-		if (vertexformat < 1 || (vertexformat & 1) == 0 || vertexformat > 15)
+		if (vertexformat < 1 || vertexformat > 15)
 		{
 			print("Invalid vertex format in the mesh data!");
 			return null;
