@@ -257,5 +257,11 @@ public class EnemyTests : GameTest {
 		Engine.Run(400f, 0.5f); // wave 9, then the skirmish stops and clears its blimps
 		Assert.False(sys.playing);
 		Assert.Equal(0, sys.transform.childCount);
+
+		sys.StartBlimpSkirmish();
+		Engine.Run(30f, 0.5f);
+		sys.StopBlimpSkirmish(); // stopped while wave 1 waits: no wave follows
+		Engine.Run(300f, 0.5f);
+		Assert.Equal(0, sys.transform.childCount);
 	}
 }
