@@ -49,6 +49,13 @@ public class PanelHelperTests : GameTest {
 		Engine.TypeText("4-2");
 		Engine.Step();
 		Assert.Equal("42", field.text);
+		// a lone minus, the first key of a negative number, stays
+		field.text = "";
+		Engine.TypeText("-");
+		Engine.Step();
+		Engine.TypeText("4");
+		Engine.Step();
+		Assert.Equal("-4", field.text);
 
 		// sound_on_play: a tween opening (Play(false)) clicks
 		GameObject button = Make("button", typeof(AudioSource));
