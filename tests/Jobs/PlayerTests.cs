@@ -105,6 +105,19 @@ public class PlayerTests : GameTest {
 		Assert.False(w.pc.in_seat);
 		Assert.Null(w.player.transform.parent);
 		Assert.False(w.player.rigidbody.isKinematic);
+		// seated inside a rock on the leave-seat layer (top at y 5): leaving lifts the player clear above it
+		Engine.Step();
+		Press("e");
+		Engine.Step();
+		Assert.True(w.pc.in_seat);
+		Build("rock", go => {
+			go.layer = LayerMask.NameToLayer("rock");
+			go.transform.position = new Vector3(0, 2, 2);
+			go.AddComponent<BoxCollider>().size = new Vector3(2, 6, 2);
+		});
+		w.pc.leave_seat_layer = 1 << LayerMask.NameToLayer("rock");
+		Press("escape");
+		Assert.InRange(w.player.transform.position.y, 7f, 10f);
 
 		// death: 5 s later the player is back at "Respawn"
 		w.player.SendMessage("OnKineticDie", Vector3.zero);
