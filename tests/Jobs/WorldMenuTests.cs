@@ -211,10 +211,24 @@ public class WorldMenuTests : GameTest {
 	public void ShopCountsNewOrbsInAndSpendsThemOnParts () {
 		persistant pers = WorldMenuScene.Open("dannyjoe_dome");
 		pers.buyable_parts.Add(new BuyablePart { part_name = "wheel", orb_a_cost = 2 });
+		// the gear unlocks at 3 orbs in total, the rocket at 4
+		pers.buyable_parts.Add(new BuyablePart { part_name = "gear", orb_a_cost = 1, orb_a_unlock = 3 });
+		pers.buyable_parts.Add(new BuyablePart { part_name = "rocket", orb_a_cost = 1, orb_a_unlock = 4 });
 		pers.orb_a_new = 3;
 		Engine.RegisterResource("Cparts/wheel_info", new TextAsset("Wheel*A round part"));
+		Engine.RegisterResource("Cparts/gear_info", new TextAsset("Gear*A toothed part"));
 		WorldMenuScene.Player.SendMessage("OpenShopMenu");
+		Engine.Step();
+		Transform gear = Item(Menu.shop_grid, 1), rocket = Item(Menu.shop_grid, 2);
+		Assert.True(gear.Find("locked_container").gameObject.activeSelf);
+		Assert.False(gear.Find("unlocked_container").gameObject.activeSelf);
 		Engine.Run(1f);
+		Assert.True(WorldMenuScene.IsOpen("NewUnlockedPartPanel"));
+		Assert.Equal("Gear", WorldMenuScene.Panel("NewUnlockedPartPanel/Title").GetComponent<UILabel>().text);
+		Assert.True(gear.Find("unlocked_container").gameObject.activeSelf);
+		Assert.False(gear.Find("locked_container").gameObject.activeSelf);
+		Assert.True(rocket.Find("locked_container").gameObject.activeSelf);
+		Assert.False(rocket.Find("unlocked_container").gameObject.activeSelf);
 		Assert.Equal(3, pers.orb_a_count);
 		Assert.Equal("3", WorldMenuScene.Panel("ShopPanel/orb_A_label").GetComponent<UILabel>().text);
 
