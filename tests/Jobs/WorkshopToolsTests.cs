@@ -67,6 +67,10 @@ public class WorkshopToolsTests : GameTest {
 		chassis_creator_controler cc = WorkshopScene.ChassisCreator(w);
 		WorkshopScene.SavePopup(w);
 		WorkshopScene.WritePart(w, "p1");
+		// the part's file holds vertices alone and the fixed node's replacer has no UVs: the body gets normals but no UVs
+		Mesh bare = cc.fixed_node_replacer.GetComponent<MeshFilter>().sharedMesh;
+		bare.uv = new Vector2[0];
+		File.WriteAllBytes(Path.Combine(pdp, "t", "Parts", "p1.txt"), w.ws.WriteMesh(new Mesh { vertices = bare.vertices, triangles = bare.triangles }));
 		w.ws.SwitchToChassisCreator();
 		Engine.Step();
 
@@ -108,7 +112,9 @@ public class WorkshopToolsTests : GameTest {
 		WorkshopScene.SaveAs(w, "b1");
 		Engine.RunFrames(12);
 		string bodies = Path.Combine(pdp, "t", "Bodies");
-		Assert.Equal(8, w.ws.ReadMesh(File.ReadAllBytes(Path.Combine(bodies, "b1.txt"))).vertexCount);
+		byte[] body = File.ReadAllBytes(Path.Combine(bodies, "b1.txt"));
+		Assert.Equal(2, System.BitConverter.ToUInt16(body, 4));   // format 2: normals, no UVs
+		Assert.Equal(8, w.ws.ReadMesh(body)?.vertexCount);
 		Assert.Equal(3, w.ws.ReadNodes(File.ReadAllBytes(Path.Combine(bodies, "b1_nodepositions.txt"))).Length);
 		Assert.Equal(2, cc.chassis_container.childCount);   // and the editable chassis is back
 	}
