@@ -82,5 +82,36 @@ public class WheelDriveTests : GameTest {
 		Assert.InRange(front.lastBrakeTorque, 0.99f * 1000f * 50f * 2f, 1000f * 50f * 2f);
 	}
 
+	// A motor left at its one default gear drives its wheel forward; an engine stops driving once the seat gives up control, "w" still held.
+	[Fact]
+	public void OneGearMotorDrivesAndEngineLetsGoWhenSeatGivesUpControl () {
+		PartRig rig = new PartRig();
+		GameObject[] wheels = { rig.LoadPart("Wheel", WheelDpart()), rig.LoadPart("Wheel", WheelDpart()) };
+		GameObject ed = Engine.Prefab("engine");
+		ed.AddComponent<hb_engine>().gear_ratio = new[] { 1f, 1f };
+		GameObject engine = rig.AddPart("CombustionEngine", ed, "input activation_input Activate1", "inputaxal throttle_input AxisVertical1",
+			"input gear_up GearUp", "string wheels-wheel " + Id(wheels[0]));
+		GameObject md = Engine.Prefab("motor");
+		md.AddComponent<hb_motor>().onoff_indicator = Child(md, "indicator").transform;
+		GameObject motor = rig.AddPart("Motor", md, "input activation_input Activate1", "inputaxal throttle_input AxisVertical1",
+			"float global_gear_ratio 1", "string wheels-wheel " + Id(wheels[1]));
+		rig.AddFuelTank(100f, engine);
+		rig.AddBattery(60f, motor);
+		Engine.Run(0.1f);
+		rig.ActivateInput();
+		WheelCollider front = wheels[0].GetComponentInChildren<WheelCollider>(), rear = wheels[1].GetComponentInChildren<WheelCollider>();
+		Hold("x", 0.05f);
+		Engine.Run(2.5f);
+		Hold("r", 0.05f);
+		Engine.SetKey("w", true);
+		Engine.Run(1.5f);
+		Assert.True(rear.lastMotorTorque > 0f, "motor torque " + rear.lastMotorTorque);
+		Assert.True(front.lastMotorTorque > 0f, "engine torque " + front.lastMotorTorque);
+
+		rig.seat.SendMessage("ControleSeatWorkshop", false);
+		Engine.Run(0.5f);
+		Assert.Equal(0f, front.lastMotorTorque);
+	}
+
 	static string Id (GameObject part) { return part.GetComponent<workshop_component>().GetValue("ID"); }
 }
