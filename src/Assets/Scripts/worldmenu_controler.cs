@@ -504,7 +504,7 @@ public class worldmenu_controler : MonoBehaviour
 		List<BuyablePartItem> newly_unlocked_list = new List<BuyablePartItem>();
 		
 		foreach (BuyablePartItem bp in buyablepart_items) {
-			if(!bp.widget.Find("unlocked_container").gameObject.activeSelf && pers.orb_a_total >= bp.buyable_part.orb_a_unlock && pers.orb_b_total >= bp.buyable_part.orb_b_unlock && pers.orb_c_total >= bp.buyable_part.orb_c_unlock)
+			if(!bp.widget.Find("unlocked_container").gameObject.activeSelf && UnlockReached(bp.buyable_part))
 			{
 				newly_unlocked_list.Add(bp);
 			}
@@ -2465,6 +2465,11 @@ public class worldmenu_controler : MonoBehaviour
         return items;
     }
 
+    // The orbs gathered so far reach every unlock threshold of the part.
+    private bool UnlockReached(BuyablePart part) {
+        return pers.orb_a_total >= part.orb_a_unlock && pers.orb_b_total >= part.orb_b_unlock && pers.orb_c_total >= part.orb_c_unlock;
+    }
+
     private List<BuyablePartItem> InitializeBuyablePartItems() {
 
         List<BuyablePartItem> items = new List<BuyablePartItem>();
@@ -2570,7 +2575,7 @@ public class worldmenu_controler : MonoBehaviour
                 }
             }
 
-            bool is_unlocked = pers.orb_a_total >= nn.buyable_part.orb_a_unlock && pers.orb_b_total >= nn.buyable_part.orb_b_unlock && pers.orb_c_total >= nn.buyable_part.orb_c_unlock;
+            bool is_unlocked = UnlockReached(nn.buyable_part);
             SetActiveRecursively(nn.widget.Find("locked_container").gameObject, !is_unlocked);
             SetActiveRecursively(nn.widget.Find("unlocked_container").gameObject, is_unlocked);
 
