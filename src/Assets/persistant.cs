@@ -1339,10 +1339,13 @@ public class persistant : MonoBehaviour {
 		int width = int.Parse(settings_resolution.Split('/')[0]);
 		int height = int.Parse(settings_resolution.Split('/')[1]);
 		Screen.SetResolution(width, height, settings_fullscreen);
+		if(menu_camera == null){
+			return;
+		}
 		if(menu_camera.parent.GetComponent<UIRoot>() != null){
 			menu_camera.parent.GetComponent<UIRoot>().UpdateResolutionExt(height);
 		}
-		else{
+		else if(menu_camera.parent.parent != null && menu_camera.parent.parent.GetComponent<UIRoot>() != null){
 			menu_camera.parent.parent.GetComponent<UIRoot>().UpdateResolutionExt(height);
 		}
 	}

@@ -58,6 +58,14 @@ public class WorldMenuTests : GameTest {
 
 	[Fact]
 	public void SettingsAreWrittenAppliedKeptAndTheResolutionRevertsUnlessKept () {
+		// started where its menu anchor has no UI root above it, the persistant's Start goes on past the resolution
+		Engine.RegisterLevel("login", () => {});
+		Child(Make("login"), "anchor").tag = "GameController";
+		persistant first = Build("persistant", go => go.AddComponent<persistant>().edit_mode = true).GetComponent<persistant>();
+		Engine.Step();
+		Assert.Equal("playonline", first.play_online);
+		Object.DestroyImmediate(first.gameObject);
+		File.Delete(Path.Combine(pdp, "settings.txt"));
 		persistant pers = WorldMenuScene.Open("dannyjoe_dome");
 		Assert.True(File.Exists(Path.Combine(pdp, "settings.txt")));
 		Assert.Equal(60f, Camera.main.fieldOfView);
