@@ -136,6 +136,26 @@ public class EnemyTests : GameTest {
 	}
 
 	[Fact]
+	public void ALaserHeldOnATargetForItsShotDoesTheSameDamageAtAnyFrameRate () {
+		SeatTests.World();
+		mortal hull = Build("hull", go => { go.AddComponent<BoxCollider>().size = new Vector3(60, 60, 1); go.AddComponent<mortal>().kinetic_resistance = 1000; }).GetComponent<mortal>();
+		hull.transform.position = new Vector3(0, 0, 100);
+		tria_laser_weapon laser = Build("laser0", go => go.AddComponent<tria_laser_weapon>()).GetComponent<tria_laser_weapon>();
+		laser.hit_layer = ~0; laser.damage_energy = 10f;
+		laser.laser_prefab = Engine.Prefab("laser").AddComponent<LineRenderer>().transform; laser.hiteffect_prefab = Blank("laser_hit");
+		Engine.Step();
+		float[] taken = new float[2];
+		for (int i = 0; i < 2; i++) {
+			hull.HealKinetic();
+			laser.Shoot(hull.transform);
+			Engine.Run(1.5f, i == 0 ? 1f / 60f : 1f / 20f);
+			taken[i] = 1000 - hull.kinetic_resistance;
+		}
+		Assert.True(taken[0] > 0f);
+		Assert.InRange(taken[1], taken[0] * 0.75f, taken[0] * 1.25f); // a penetrating second hit is left to chance
+	}
+
+	[Fact]
 	public void ALateJoinerIsToldOfEveryAlienAndBuildsThemOnItsSide () {
 		Player(new Vector3(5000f, 0f, 0f));
 		Transform prefab = Invasion(17).transform;

@@ -69,8 +69,8 @@ public class tria_laser_weapon : MonoBehaviour {
 				if(Physics.Raycast(transform.position , laser.forward , out hit , 5000f , hit_layer)){
 
 					if(CheckMortal(hit)){
-						hit.transform.GetComponent<mortal>().DoKineticDamage(damage_energy , hit.point);
-					float shared_damage = damage_energy;
+						hit.transform.GetComponent<mortal>().DoKineticDamage(damage_energy * Time.deltaTime , hit.point);
+					float shared_damage = damage_energy * Time.deltaTime;
 					Ray ray = new Ray(hit.point , laser.forward);
 
 					RaycastHit[] hits = Physics.RaycastAll(ray , 100f , hit_layer);
